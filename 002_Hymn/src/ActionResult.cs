@@ -1,0 +1,22 @@
+namespace Hymn
+{
+    /// <summary>
+    /// 将Action的返回
+    /// </summary>
+    public class ActionResult
+    {
+        /// <summary>
+        /// 返回代码
+        /// </summary>
+        public string Code { get; set; }
+        /// <summary>
+        /// 返回信息
+        /// </summary>
+        public string Msg { get; set; }
+        /// <summary>
+        /// 返回结果
+        /// 允许为空
+        /// </summary>
+        public object Result { get; set; }
+    }
+}

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Hymn.Utils;
+using mnNFvGhQWW1TFUu3tE;
+using SQLite;
+
+namespace Hymn.Data
+{
+	internal class SharedConnection
+	{
+		static SharedConnection()
+		{
+			SharedConnection.instances = new List<SharedConnection>();
+		}
+
+		public SQLiteConnection AcquireConnection()
+		{
+			lock (this.syncRoot)
+			{
+				Interlocked.Increment(ref this.referenceCount);
+				// Only the acquire that raises the count from 0 to 1 opens the file; later
+				// acquires share the same connection until the count drops back to 0.
+				if (this.referenceCount == 1)
+				{
+					try
+					{
+						this.connection = new SQLiteConnection(this.databasePath, true);
+						LogUtils.Debug(this.databasePath + kmOa8KvVbbcfhvLABm.DC77iEvUPt(18174));
+					}
+					catch (Exception ex)
+					{
+						LogUtils.Error(kmOa8KvVbbcfhvLABm.DC77iEvUPt(18194), ex);
+						// If opening fails, the count is rolled back and the share is unlisted, so
+						// FindByPath stops returning it.
+						Interlocked.Decrement(ref this.referenceCount);
+						SharedConnection.instances.Remove(this);
+					}
+				}
+				else
+				{
+					LogUtils.Debug(this.databasePath + kmOa8KvVbbcfhvLABm.DC77iEvUPt(18256));
+				}
+			}
+			return this.connection;
+		}
+
+		public void ReleaseConnection()
+		{
+			lock (this.syncRoot)
+			{
+				Interlocked.Decrement(ref this.referenceCount);
+				// The last release closes, disposes and forgets the connection and unlists the
+				// share.
+				if (this.referenceCount == 0)
+				{
+					if (this.connection != null)
+					{
+						this.connection.Close();
+						this.connection.Dispose();
+						this.connection = null;
+					}
+					SharedConnection.instances.Remove(this);
+					LogUtils.Debug(this.databasePath + kmOa8KvVbbcfhvLABm.DC77iEvUPt(18278));
+				}
+				else
+				{
+					LogUtils.Debug(this.databasePath + kmOa8KvVbbcfhvLABm.DC77iEvUPt(18296));
+				}
+			}
+		}
+
+		public static SharedConnection FindByPath(string databasePath)
+		{
+			foreach (SharedConnection shared in SharedConnection.instances)
+			{
+				// Paths must match exactly, with case-sensitive ordinal comparison; a null
+				// argument throws.
+				if (databasePath.Equals(shared.databasePath))
+				{
+					return shared;
+				}
+			}
+			return null;
+		}
+
+		private static List<SharedConnection> instances;
+
+		private int referenceCount;
+
+		private string databasePath;
+
+		private SQLiteConnection connection;
+
+		private object syncRoot;
+	}
+}

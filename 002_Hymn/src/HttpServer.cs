@@ -1,0 +1,322 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Text;
+using Hymn.Utils;
+using Newtonsoft.Json.Linq;
+
+namespace Hymn
+{
+    public class HttpServer
+    {
+        public const int DefaultPort = 1218;
+        
+        private HttpListener _httpListener;
+        
+        private int _port = DefaultPort;
+        
+        private bool _acceptPost;
+        
+        private bool _ignoreExist;
+        
+        private Dictionary<string, JArray> _infoMap;
+
+        public bool IsActive => _httpListener.IsListening;
+        public int Port
+        {
+            get => _port;
+            set => _port = value;
+        }
+
+        public bool AcceptPost
+        {
+            get => _acceptPost;
+            set => _acceptPost = value;
+        }
+
+        public bool IgnoreExist
+        {
+            get => _ignoreExist;
+            set => _ignoreExist = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool Start()
+        {
+            _httpListener.AuthenticationSchemes = AuthenticationSchemes.Anonymous;
+            _httpListener.Prefixes.Add($"http://*:{Port}/");
+            try
+            {
+                _httpListener.Start();
+                ListenClientAPIAsync();
+                _infoMap.Clear();
+                var root = GetInfo(new DirectoryInfo(Settings.RootPath), true);
+                _infoMap.Add(Settings.RootPath, root);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            return true;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Stop()
+        {
+            _httpListener.Stop();
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private async void ListenClientAPIAsync()
+        {
+            while (_httpListener.IsListening)
+            {
+                try
+                {
+                    var context = await _httpListener.GetContextAsync();
+                    Dispose(context);
+                }
+                catch (Exception ex)
+                {
+                    LogUtils.Error("Failed => ListenClientAPIAsync", ex);
+                }
+            }
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private async void Dispose(HttpListenerContext context)
+        {
+            HttpListenerResponse response = null;
+            FileInfo file = null;
+            try
+            {
+                response = context.Response;
+                response.StatusCode = 200;
+                response.ContentType = "application/json";
+                response.ContentEncoding = System.Text.Encoding.UTF8;
+                var request = context.Request;
+                if (request.Url.ToString().ToLower().Contains("favicon"))
+                {
+                    return;
+                }
+
+                switch (request.HttpMethod)
+                {
+                    case "POST":
+                    {
+                        if (!_acceptPost)
+                        {
+                            response.StatusCode = 405;
+                            WriteJsonResponse(response, "POST disabled!");
+                            return;
+                        }
+
+                        var headerCollection = context.Request.Headers;
+                        string unescapeFilePath = string.Empty;
+                        string saveFile = string.Empty;
+                        foreach (var key in headerCollection.AllKeys)
+                        {
+                            if (key.Equals("path"))
+                            {
+                                unescapeFilePath = Base64.Decode(headerCollection[key]);
+                                saveFile = Settings.RootPath + unescapeFilePath;
+                            }
+                        }
+
+                        if (string.IsNullOrEmpty(saveFile))
+                        {
+                            return;
+                        }
+
+                        if (!IsInsideRoot(saveFile))
+                        {
+                            response.StatusCode = 403;
+                            WriteJsonResponse(response, "forbidden!");
+                            return;
+                        }
+
+                        var dest = new FileInfo(saveFile);
+                        if (dest.Exists && _ignoreExist)
+                        {
+                            Dictionary<string, object> dic = new Dictionary<string, object>();
+                            dic.Add("method", "file_download_ignore");
+                            dic.Add("path", unescapeFilePath);
+                            dic.Add("full-path", saveFile);
+                            BroadcastUtils.SendMessage("file.download", dic);
+                            WriteJsonResponse(response, "exists!");
+                            return;
+                        }
+
+                        if (!dest.Directory.Exists) dest.Directory.Create();
+
+                        var writer = dest.Open(FileMode.Create);
+                        var parser = new HttpMultipartParser(context.Request.InputStream, "info");
+                        if (parser.Success)
+                        {
+                            writer.Write(parser.FileContents, 0, parser.FileContents.Length);
+                            writer.Close();
+                            writer.Dispose();
+                        }
+                        else
+                        {
+                            request.InputStream.CopyTo(writer);
+                            writer.Close();
+                            writer.Dispose();
+                        }
+                        
+                        Dictionary<string, object> info = new Dictionary<string, object>();
+                        info.Add("method", "file_download_start");
+                        info.Add("path", unescapeFilePath);
+                        info.Add("full-path", saveFile);
+                        BroadcastUtils.SendMessage("file.download", info);
+                        WriteJsonResponse(response, "pending!");
+                        break;
+                    }
+                    case "GET":
+                    {
+                        var url = request.Url.ToString();
+                        string query = url.Substring(
+                            url.IndexOf($"{DefaultPort}", StringComparison.Ordinal) + DefaultPort.ToString().Length + 1)
+                            .ToLower();
+                        var rootPath = Settings.RootPath;
+                        if (!query.Equals("/")) rootPath = Settings.RootPath + query;
+                        if (!IsInsideRoot(rootPath))
+                        {
+                            break;
+                        }
+
+                        var dir = new DirectoryInfo(rootPath);
+                        file = new FileInfo(rootPath);
+                        if (dir.Exists)
+                        {
+                            JArray info;
+                            if (_infoMap.ContainsKey(rootPath))
+                            {
+                                info = _infoMap[rootPath];
+                            }
+                            else
+                            {
+                                info = GetInfo(dir, true);
+                                _infoMap.Add(rootPath, info);
+                            }
+
+                            var streamWriter = new StreamWriter(response.OutputStream, Encoding.UTF8);
+                            streamWriter.Write(info.ToString());
+                            streamWriter.Close();
+                            response.Close();
+                            break;
+                        }
+
+                        if (file.Exists)
+                        {
+                            string type;
+                            var name = file.Name.ToLower();
+                            if (name.EndsWith(".html")) type = "text/html";
+                            else if (name.EndsWith(".css")) type = "text/css";
+                            else if (name.EndsWith(".js")) type = "text/javascript";
+                            else type = "text/plain";
+                            response.ContentLength64 = file.Length;
+                            response.ContentType = type;
+                            var reader = file.OpenRead();
+                            await reader.CopyToAsync(response.OutputStream);
+                            reader.Close();
+                            reader.Dispose();
+                            response.Close();
+
+                            Dictionary<string, object> sent = new Dictionary<string, object>();
+                            sent.Add("method", "file_upload_finish");
+                            sent.Add("path", query);
+                            sent.Add("full-path", file.FullName);
+                            BroadcastUtils.SendMessage("file.download", sent);
+                            break;
+                        }
+
+                        break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtils.Error("Dispose failed!", ex);
+            }
+        }
+        
+        private static bool IsInsideRoot(string path)
+        {
+            var basePath = string.IsNullOrEmpty(Settings.RootPath) ? "." : Settings.RootPath;
+            var root = Path.GetFullPath(basePath)
+                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            var full = Path.GetFullPath(string.IsNullOrEmpty(path) ? basePath : path)
+                .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            return full.Equals(root, StringComparison.Ordinal)
+                   || full.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.Ordinal);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void WriteJsonResponse(HttpListenerResponse resp, string text)
+        {
+            JObject response = new JObject();
+            response["method"] = text;
+            byte[] data = System.Text.Encoding.UTF8.GetBytes(response.ToString());
+            resp.ContentLength64 = data.Length;
+            Stream stream = resp.OutputStream;
+            stream.Write(data, 0, data.Length);
+            stream.Close();
+            resp.Close();
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static JArray GetInfo(DirectoryInfo dir, bool asServer)
+        {
+            JArray json = new JArray();
+            var dirs = dir.GetDirectories();
+            foreach (var e in dirs)
+            {
+                JObject info = new JObject();
+                try
+                {
+                    info["name"] = e.Name;
+                    info["path"] = e.FullName.Replace(Settings.RootPath, "").Replace(@"\", "/");
+                    info["type"] = "folder";
+                    json.Add(info);
+                }
+                catch (Exception ex)
+                {
+                    LogUtils.Error("Failed to get info", ex);
+                }
+
+                foreach (var datum in GetInfo(e, asServer))
+                {
+                    json.Add(datum);
+                }
+            }
+            
+            var fileInfos = dir.GetFiles();
+            foreach (var fileInfo in fileInfos)
+            {
+                JObject info = new JObject();
+                try
+                {
+                    if (asServer && fileInfo.Directory.FullName.Equals(Settings.RootPath))
+                    {
+                        continue;
+                    }
+                    
+                    info["name"] = fileInfo.Name;
+                    info["path"] = fileInfo.FullName.Replace(Settings.RootPath, "").Replace(@"\", "/");
+                    info["type"] = "info";
+                    json.Add(info);
+                }
+                catch (Exception ex)
+                {
+                    LogUtils.Error("Failed to get info", ex);
+                }
+            }
+            
+            return json;
+        }
+    }
+}

@@ -1,0 +1,163 @@
+using Hymn.Utils;
+
+namespace Hymn.Models
+{
+    /// <summary>
+    /// Song record stored through SQLite-net, with short column names mapped onto readable
+    /// properties, plus computed display, path and link members.
+    /// </summary>
+    public class HymnSong
+    {
+        public int Id { get; set; }
+        public int No { get; set; }
+        [SQLite.Column("n")]
+        public string Name { get; set; }
+        [SQLite.Column("bookid")]
+        public int BookId { get; set; }
+        public string BookName { get; set; }
+        [SQLite.Column("mt")]
+        public string MultiTag { get; set; }
+        [SQLite.Column("a")]
+        public bool IsAddendum { get; set; }
+        [SQLite.Column("ip")]
+        public string SongPath { get; set; }
+        public int GId { get; set; }
+        [SQLite.Column("gp")]
+        public string MP3Path { get; set; }
+        public int BId { get; set; }
+        [SQLite.Column("bp")]
+        public string MidPath { get; set; }
+        public int NumberOfStrokes { get; set; }
+        public string FirstLetter { get; set; }
+        public string Category { get; set; }
+        public bool IsDeleted { get; set; }
+        public int Timestamp { get; set; }
+        [SQLite.Column("fs")]
+        public int FileSize { get; set; }
+        public bool IsFavorite { get; set; }
+        /// <summary>
+        /// Ids above zero mark server-side songs, so zero or negative means a locally created
+        /// entry.
+        /// </summary>
+        public bool IsOnline { get { return Id > 0; } }
+        public bool ShouldUpdate { get; set; }
+
+        public string DestImagePath
+        {
+            get
+            {
+                try
+                {
+                    // Any exception from Path.Combine, such as a null segment or an invalid path
+                    // character, falls through to the empty string below.
+                    return System.IO.Path.Combine(Settings.RootPath, BookName, LanguageSettings.Default.SongImageFolder, string.Format("{0}{1}_{2}{3}.png", IsAddendum ? "增_" : "", No, MultiTag, Name));
+                }
+                catch { }
+                return "";
+            }
+        }
+        public string SearchMusicPath(bool isG)
+        {
+            string midPath = isG ? MP3Path : MidPath;
+            int mid = isG ? GId : BId;
+            // A stored path wins; the id-based lookup is used only when none is stored and the
+            // returned path exists on disk, otherwise the empty or null stored value comes back.
+            if (string.IsNullOrEmpty(midPath) && mid > 0)
+            {
+                var p = Global.GetMusicPath(mid);
+                if (System.IO.File.Exists(p))
+                {
+                    midPath = p;
+                }
+            }
+            return midPath;
+        }
+        /// <summary>
+        /// DisplayNo uses the 增_ prefix, which matches the image file name, while DisplayNo2 and
+        /// FullName use 补_.
+        /// </summary>
+        public string DisplayNo { get { return string.Format("{0}{1}", IsAddendum ? "增_" : "", No); } }
+        public string DisplayNo2 { get { return string.Format("{0}{1}", IsAddendum ? "补_" : "", No); } }
+
+        public string MP3Desc
+        {
+            get
+            {
+                string mid = "";
+                if (!string.IsNullOrEmpty(MP3Path))
+                {
+                    mid = LanguageSettings.Default.SongMusicFound;
+                }
+                else if (HasMP3)
+                {
+                    mid = LanguageSettings.Default.SongMusicToDownload;
+                }
+                return mid;
+            }
+        }
+        public bool HasMP3 { get { return GId > 0; } }
+        public bool IsMP3DescVisible { get { return !string.IsNullOrEmpty(MP3Desc); } }
+        public string MidDesc
+        {
+            get
+            {
+                string mid = "";
+                if (!string.IsNullOrEmpty(MidPath))
+                {
+                    mid = LanguageSettings.Default.SongMidjFound;
+                }
+                else if (HasMid)
+                {
+                    mid = LanguageSettings.Default.SongMidjToDownload;
+                }
+                return mid;
+            }
+        }
+        public bool HasMid { get { return BId > 0; } }
+        public bool IsMidDescVisible { get { return !string.IsNullOrEmpty(MidDesc); } }
+        public string ImageCode
+        {
+            get
+            {
+                // Online songs get an empty code, so only local entries are keyed by book, number,
+                // tag and name.
+                if (IsOnline)
+                    return "";
+                return string.Format("{0}_{1}{2}_{3}{4}", BookName, IsAddendum ? "增_" : "", No, MultiTag, Name);
+            }
+        }
+        public string ImageUrl
+        {
+            get
+            {
+                // The timestamp and the four characters taken at offset 12 of the MD5 of timestamp
+                // plus id both go into the link, so each read gives a fresh URL.
+                long t = DateUtils.GetMyTimestamp();
+                string s = MD5.GetMd5String(string.Format("{0}{1}", t, Id)).Substring(12, 4);
+                string url = string.Format("{0}/music/{1}/{2}-{3}.png", Hosts.Default.DownloadHost, Id, t, s);
+
+                LogUtils.Debug("Image Url: " + url);
+                return url;
+            }
+        }
+        public string UploadImageUrl
+        {
+            get
+            {
+                // Signed the same way as ImageUrl; only the host differs.
+                long t = DateUtils.GetMyTimestamp();
+                string s = MD5.GetMd5String(string.Format("{0}{1}", t, Id)).Substring(12, 4);
+                string url = string.Format("{0}/music/{1}/{2}-{3}.png", Hosts.Default.UploadHost, Id, t, s);
+
+                LogUtils.Debug("Upload Image Url: " + url);
+                return url;
+            }
+        }
+
+        public string State { get { return IsDeleted ? LanguageSettings.Default.StateDeleted : ""; } }
+        public string FullName { get {
+                string a = IsAddendum ? "补_" : "";
+                return string.Format("{0}{1}_{2}{3}", a, No, MultiTag, Name);
+            } }
+    }
+}

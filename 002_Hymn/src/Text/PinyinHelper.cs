@@ -1,0 +1,137 @@
+namespace Hymn.Text {
+    using System;
+    using System.Runtime.CompilerServices;
+    using System.Text.RegularExpressions;
+    using static mnNFvGhQWW1TFUu3tE.kmOa8KvVbbcfhvLABm;
+    using System.Text;
+
+
+    internal class PinyinHelper{
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool IsChineseWord(string s)
+        {
+            Regex reg = new Regex(DC77iEvUPt(11634));
+            return reg.IsMatch(s);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string ConvertGBKCode(string s)
+        {
+            // An empty or blank input throws here, outside the try, because Substring(0, 1) needs
+            // at least one character.
+            string x = s.Replace(DC77iEvUPt(11648), "").Replace(DC77iEvUPt(11654), "").Trim().Substring(0, 1);
+            // Only the first non-space character is looked up; anything not matched as Chinese is
+            // returned unchanged.
+            if (!IsChineseWord(x))
+                return x;
+            // This one character bypasses the table and gets a fixed result.
+            if (x.Equals(DC77iEvUPt(11660)))
+                return DC77iEvUPt(11666);
+            try
+            {
+                byte[] t = Encoding.GetEncoding(DC77iEvUPt(10902)).GetBytes(x);
+                // Subtracting 160 (0xA0) from each GB2312 byte gives the area and position
+                // numbers. The hex round trip leaves the value unchanged, e.g. bytes 0xB0 0xA1
+                // give 16 and 1, so the code is 16*100+1 = 1601.
+                var x1 = Convert.ToString(t[0] - 160, 16);
+                var x2 = Convert.ToString(t[1] - 160, 16); //计算GB2312编码
+                x = ConvertCode((Convert.ToUInt16(x1, 16) * 100 + Convert.ToUInt16(x2, 16)));
+            }
+            catch
+            {
+                x = DC77iEvUPt(11672);
+            }
+            return x;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string ConvertText(string s)
+        {
+            string x = string.Empty;
+            Encoding g2b2312 = Encoding.GetEncoding(DC77iEvUPt(10902));
+            int z;
+            for (z = 0; z < s.Length; z++)
+            {
+                if(!IsChineseWord(s.Substring(z, 1)))
+                {
+                    x += s.Substring(z, 1);
+                    continue;
+                }
+                byte[] zz = g2b2312.GetBytes(s.Substring(z, 1));
+                var t1 = Convert.ToString(zz[0] - 160, 16);
+                var t2 = Convert.ToString(zz[1] - 160, 16);
+
+                int t = Convert.ToUInt16(t1, 16) * 100 + Convert.ToUInt16(t2, 16);
+                x += ConvertCode(t);
+            }
+            return x;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string ConvertCode(int s)
+        {
+            // The ranges are contiguous and ordered, so each check relies on the earlier ones
+            // having failed.
+            if (s >= 1601 && s < 1637)
+                return DC77iEvUPt(11678);
+            if (s >= 1637 && s < 1833)
+                return DC77iEvUPt(11684);
+            if (s >= 1833 && s < 2078)
+                return DC77iEvUPt(11690);
+
+            if (s >= 2078 && s < 2274)
+                return DC77iEvUPt(11696);
+            if (s >= 2274 && s < 2302)
+                return DC77iEvUPt(11702);
+            if (s >= 2302 && s < 2433)
+                return DC77iEvUPt(11708);
+
+            if (s >= 2433 && s < 2594)
+                return DC77iEvUPt(11714);
+            if (s >= 2594 && s < 2787)
+                return DC77iEvUPt(11720);
+            if (s >= 2787 && s < 3106)
+                return DC77iEvUPt(11726);
+            if (s >= 3106 && s < 3212)
+                return DC77iEvUPt(11732);
+            if (s >= 3212 && s < 3472)
+                return DC77iEvUPt(11738);
+            if (s >= 3472 && s < 3635)
+                return DC77iEvUPt(11744);
+            if (s >= 3635 && s < 3722)
+                return DC77iEvUPt(11750);
+            if (s >= 3722 && s < 3730)
+                return DC77iEvUPt(11756);
+            if (s >= 3730 && s < 3858)
+                return DC77iEvUPt(11762);
+            if (s >= 3858 && s < 4027)
+                return DC77iEvUPt(11768);
+            if (s >= 4027 && s < 4086)
+                return DC77iEvUPt(11774);
+            if (s >= 4086 && s < 4390)
+                return DC77iEvUPt(11780);
+
+            if (s >= 4390 && s < 4558)
+                return DC77iEvUPt(11666);
+            if (s >= 4558 && s < 4684)
+                return DC77iEvUPt(11786);
+            if (s >= 4684 && s < 4925)
+                return DC77iEvUPt(11792);
+            if (s >= 4925 && s < 5249)
+                return DC77iEvUPt(11798);
+            if (s >= 5249 && s < 5590)
+                return DC77iEvUPt(11804);
+
+            // Codes 5590 to 5600, below 1601 and above 8794 have no letter and get the fallback.
+            if (s < 5601 || s > 8794)
+                return DC77iEvUPt(11672);
+
+            string x = DC77iEvUPt(11810);
+            string y = s.ToString();
+            // Areas from 56 onward index a string holding one entry per character, 94 per area.
+            // For example, 5601 gives (56-56)*94+1 = 1, which is the first character, and 5701
+            // gives 95.
+            int z = (Convert.ToInt16(y.Substring(0, 2)) - 56) * 94 + Convert.ToInt16(y.Substring(y.Length - 2, 2));
+            // The lookup string must cover every position up to area 87, or Substring throws.
+            return x.Substring(z - 1, 1).ToUpper();
+        }
+    }
+}

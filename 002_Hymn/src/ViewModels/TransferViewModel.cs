@@ -1,0 +1,140 @@
+using Hymn.Extensions;
+using Hymn.Utils;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
+using System.Text;
+using static Hymn.mnNFvGhQWW1TFUu3tE.kmOa8KvVbbcfhvLABm;
+
+namespace Hymn.ViewModels
+{
+    public class TransferViewModel
+    {
+        public List<Item> All { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+        [DataContract]
+        public class Item
+        {
+            [DataMember(Name = "name")]
+            public string Name { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+            [DataMember(Name = "path")]
+            public string Path { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+            [DataMember(Name = "type")]
+            public string Type { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+            public bool IsChecked { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+            public string TypeIcon { [MethodImpl(MethodImplOptions.NoInlining)] get { return Type.ToLower().Equals(DC77iEvUPt(2232)) ? DC77iEvUPt(29872) : DC77iEvUPt(29866); } }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string Get(string url)
+        {
+            try
+            {
+                var _client = new WebClient();
+                return new StreamReader(_client.OpenRead(new System.Uri(url, UriKind.Absolute)), Encoding.UTF8).ReadToEnd();
+            }
+            catch (Exception exception)
+            {
+                LogUtils.Error(DC77iEvUPt(10604) + url, exception);
+            }
+            return "";
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public List<Item> Connect(string url)
+        {
+            string re = Get(url);
+            try
+            {
+                All = JsonConvert.DeserializeObject<List<Item>>(re);
+                foreach (var item in All)
+                {
+                    item.Name = ChangeName(item.Name);
+                }
+            }
+            catch (Exception exception)
+            {
+                LogUtils.Error(DC77iEvUPt(10616), exception);
+            }
+            return All;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public List<Item> ListFiles(string path)
+        {
+            try
+            {
+                string re = ((object)HttpServer.GetInfo(new DirectoryInfo(path), false)).ToString();
+                All = JsonConvert.DeserializeObject<List<Item>>(re);
+                foreach (var item in All)
+                {
+                    item.Name = ChangeName(item.Name);
+                }
+            }
+            catch (Exception exception)
+            {
+                LogUtils.Error(DC77iEvUPt(10670), exception);
+            }
+            return All;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string ChangeName(string name)
+        {
+            return !name.ToLower().Equals("") ? name : DC77iEvUPt(10728);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public List<Item> Filter(string path)
+        {
+            var array = new List<Item>();
+            foreach (var item in All)
+            {
+                if (path.Equals(DC77iEvUPt(2172)) && item.Type.Equals(DC77iEvUPt(2232))) continue;
+                if (!item.Path.StartsWith(path)) continue;
+                var spath = StringExtension.ReplaceFirst(item.Path, path, "");
+                if (spath.StartsWith(DC77iEvUPt(2172)))
+                {
+                    spath = spath.Substring(1);
+                }
+                if (spath.Contains(DC77iEvUPt(2172)) || string.IsNullOrEmpty(spath)) continue;
+                array.Add(item);
+            }
+            return array;
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public List<Item> GetSelectedFiles(bool ignoreExist)
+        {
+            var array = new List<Item>();
+            foreach (var item in All)
+            {
+                if (!item.IsChecked) continue;
+                if (item.Type.ToLower().Equals(DC77iEvUPt(2232)))
+                {
+                    if (HasParentSegment(item.Path)) continue;
+                    if (!ignoreExist || !File.Exists(Settings.RootPath + item.Path))
+                    {
+                        array.Add(item);
+                    }
+                }
+                else foreach (var file in All)
+                    {
+                        string path = item.Path;
+                        if (!path.EndsWith(DC77iEvUPt(2172))) path += DC77iEvUPt(2172);
+                        if (!file.Path.StartsWith(path)) continue;
+                        if (!file.Type.ToLower().Equals(DC77iEvUPt(2232))) continue;
+                        if (HasParentSegment(file.Path)) continue;
+                        if (!ignoreExist || !File.Exists(Settings.RootPath + file.Path))
+                        {
+                            array.Add(file);
+                        }
+                    }
+            }
+            return array;
+        }
+        private static bool HasParentSegment(string path)
+        {
+            if (string.IsNullOrEmpty(path)) return false;
+            return path.Split('/', '\\').Any(segment => segment == "..");
+        }
+    }
+}

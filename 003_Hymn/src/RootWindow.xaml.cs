@@ -1,0 +1,129 @@
+namespace Hymn
+{
+    using DiskPartitions;
+    using Microsoft.Win32;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Windows;
+    using System.Windows.Controls;
+
+    /// <summary>
+    /// Interaction logic for RootWindow.xaml
+    /// </summary>
+    public partial class RootWindow : System.Windows.Window
+    {
+        private List<PartitionInfo> SearhedList = new List<PartitionInfo>();
+
+        public RootWindow()
+        {
+            this.InitializeComponent();
+        }
+
+        private double BytesToMegaBytes(double bytes, int x)
+        {
+            // Rounds megabytes to x decimals by formatting and reparsing: 1572864 bytes with x = 2
+            // gives 1.5.
+            return Convert.ToDouble(string.Format("{0:0." + string.Format("{0}", (object)"".PadLeft(x, '0')) + "}", (object)(bytes / 1048576.0)));
+        }
+
+        private List<PartitionInfo> GetPartitions()
+        {
+            var list = new List<PartitionInfo>();
+            foreach (DriveInfo drive in DriveInfo.GetDrives())
+            {
+                // Drives that are not ready, such as empty optical drives, would throw on
+                // VolumeLabel or free space, so they are skipped.
+                if (drive.IsReady)
+                    list.Add(new PartitionInfo(drive.Name, string.Format("{0} ({1} MB)", drive.VolumeLabel, this.BytesToMegaBytes(drive.AvailableFreeSpace, 2))));
+            }
+            return list;
+        }
+
+        private void bOK_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                PartitionInfo partition = this.cbDrive.SelectedItem as PartitionInfo;
+                // The second radio button uses the typed folder; otherwise the selected drive root
+                // is used, and no drive gives an empty path that fails the existence check.
+                string mdbPath = !this.rb2.IsChecked.Value ? (partition == null ? string.Empty : Path.Combine(partition.Key, "Hymnal.mdb")) : Path.Combine(this.txtPath.Text, "Hymnal.mdb");
+                if (!File.Exists(mdbPath))
+                {
+                    int num = (int)System.Windows.MessageBox.Show("MDB 파일을 찾을 수 없습니다\n", "에러", MessageBoxButton.OK, MessageBoxImage.Hand);
+                }
+                else
+                {
+                    // The chosen path is stored under HKLM, which needs write rights there; a
+                    // failure is reported by the catch below and the dialog stays open.
+                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\TORROVEX\\HSPro"))
+                        key.SetValue("MDBPath", mdbPath, RegistryValueKind.String);
+                    this.DialogResult = new bool?(true);
+                }
+                // The dialog closes even when the file is missing, leaving DialogResult unset so
+                // the caller sees it as not confirmed.
+                this.Close();
+            }
+            catch (System.Exception ex)
+            {
+                int num = (int)System.Windows.MessageBox.Show(ex.Message, "에러", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            // This runs before the list is filled, so the list is always empty here and rb1 is
+            // always checked.
+            this.rb1.IsChecked = new bool?(!this.SearhedList.Any<PartitionInfo>() || !File.Exists(@"C:\Program Files (x86)\HYTEK\HSWorship2013\Hymnal.mdb"));
+            foreach (PartitionInfo partition in this.GetPartitions())
+                this.SearhedList.Add(partition);
+            this.cbDrive.ItemsSource = this.SearhedList;
+            this.cbDrive.SelectedItem = (object)this.SearhedList.FirstOrDefault<PartitionInfo>();
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
+            {
+                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                    return;
+                this.txtPath.Text = dialog.SelectedPath;
+            }
+        }
+
+        private void updateInfo(object sender, SelectionChangedEventArgs e)
+        {
+            PartitionInfo partition = this.cbDrive.SelectedItem as PartitionInfo;
+            if (partition == null)
+                return;
+            this.tbInfo.DataContext = (object)partition;
+        }
+
+        private void checkClicked(object sender, RoutedEventArgs e)
+        {
+            bool? isChecked = this.rb2.IsChecked;
+            // The drive list is enabled only when rb2 is definitely unchecked; an indeterminate
+            // state also disables it.
+            this.cbDrive.IsEnabled = !isChecked.GetValueOrDefault() && isChecked.HasValue;
+        }
+
+        private void CancelBtn_Click(object sender, RoutedEventArgs e)
+        {
+            System.Windows.MessageBoxResult messageBoxResult = System.Windows.MessageBox.Show("MDB 파일을 선택하지 않을 경우 프로그램이 종료됩니다. 종료하시겠습니까?", "선택 취소", MessageBoxButton.YesNo, MessageBoxImage.Question);
+            bool? isWindowClosed = new bool?(true);
+            if (messageBoxResult == System.Windows.MessageBoxResult.No)
+                isWindowClosed = new bool?(false);
+            if (!isWindowClosed.HasValue || !isWindowClosed.Value)
+                return;
+            // The main window is closed and shrunk to invisible before shutdown so nothing flashes
+            // on screen while the application exits.
+            System.Windows.Window app = (Application.Current as Application).MainWindow as System.Windows.Window;
+            app.Close();
+            app.Height = 0;
+            app.Width = 0;
+            app.Opacity = 0;
+            Application.Current.Shutdown();
+        }
+    }
+}
