@@ -5,6 +5,8 @@ namespace Hymn
     /// </summary>
     public class ActionResult
     {
+        public const string RETCODE_UNKONWN = "-1";
+
         /// <summary>
         /// 返回代码
         /// </summary>

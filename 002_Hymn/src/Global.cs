@@ -402,7 +402,7 @@ namespace Hymn
                         {
                             File.Delete(Book.dbName);
                         }
-                        if (Files.UnzipFromEmbeddedResource(Book.dbName, "n", null))
+                        if (EmbeddedResourceUtils.UnzipFromEmbeddedResource(Book.dbName, "n", null))
                         {
                             OptionHelper.WriteInt("login", "bookVer", i);
                             OptionHelper.WriteInt("login", "ioerr", j);
@@ -417,7 +417,7 @@ namespace Hymn
                 {
                     try
                     {
-                        Files.UnzipFromEmbeddedResource2(Personal.dbName, "a", null);
+                        EmbeddedResourceUtils.UnzipFromEmbeddedResource2(Personal.dbName, "a", null);
                     }
                     catch (Exception ex)
                     {
@@ -432,7 +432,7 @@ namespace Hymn
                         {
                             File.Delete(OfflineDB.dbName);
                         }
-                        if (Files.UnzipFromEmbeddedResource(OfflineDB.dbName, "l", null))
+                        if (EmbeddedResourceUtils.UnzipFromEmbeddedResource(OfflineDB.dbName, "l", null))
                         {
                             OptionHelper.WriteInt("login", "localVer", k);
                         }
@@ -453,5 +453,46 @@ namespace Hymn
                 File.SetAttributes(s, FileAttributes.Hidden);
             }
         }
+
+        #region 接口路径及请求头
+
+        public const string URL_LOGIN = "api/user/login";
+        public const string URL_USER_INFO = "api/user/info";
+        public const string URL_USER_PASSWORD = "api/user/password";
+        public const string URL_USER_PASSWORD_RESET = "api/user/password/reset";
+        public const string URL_USER_PHONE = "api/user/phone";
+        public const string URL_USER_PHONE_BINDING = "api/user/phone/binding";
+        public const string URL_USER_UNBINDING = "api/user/phone/unbinding";
+        public const string URL_USER_SMSCODE = "api/user/smscode";
+        public const string URL_USER_SMSCODE_VERIFY = "api/user/smscode/verify";
+        public const string URL_DEVICE_BINDING = "api/user/device";
+        public const string NAME_LOGIN_NAME = "LoginName";
+        public const string NAME_PHONE_NUMBER = "PhoneNumber";
+        public const string NAME_PASSWORD = "Password";
+        public const string NAME_NEW_PASSWORD = "NewPassword";
+        public const string NAME_SMSCODE = "SmsCode";
+        public const string NAME_VERIFICATION_CODE = "VerificationCode";
+        public const string NAME_MACHINE_SN = "MachineSN";
+
+        #endregion
+
+        #region 提示信息
+
+        public const string ResourceNotFoundFormat = "找不到内嵌资源：{0}";
+        public const string ResourceAmbiguousFormat = "内嵌资源“{0}”不唯一：{1}{2}";
+        public const string UnzipResourceErrorMessage = "解压内嵌资源失败";
+        public const string NetworkOfflineMessage = "网络不可用";
+        public const string PingAllSucceededMessage = "网络连接正常";
+        public const string PingMostFailedMessage = "网络连接很差";
+        public const string PingPartlyFailedMessage = "网络连接不稳定";
+        public const string ModemConnectionMessage = "通过调制解调器上网";
+        public const string LanConnectionMessage = "通过局域网上网";
+        public const string NoConnectionMessage = "没有网络连接";
+        public const string PingResultPrefix = "Ping ";
+        public const string PingResultSeparator = ": ";
+        public const string PingErrorMessage = "Ping 出错";
+        public const string LocalIPSuffix = ".1";
+
+        #endregion
     }
 }

@@ -7,6 +7,8 @@ namespace Hymn
 {
 	public class OptionHelper
 	{
+		public const string SEC_USER_SETTING = "UserSetting";
+
 		/// <summary>
 		/// This static string instance is the lock object shared by Write and ReadString, so those
 		/// calls run one at a time within the process.

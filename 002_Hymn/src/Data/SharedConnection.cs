@@ -14,6 +14,13 @@ namespace Hymn.Data
 			SharedConnection.instances = new List<SharedConnection>();
 		}
 
+		public SharedConnection(string databasePath)
+		{
+			this.databasePath = databasePath;
+			this.syncRoot = new object();
+			SharedConnection.instances.Add(this);
+		}
+
 		public SQLiteConnection AcquireConnection()
 		{
 			lock (this.syncRoot)

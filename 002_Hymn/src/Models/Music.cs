@@ -13,6 +13,14 @@ namespace Hymn.Models
         public string MusicName { get; set; }
 
         /// <summary>
+        /// 上传文件的扩展名：歌曲和伴奏都是 MP3
+        /// </summary>
+        public static string Suffix(int type)
+        {
+            return "mp3";
+        }
+
+        /// <summary>
         /// True only when Type is exactly 1. Any other value, including the default 0, hides the
         /// ban marker.
         /// </summary>

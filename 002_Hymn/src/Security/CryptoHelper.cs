@@ -10,7 +10,7 @@ namespace Hymn.Security
         private byte[] iv = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
 
         private static CryptoHelper instance = null;
-        private byte[] keySeed;
+        private byte[] keySeed = { 0x48, 0x79, 0x6D, 0x6E };
 
         public static CryptoHelper GetInstance()
         {

@@ -14,7 +14,7 @@ namespace Hymn.Utils
 
         public void Add(String valueMenber, String displayMenber)
         {
-            items.Add(new DataItem(valueMenber,displayMenber));
+            items.Add(new DataItem { ValueMenber = valueMenber, DisplayMenber = displayMenber });
         }
 
         public Boolean ContainKey(string key)

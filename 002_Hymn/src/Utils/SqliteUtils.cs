@@ -3,7 +3,7 @@ namespace Hymn.Utils {
     using System;
     using System.Runtime.CompilerServices;
     using SQLite;
-    using xBF282MUwpC9urEV8x;
+    using Hymn.Data;
 
 
 
@@ -13,11 +13,11 @@ namespace Hymn.Utils {
         {
             if (File.Exists(dbName))
             {
-                var single = qx8LSpN5iHMY6P4FOL.VSFSEtUuev(dbName);
+                var single = SharedConnection.FindByPath(dbName);
                 if (single == null)
-                    single = new qx8LSpN5iHMY6P4FOL(dbName);
+                    single = new SharedConnection(dbName);
 
-                return single.rU1SJy3Dvh();
+                return single.AcquireConnection();
             }
 
             return null;
@@ -28,9 +28,9 @@ namespace Hymn.Utils {
         {
             if (File.Exists(dbName))
             {
-                var single = qx8LSpN5iHMY6P4FOL.VSFSEtUuev(dbName);
+                var single = SharedConnection.FindByPath(dbName);
                 if (single != null)
-                    single.VMhSeCXuCd();
+                    single.ReleaseConnection();
             }
         }
 

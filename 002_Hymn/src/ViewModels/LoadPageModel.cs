@@ -34,7 +34,7 @@ namespace Hymn.ViewModels
             // elapsed time counts only the synchronous copy and book loading. If that took over a
             // second, wait is negative.
             TimeSpan wait = dt.AddSeconds(1) - DateTime.Now;
-            TaskUtils.Delay(wait.TotalSeconds, () => callback?.Invoke());
+            Commons.Global.SetTimeout(wait.TotalSeconds, () => callback?.Invoke());
         }
 
         public async void UpdateHosts(Action<bool> callback = null)

@@ -48,7 +48,7 @@ namespace Hymn.ViewModels
 
                 // The stored version is read back from OfflineDB after extraction, so it reflects
                 // whatever version the unpacked database reports.
-                OptionHelper.WriteInt(KeyNames.OfflineDBVersion, OfflineDB.GetLocalVer());
+                OptionHelper.WriteInt("login", KeyNames.OfflineDBVersion, OfflineDB.GetLocalVer());
                 break;
             }
 

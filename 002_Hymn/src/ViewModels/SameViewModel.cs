@@ -65,7 +65,7 @@ namespace Hymn.ViewModels
                 }
                 string folder = Path.GetDirectoryName(sameSong.DestImagePath);
                 string name = Path.GetFileName(sameSong.DestImagePath);
-                Downloader.Start(sameSong.ImageUrl, folder, name);
+                Downloader.Start(sameSong.ImageUrl, folder, name, null);
             }
         }
         public void Back()

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Hymn.Utils;
+using Newtonsoft.Json;
+
+namespace Hymn.Models
+{
+    /// <summary>
+    /// A hymn book of the book database, with its songs in book order.
+    /// </summary>
+    public class Book
+    {
+        public static string dbName = Path.Combine(Settings.PersonalPath, "data", "book.db");
+
+        public static List<Book> AllBooks { get; } = new List<Book>();
+
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public string Remark { get; set; }
+        public int BookType { get; set; }
+        /// <summary>
+        /// Below zero the book is hidden from the catalogue.
+        /// </summary>
+        public int OrderIndex { get; set; }
+        [SQLite.Ignore]
+        public bool IsFavorite { get; set; }
+        [SQLite.Ignore]
+        public int CustomOrder { get; set; } = 99;
+        [SQLite.Ignore, JsonIgnore]
+        public List<HymnSong> Songs { get; set; } = new List<HymnSong>();
+
+        public static Book FindById(int id)
+        {
+            return AllBooks.FirstOrDefault(b => b.Id == id);
+        }
+
+        public static Book FindByName(string name)
+        {
+            return AllBooks.FirstOrDefault(b => b.Name == name);
+        }
+
+        public static HymnSong GetSongById(int imageId)
+        {
+            return AllBooks.SelectMany(b => b.Songs).FirstOrDefault(s => s.Id == imageId);
+        }
+
+        /// <summary>
+        /// The title with blanks and punctuation removed, so "主祷文" and "主 祷文！" compare equal.
+        /// </summary>
+        public static string GetSortedName(string songName)
+        {
+            return new string((songName ?? "").Where(char.IsLetterOrDigit).ToArray());
+        }
+
+        /// <summary>
+        /// The songs of every book whose sorted title equals the song's, the song itself included.
+        /// </summary>
+        public static List<HymnSong> GetSameNames(HymnSong song)
+        {
+            var name = GetSortedName(song.Name);
+            return AllBooks.SelectMany(b => b.Songs).Where(s => GetSortedName(s.Name) == name).ToList();
+        }
+
+        public static void LoadBooksFromDB()
+        {
+            AllBooks.Clear();
+            var connect = SqliteUtils.GetConnection(dbName);
+            if (connect == null)
+            {
+                return;
+            }
+            try
+            {
+                var books = connect.Query<Book>("select Id, Name, Remark, BookType, OrderIndex from Book order by OrderIndex, Id");
+                var songs = connect.Query<HymnSong>("select * from HymnSong where IsDeleted = 0");
+                foreach (var book in books)
+                {
+                    book.Songs = songs.Where(s => s.BookId == book.Id).ToList();
+                    book.Songs.ForEach(s => s.BookName = book.Name);
+                    book.Songs.Sort(new SongComparer());
+                    AllBooks.Add(book);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogUtils.Error("读取歌本失败", ex);
+            }
+            SqliteUtils.Close(dbName);
+        }
+
+        /// <summary>
+        /// Applies the favourite and custom-order settings; books the user ordered come first, the
+        /// others keep the book database's order.
+        /// </summary>
+        public static void RefreshCustomBooks()
+        {
+            Personal.Default.LoadBooks();
+            var sorted = AllBooks.OrderBy(b => b.CustomOrder).ToList();
+            AllBooks.Clear();
+            AllBooks.AddRange(sorted);
+        }
+    }
+}
