@@ -113,7 +113,7 @@ namespace Hymn
                 var s = OnlineConfig.Get("url_1", "");
                 if (string.IsNullOrEmpty(s))
                 {
-                    return "h1.service-a.example";
+                    return "https://h1.service-a.example";
                 }
 
                 return s;
@@ -127,7 +127,7 @@ namespace Hymn
                 var s = OnlineConfig.Get("url_3", "");
                 if (string.IsNullOrEmpty(s))
                 {
-                    s = "h1.service-a.example";
+                    s = "https://h1.service-a.example";
                 }
 
                 return s;
@@ -141,7 +141,7 @@ namespace Hymn
                 var s = OnlineConfig.Get("url_2", "");
                 if (string.IsNullOrEmpty(s))
                 {
-                    s = "h2.service-b.example";
+                    s = "https://h2.service-b.example";
                 }
 
                 return s;
@@ -156,7 +156,7 @@ namespace Hymn
                 var s = OnlineConfig.Get("url_4", "");
                 if (string.IsNullOrEmpty(s))
                 {
-                    s = "h2.service-b.example";
+                    s = "https://h2.service-b.example";
                 }
                 return s;
             }

@@ -38,7 +38,7 @@ namespace Hymn
 		public int DefaultGroup { get; set; }
 		public string GroupNames { get; set; }
 		public string UploadHost { get; set; }
-		public List<DownloadHost> DownloadHosts { get; set; }
+		public List<DownloadHost> DownloadHosts { get; set; } = new List<DownloadHost>();
 
 		public string DownloadHost
         {

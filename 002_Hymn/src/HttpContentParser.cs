@@ -10,7 +10,7 @@ namespace Hymn
 	/// </summary>
 	public class HttpContentParser
 	{
-		public IDictionary<string, string> Parameters;
+		public IDictionary<string, string> Parameters = new Dictionary<string, string>();
 
 		/// <summary>
 		/// True if parsing was successful, false otherwise

@@ -5,7 +5,7 @@ namespace Hymn.Utils
 {
     public class DataItemCollection
     {
-        private List<DataItem> items;
+        private List<DataItem> items = new List<DataItem>();
 
         public void Add(DataItem item)
         {

@@ -8,7 +8,7 @@ namespace Hymn.ViewModels
     {
         public static Book SelectedBook;
 
-        public ObservableCollection<Book> Books { get; set; }
+        public ObservableCollection<Book> Books { get; set; } = new ObservableCollection<Book>();
 
         bool hasCustomBook;
         public bool HasCustomBook

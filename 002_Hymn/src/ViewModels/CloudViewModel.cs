@@ -39,6 +39,15 @@ namespace Hymn.ViewModels
         /// </summary>
         public ObservableCollection<Music> MyMusics { get; private set; }
 
+        public CloudViewModel()
+        {
+            CurrentMusics = new ObservableCollection<Music>();
+            RecentMusics = new ObservableCollection<Music>();
+            RecommendedMusics = new ObservableCollection<Music>();
+            HottestMusics = new ObservableCollection<Music>();
+            MyMusics = new ObservableCollection<Music>();
+        }
+
         /// <summary>
         /// 点赞
         /// </summary>

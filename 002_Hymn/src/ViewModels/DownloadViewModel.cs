@@ -18,6 +18,13 @@ namespace Hymn.ViewModels
 
 		public bool IsDownloading { get; set; }
 
+		public DownloadViewModel ()
+		{
+			All = new ObservableCollection<DownloadBook> ();
+			DownloadBooks = new ObservableCollection<DownloadBook> ();
+			downloadSongs = new List<DownloadSong> ();
+		}
+
 		public async Task<String> GetDownloadBooks()
 		{
 			All.Clear ();

@@ -34,6 +34,19 @@ namespace Hymn.ViewModels
 
         private string NoDataTip;
 
+        public FavoriteViewModel()
+        {
+            // The two local collections stay first: Id -1 shows all favourites, Id 0 those in no collection.
+            ImageCollections = new ObservableCollection<ImageCollection>
+            {
+                new ImageCollection { Id = -1, Name = "全部" },
+                new ImageCollection { Id = 0, Name = "未分类" }
+            };
+            FavoriteSource = new ObservableCollection<HymnSong>();
+            RecommendedSource = new ObservableCollection<Recommended>();
+            HottestSource = new ObservableCollection<ImageCore>();
+        }
+
         private void LoadSettings()
         {
             string s = OptionHelper.ReadString(OptionHelper.SEC_USER_SETTING, "FavoriteImageCollection", "");

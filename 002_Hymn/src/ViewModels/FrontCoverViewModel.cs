@@ -10,6 +10,12 @@ namespace Hymn.ViewModels
 		public List<Models.SongList> AllLists { get; private set; }
 		public ObservableCollection<Models.SongList> SongLists { get; private set; }
 
+		public FrontCoverViewModel()
+		{
+			AllLists = new List<Models.SongList>();
+			SongLists = new ObservableCollection<Models.SongList>();
+		}
+
 		public async Task<string> GetSongListAsync()
 		{
 			AllLists.Clear();

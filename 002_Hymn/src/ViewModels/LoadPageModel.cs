@@ -25,6 +25,7 @@ namespace Hymn.ViewModels
         public void Load(Action callback)
         {
             DateTime dt = DateTime.Now;
+            OnlineConfig.Update();
             CheckApiHost();
             UpdateHosts(null);
             Global.CopyFiles();

@@ -17,6 +17,13 @@ namespace Hymn.ViewModels
         public ObservableCollection<Lrc> DoneList { get; private set; }
         public ObservableCollection<Lrc> TocheckList { get; private set; }
 
+        public LrcListWindowModel()
+        {
+            TodoList = new ObservableCollection<Lrc>();
+            DoneList = new ObservableCollection<Lrc>();
+            TocheckList = new ObservableCollection<Lrc>();
+        }
+
         public async Task<string> GetTodo(Book book)
         {
             // Cleared before the request, so after a failed call the list stays empty rather than

@@ -12,7 +12,7 @@ namespace Hymn.ViewModels
             get => _name;
             set => _name = value;
         }
-        public ObservableCollection<HymnSong> Songs { get; private set; }
+        public ObservableCollection<HymnSong> Songs { get; private set; } = new ObservableCollection<HymnSong>();
         public HymnSong CurrentSong = null;
         private string _sortedName;
         public void Show(HymnSong song, bool isEditingWords = false)

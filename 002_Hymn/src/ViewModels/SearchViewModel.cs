@@ -15,6 +15,12 @@ namespace Hymn.ViewModels
         public ObservableCollection<HymnSong> SearchResult { get; private set; }
         public List<string> Keys { get; private set; }
 
+        public SearchViewModel()
+        {
+            SearchResult = new ObservableCollection<HymnSong>();
+            Keys = new List<string>();
+        }
+
         public async Task<string> Search()
         {
             // The current Keys go as the JSON body, so a type 3 search sends the keywords just

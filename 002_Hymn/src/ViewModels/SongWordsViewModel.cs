@@ -17,7 +17,7 @@ namespace Hymn.ViewModels
         SongWord songWord;
         public Book CurrentBook { get; private set; }
         public HymnSong CurrentSong { get; private set; }
-        public List<int> TodoList { get; private set; }
+        public List<int> TodoList { get; private set; } = new List<int>();
 
         public int SongWordsFontSize
         {

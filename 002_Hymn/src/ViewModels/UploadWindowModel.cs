@@ -16,15 +16,15 @@ namespace Hymn.ViewModels
 		public ObservableCollection<Book> Books
 		{
 			get; private set;
-		}
+		} = new ObservableCollection<Book>();
 		public ObservableCollection<HymnSong> AllSongs
 		{
 			get; private set;
-		}
+		} = new ObservableCollection<HymnSong>();
 		public ObservableCollection<HymnSong> ShowSongs
 		{
 			get; private set;
-		}
+		} = new ObservableCollection<HymnSong>();
 		public async Task<string> GetUploadBooksAsync()
 		{
 			// Cleared before the request, so a failed call leaves the list empty rather than

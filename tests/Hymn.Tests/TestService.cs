@@ -1,0 +1,58 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Hymn.Models;
+using Hymn.ViewModels;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+namespace Hymn.Tests
+{
+    /// <summary>
+    /// Starts the stand-in service once on a free 127.0.0.1 port, points Settings.TestApiHost at it and
+    /// runs the program's load chain, as the LoadPage does at start.
+    /// </summary>
+    internal static class TestService
+    {
+        private static readonly Lazy<string> url = new Lazy<string>(Start);
+        public static bool LoadEnded;
+
+        public static string Url => url.Value;
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static WebApplication StartServer() => HymnApi.ApiServer.Start($"http://127.0.0.1:{FreePort()}");
+
+        private static string Start()
+        {
+            var app = StartServer();
+            string baseUrl = app.Urls.First();
+            Settings.TestApiHost = baseUrl;
+            // The remote config first, so the hosts the chain pings (url_1..url_4) are the stand-in.
+            OnlineConfig.Update();
+            WaitUntil(() => OptionHelper.ReadString("SYSTEM", "url_1", "") != "");
+            new LoadPageModel().Load(() => LoadEnded = true);
+            WaitUntil(() => LoadEnded && Hosts.Default.DownloadHosts.Count > 0);
+            return baseUrl;
+        }
+
+        public static void WaitUntil(Func<bool> condition, int seconds = 10)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Thread.Sleep(20);
+            }
+        }
+    }
+}
