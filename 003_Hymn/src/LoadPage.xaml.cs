@@ -1,6 +1,7 @@
 using Hymn.ViewModels;
 using System;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
@@ -10,6 +11,11 @@ namespace Hymn
     public partial class LoadPage : Page
     {
         LoadPageModel model;
+
+        /// <summary>
+        /// Called on the UI thread once the load chain has finished.
+        /// </summary>
+        public Action OnClose;
 
         public LoadPage()
         {
@@ -30,12 +36,17 @@ namespace Hymn
         }
 
         /// <summary>
-        /// async void because it is started from an event handler; exceptions from ExecAfterLoad
-        /// are not caught here.
+        /// async void because it is started from an event handler; exceptions from Load are not
+        /// caught here.
         /// </summary>
         private async void ExecuteAfterLoad()
         {
-            await model.ExecAfterLoad();
+            // Load reports its end through a callback that may run off the UI thread; awaiting it
+            // here comes back on the UI thread.
+            var loaded = new TaskCompletionSource<bool>();
+            model.Load(() => loaded.SetResult(true));
+            await loaded.Task;
+            OnClose?.Invoke();
         }
     }
 }

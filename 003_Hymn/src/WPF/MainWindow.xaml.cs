@@ -1,0 +1,134 @@
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using Hymn.Dialogs;
+using Hymn.Models;
+using Hymn.Utils;
+using Hymn.ViewModels;
+using Hymn.WPF.Views;
+using Hymn.WPF.Windows;
+
+namespace Hymn.WPF
+{
+    /// <summary>
+    /// The main window: the LoadPage first, then the book's songs, the current song's score,
+    /// lyrics and music, and a place for the views.
+    /// </summary>
+    public partial class MainWindow : HymnPage
+    {
+        public static MainWindow Instance { get; private set; }
+
+        public MainViewModel ViewModel
+        {
+            get { return vm; }
+        }
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            Instance = this;
+            DataContext = ViewModel;
+            vm.PropertyChanged += (s, e) => circleProgress.Text = vm.Progress;
+            loadFrame.Navigate(new LoadPage { OnClose = ShowMain });
+        }
+
+        private void ShowMain()
+        {
+            loadFrame.Visibility = Visibility.Collapsed;
+            cbBooks.ItemsSource = Book.AllBooks;
+            cbBooks.SelectedIndex = 0;
+        }
+
+        private void ShowView(UserControl view)
+        {
+            contentArea.Content = view;
+            contentArea.Visibility = Visibility.Visible;
+        }
+
+        private void CloseView()
+        {
+            contentArea.Content = null;
+            contentArea.Visibility = Visibility.Collapsed;
+        }
+
+        private void OnBookChanged(object sender, SelectionChangedEventArgs e)
+        {
+            lbSongs.ItemsSource = (cbBooks.SelectedItem as Book)?.Songs;
+        }
+
+        private void OnSongChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (lbSongs.SelectedItem is HymnSong song)
+                vm.SelectSong(song, true);
+        }
+
+        private void OnPlayClick(object sender, RoutedEventArgs e)
+        {
+            if (vm.IsPlaying)
+                vm.Pause();
+            else
+                vm.PlaySong();
+        }
+
+        private void OnTabTapped(object sender, EventArgs e)
+        {
+            // A tab never unchecks itself, so the other one is cleared here.
+            bool score = sender == tabScore;
+            tabScore.IsChecked = score;
+            tabLyrics.IsChecked = !score;
+            svScore.Visibility = score ? Visibility.Visible : Visibility.Collapsed;
+            svLyrics.Visibility = score ? Visibility.Collapsed : Visibility.Visible;
+        }
+
+        private void OnGotoClick(object sender, RoutedEventArgs e)
+        {
+            if (!(cbBooks.SelectedItem is Book book))
+                return;
+            HymnSong found = null;
+            var window = new InputWindow("诗歌编号", "", s => (found = book.Songs.FirstOrDefault(x => x.No.ToString() == s)) != null) { Owner = this };
+            if (window.ShowDialog() == true)
+                lbSongs.SelectedItem = found;
+        }
+
+        private void OnDeleteClick(object sender, RoutedEventArgs e)
+        {
+            if (vm.Song == null)
+                return;
+            var window = new DeleteFileWindow { Owner = this, Message = "删除《" + vm.Song.Name + "》的音乐文件？" };
+            if (window.ShowDialog() != true)
+                return;
+            // The player holds the file open.
+            AudioPlayer.Instance().Stop();
+            bool deleted = vm.DeleteFile(vm.Song, "ID") & vm.DeleteFile(vm.Song, "MP3");
+            Toast.Show(deleted ? "已删除" : "删除失败");
+        }
+
+        private async void OnBookListClick(object sender, RoutedEventArgs e)
+        {
+            var model = new SongWordsViewModel();
+            new BookListWindow(model) { Owner = this }.Show();
+            string msg = await model.GetBooklist();
+            if (!string.IsNullOrEmpty(msg))
+                Toast.Show(msg);
+        }
+
+        private void OnHelpClick(object sender, RoutedEventArgs e)
+        {
+            new AppMessageWindow("帮助", Global.HelpPage) { Owner = this }.Show();
+        }
+
+        private void OnHomeClick(object sender, RoutedEventArgs e)
+        {
+            OpenLink(Global.HomePage);
+        }
+
+        private void OnInfoClick(object sender, RoutedEventArgs e)
+        {
+            var view = new InfoView { OnClose = CloseView };
+            ShowView(view);
+            // The charset line keeps NavigateToString from garbling the Chinese text.
+            view.Show("关于", "<html><head><meta http-equiv='Content-Type' content='text/html;charset=UTF-8'></head><body><h3>诗歌本</h3><p>版本 " + Global.Ver + "</p></body></html>");
+        }
+    }
+}
