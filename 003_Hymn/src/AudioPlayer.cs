@@ -130,10 +130,10 @@ namespace Hymn
             {
                 return;
             }
-            // Stopping the output can move the reader position, so it is saved and restored to
-            // keep the pause point.
+            // Pausing keeps the player and its position; a Stop would raise PlaybackStopped, which
+            // releases the file, and Replay would find nothing to resume.
             TimeSpan current = reader.CurrentTime;
-            player.Stop();
+            player.Pause();
             reader.CurrentTime = current;
             IsPlaying = false;
             SetState(MediaState.Pause);

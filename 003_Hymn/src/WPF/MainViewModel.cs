@@ -12,9 +12,6 @@ namespace Hymn.WPF
     /// </summary>
     public class MainViewModel : MainPageModel
     {
-        private TimeSpan position;
-        private TimeSpan? resumeAt;
-
         public HymnSong Song { get; private set; }
 
         /// <summary>
@@ -38,7 +35,6 @@ namespace Hymn.WPF
         {
             AudioPlayer.Instance().Stop();
             Song = song;
-            resumeAt = null;
             Progress = "";
             ScoreImage = File.Exists(song.DestImagePath) ? Path.GetFullPath(song.DestImagePath) : song.IsOnline ? song.ImageUrl : null;
             // LRC text: the time tags are dropped for reading.
@@ -78,24 +74,16 @@ namespace Hymn.WPF
 
         public void Pause()
         {
-            // AudioPlayer's pause stops the output, and that stop releases the file, so PlaySong
-            // reopens it and seeks back here.
-            resumeAt = position;
             AudioPlayer.Instance().Pause();
         }
 
         private void Play(string path)
         {
-            AudioPlayer player = AudioPlayer.Instance();
-            player.Play(path, state => OnPropertyChanged(nameof(IsPlaying)), (current, total) =>
+            AudioPlayer.Instance().Play(path, state => OnPropertyChanged(nameof(IsPlaying)), (current, total) =>
             {
-                position = current;
                 Progress = string.Format(@"{0:mm\:ss}/{1:mm\:ss}", current, total);
                 OnPropertyChanged(nameof(Progress));
             }, Song);
-            if (resumeAt.HasValue)
-                player.Seek(resumeAt.Value);
-            resumeAt = null;
         }
     }
 }
