@@ -23,6 +23,22 @@ namespace Hymn
         
         private Dictionary<string, JArray> _infoMap;
 
+        // root is the client-tree folder 003 serves from; it only allows its top (""), so the
+        // server always serves Settings.RootPath.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public HttpServer(int port, string root)
+        {
+            _port = port;
+            _httpListener = new HttpListener();
+            _infoMap = new Dictionary<string, JArray>();
+        }
+
+        // 003 calls it between the constructor and Start; the listing is built by Start.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void bytes()
+        {
+        }
+
         public bool IsActive => _httpListener.IsListening;
         public int Port
         {
@@ -153,19 +169,13 @@ namespace Hymn
                         if (!dest.Directory.Exists) dest.Directory.Create();
 
                         var writer = dest.Open(FileMode.Create);
-                        var parser = new HttpMultipartParser(context.Request.InputStream, "info");
-                        if (parser.Success)
-                        {
-                            writer.Write(parser.FileContents, 0, parser.FileContents.Length);
-                            writer.Close();
-                            writer.Dispose();
-                        }
-                        else
-                        {
-                            request.InputStream.CopyTo(writer);
-                            writer.Close();
-                            writer.Dispose();
-                        }
+                        // The body is read once, so a body that is not multipart is still stored as it is.
+                        var body = Misc.ToByteArray(request.InputStream);
+                        var parser = new HttpMultipartParser(new MemoryStream(body), "info");
+                        var data = parser.Success ? parser.FileContents : body;
+                        writer.Write(data, 0, data.Length);
+                        writer.Close();
+                        writer.Dispose();
                         
                         Dictionary<string, object> info = new Dictionary<string, object>();
                         info.Add("method", "file_download_start");
@@ -179,7 +189,7 @@ namespace Hymn
                     {
                         var url = request.Url.ToString();
                         string query = url.Substring(
-                            url.IndexOf($"{DefaultPort}", StringComparison.Ordinal) + DefaultPort.ToString().Length + 1)
+                            url.IndexOf($"{Port}", StringComparison.Ordinal) + Port.ToString().Length)
                             .ToLower();
                         var rootPath = Settings.RootPath;
                         if (!query.Equals("/")) rootPath = Settings.RootPath + query;
@@ -234,6 +244,7 @@ namespace Hymn
                             break;
                         }
 
+                        response.StatusCode = 404;
                         break;
                     }
                 }
@@ -241,6 +252,11 @@ namespace Hymn
             catch (Exception ex)
             {
                 LogUtils.Error("Dispose failed!", ex);
+            }
+            finally
+            {
+                // Every answer ends here, so no client waits on a request left open.
+                response?.Close();
             }
         }
         
