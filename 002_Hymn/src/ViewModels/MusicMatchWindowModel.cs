@@ -30,9 +30,12 @@ namespace Hymn.ViewModels
         }
         public List<MatchResult> Search(Book destBook, Book srcBook)
         {
-            string strSql = @"select m.*,d.book_id as dest_book_id,d.page as dest_page,s.book_id as src_book_id,s.page as src_page,
-d.image_url as dest_url, m.image_id1 as ImageId1, s.image_url as src_url, m.image_id2 as ImageId2, m.qupu,m.opern,m.memo 
+            string strSql = @"select m.image_id1 as aid,a.No as ano,a.mt as amt,a.a as aa,a.n as an,
+m.image_id2 as bid,b.No as bno,b.mt as bmt,b.a as ba,b.n as bn,k.Name as name,b.GId as gid
 from match_same_music m 
+inner join HymnSong a on a.Id==m.image_id1
+inner join HymnSong b on b.Id==m.image_id2
+inner join Book k on k.Id==b.bookid
 inner join image d on d.id==m.image_id1 and d.book_id==?
 inner join image s on s.id==m.image_id2 and s.book_id==?
 order by m.image_id1,m.qupu,m.opern,m.memo";
@@ -41,9 +44,12 @@ order by m.image_id1,m.qupu,m.opern,m.memo";
             // both dropped, so the placeholder count still matches args.
             if (srcBook.Id == 0)
             {
-                strSql = @"select m.*,d.book_id as dest_book_id,d.page as dest_page,s.book_id as src_book_id,s.page as src_page,
-d.image_url as dest_url, m.image_id1 as ImageId1, s.image_url as src_url, m.image_id2 as ImageId2, m.qupu,m.opern,m.memo 
+                strSql = @"select m.image_id1 as aid,a.No as ano,a.mt as amt,a.a as aa,a.n as an,
+m.image_id2 as bid,b.No as bno,b.mt as bmt,b.a as ba,b.n as bn,k.Name as name,b.GId as gid
 from match_same_music m 
+inner join HymnSong a on a.Id==m.image_id1
+inner join HymnSong b on b.Id==m.image_id2
+inner join Book k on k.Id==b.bookid
 inner join image d on d.id==m.image_id1 and d.book_id==?
 inner join image s on s.id==m.image_id2
 order by m.image_id1,m.qupu,m.opern,m.memo";

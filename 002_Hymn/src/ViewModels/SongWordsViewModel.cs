@@ -49,7 +49,7 @@ namespace Hymn.ViewModels
 
         public async Task<string> GetBooklist()
         {
-            TodoList.Clear();
+            SWBs.Clear();
             RestRequest request = NewRestRequest("Organization/GetToTodoWords");
             ActionResult Action = await ExecuteAsync(request);
             if (string.IsNullOrEmpty(Action.Msg))
