@@ -56,22 +56,23 @@ namespace Hymn.Models {
 
             // Copies collection favourites with fav_pt above zero into favorite_image once, with
             // lt set to 0; images already present are skipped.
-            SqliteUtils.Execute(connection, string.Format(@"
+            SqliteUtils.Execute(connection, @"
 insert into favorite_image(image_id, ts, lt)
-select distinct image_code as image_id, fav_pt as ts, 0 as lt from {0}.r_{0}_collection rbc 
+select distinct image_code as image_id, fav_pt as ts, 0 as lt from r_book_collection rbc 
 where rbc.fav_pt > 0 and not exists (select 1 from favorite_image fi where rbc.image_code = fi.image_id)
-            ", Book.dbName));
+            ");
             string sql1 = @"
 select 
  fi.ts
-, fi.image_id as image_code
+, fi.image_code as ImageCode
+, fi.collection_id as CollectionId
 , rbc.name as bookname
 , 0 as no
 , '' as mt
 , 0 as a
 , 0 as gid
 , rbc.book_id as bid
-, -1 as id
+, fi.image_id as ImageId
 , fi.lt 
 , rbc.creation_data as creation_data
 , rbc.author as author
@@ -80,16 +81,23 @@ select
 , rbc.melody_instrument as melody_instrument
 , rbc.harmony_instrument as harmony_instrument
 from favorite_image fi
-inner join r_bible_collection rbc on fi.image_id = rbc.image_code 
+left join r_bible_collection rbc on fi.image_id = rbc.image_code 
+where fi.is_deleted = 0
 order by fi.lt desc, rbc.book_id, substr(fi.image_id, 1, 3), CAST(substr(fi.image_id, 4, length(fi.image_id) -2) as integer)
 ";
             // Rows come back sorted by lt descending, so duplicates of one image sit next to each
             // other.
             var result = connection.Query<FavoriteImage>(sql1);
             for (int i = 0; i < result.Count; i++) {
-                // Keeps only the first row of each run of equal ImageId values; a repeat that is
-                // not adjacent would still be added.
-                if (i == 0 || (i > 0 && result[i].ImageId != result[i - 1].ImageId)) {
+                // The song's details come from the catalogue; r_bible_collection only knows legacy pages.
+                var song = Book.GetSongById(result[i].ImageId);
+                if (song != null) {
+                    result[i].Name = song.Name; result[i].BookName = song.BookName; result[i].NO = song.No; result[i].MultiTag = song.MultiTag;
+                    result[i].IsAddendum = song.IsAddendum ? 1 : 0; result[i].GId = song.GId; result[i].BId = song.BId;
+                }
+                // Keeps only the first row of each run of equal pages; a repeat that is not adjacent
+                // would still be added.
+                if (i == 0 || result[i].ImageId != result[i - 1].ImageId || result[i].ImageCode != result[i - 1].ImageCode) {
                     images.Add(result[i]);
                 }
             }
@@ -102,7 +110,7 @@ delete from book_name where book_id < 0
             // Covers favourites with no row in r_book_collection, matching the book by the first
             // three characters of the image id.
             var sql = @"
-select '' as id, SUBSTR(fi.image_id, 1, 3) || '_' || fi.image_id || '_' || fi.ts as image_id, 0 as no, '' as mt |'|'|| bn.name as n, '' as name, 0 as a, 0 as gid, bn.book_id as bid, '' as bn, 0 as ts, 0 as lt 
+select '' as id, SUBSTR(fi.image_id, 1, 3) || '_' || fi.image_id || '_' || fi.ts as image_id, 0 as no, '' as mt, bn.name || '|' || substr(fi.image_id, 4) as ImageCode, '' as name, 0 as a, 0 as gid, bn.book_id as bid, '' as bn, 0 as ts, 0 as lt 
 from favorite_image fi 
 inner join book_name bn on substr(fi.image_id, 1, 3) = bn.book_prefix 
 where not exists (select 1 from r_book_collection bc where fi.image_id = bc.image_code)
@@ -121,9 +129,9 @@ order by fi.lt desc, bn.book_id, substr(fi.image_id, 1, 3), CAST(substr(fi.image
                     Regex reg = new Regex(@"^([a-zA-Z0-9\-]+\.)*(\d+[cgpow])((\d|[a-zA-Z0-9])*)-(\d+\.dropbox\-)?(.+)");
                     Match match = reg.Match(tempArr[1]);
                     if (match.Success) {
-                        result[i].Name = match.Groups[4].Value;
-                        // int.Parse keeps the trailing letter of group 2, which is not a digit.
-                        result[i].NO = int.Parse(match.Groups[2].Value);
+                        result[i].Name = match.Groups[6].Value;
+                        // Group 2 without its trailing letter.
+                        result[i].NO = int.Parse(match.Groups[2].Value.Substring(0, match.Groups[2].Length - 1));
                         result[i].IsAddendum = string.IsNullOrEmpty(match.Groups[1].Value) ? 0 : 1;
                         result[i].MultiTag = match.Groups[3].Value;
                         result[i].BookName = bookName;

@@ -64,9 +64,9 @@ namespace Hymn.Models {
 
             // Deleting the matching row before the insert keeps one entry per song, so a repeat
             // view only moves it to the top.
-            SqliteUtils.Execute(Personal.dbName, string.Format(@"delete from song_history where bn = {0} and n ={1} and no = {2}  and mt = {3} and a = {4}", song.BookName.SqlParam(), song.Name.SqlParam(), song.No, song.MultiTag.SqlParam(), song.IsAddendum ? 1 : 0));
+            SqliteUtils.Execute(Personal.dbName, @"delete from song_history where bn = ? and n = ? and no = ? and mt = ? and a = ?", song.BookName, song.Name, song.No, song.MultiTag, song.IsAddendum ? 1 : 0);
 
-            SqliteUtils.Execute(Personal.dbName, string.Format(@"insert into song_history (bn, n, no, mt, a, t, ts) values ({0}, {1}, {2}, {3}, {4}, {5}, {6})", song.BookName.SqlParam(), song.Name.SqlParam(), song.No, song.MultiTag.SqlParam(), song.IsAddendum ? 1 : 0, time.SqlParam(), DateUtils.GetTimestamp()));
+            SqliteUtils.Execute(Personal.dbName, @"insert into song_history (bn, n, no, mt, a, t, ts) values (?, ?, ?, ?, ?, ?, ?)", song.BookName, song.Name, song.No, song.MultiTag, song.IsAddendum ? 1 : 0, time, DateUtils.GetTimestamp());
 
             item = new History();
             item.Name = song.Name;

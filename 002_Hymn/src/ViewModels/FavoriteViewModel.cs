@@ -322,9 +322,8 @@ namespace Hymn.ViewModels
                 // ImageCode is stored only for songs without a positive Id, which keeps
                 // FindFavorite able to match them.
                 fi.ImageCode = song.Id > 0 ? "" : song.ImageCode;
-                // Unlike the server call, a non-positive Id such as -1 is stored as it stands
-                // here.
-                fi.CollectionId = ic == null ? 0 : ic.Id;
+                // As stored: "all" (-1) puts it in no collection.
+                fi.CollectionId = collectionId;
                 mFavoriteImages.Add(fi);
                 FavoriteSource.Add(song);
                 ret = $"{song.Name} 已加入最爱!";

@@ -40,7 +40,7 @@ namespace Hymn.ViewModels
                 // The name saved is the one the server returns, not the argument, so signing in by
                 // phone number still stores the account's login name.
                 Global.SaveLogin(loginResult.LoginName, password);
-                Personal.Default.CheckOnline(null);
+                Personal.Default.Sync(null);
             }
             return x.Msg;
         }
