@@ -28,7 +28,8 @@ INSERT INTO HymnSong VALUES(1004, 1, '平安夜', 1, '', 1, NULL, 0, NULL, 0, NU
 照着圣母也照着圣婴 多少慈祥也多少天真');
 INSERT INTO HymnSong VALUES(2001, 1, '奇异恩典', 2, '', 0, NULL, 503, NULL, 0, NULL, 8, 'Q', '福音', 0, 1700000000, 0,
   '奇异恩典 何等甘甜 主恩救我罪人
-我曾失丧 今被寻回 瞎眼今得光明');
+我曾失丧 今被寻回 瞎眼今得光明
+''Twas grace that taught my heart to fear');
 INSERT INTO HymnSong VALUES(2002, 2, '你真伟大', 2, '', 0, NULL, 504, NULL, 604, NULL, 7, 'N', '赞美', 0, 1700000000, 0,
   '主我神 我每逢安静深思
 你真伟大 何等伟大');

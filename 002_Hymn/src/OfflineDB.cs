@@ -46,8 +46,8 @@ namespace Hymn
         {
             try
             {
-                // The argument array order matches the placeholders: content first, then id.
-                SqliteUtils.Execute(SqliteUtils.GetConnection(dbName), "update Text set [Content] = ? where Id = ?", new object[] { text, id });
+                // Insert or replace: a song with no text row yet must keep what was fetched too.
+                SqliteUtils.Execute(SqliteUtils.GetConnection(dbName), "insert or replace into Text ([Content], Id) values (?, ?)", new object[] { text, id });
                 SqliteUtils.Close(dbName);
             }
             catch (Exception e)
@@ -132,9 +132,9 @@ namespace Hymn
                 // keyword appends one "OR Name LIKE ?" with its argument, so placeholders and
                 // arguments always match in count and order. For keys ["a","b"] the filter is
                 // "Name LIKE ? OR Name LIKE ?" with "%a%" and "%b%", so a title matching any one
-                // keyword is returned.
+                // keyword is returned. Name and number are aliased to HymnSong's n and No.
                 var args = new List<object> { $"%{keys[0]}%" };
-                var sql = "select id, number, page, Name, Name1, Name2, Author, MakeBy, Description, Collected from (select Id, [Number], Page, Name, Name1, Name2, Author, MakeBy, Description, 0 as Collected from Book where Name LIKE ?";
+                var sql = "select id, number as No, page, Name as n, Name1, Name2, Author, MakeBy, Description, Collected from (select Id, [Number], Page, Name, Name1, Name2, Author, MakeBy, Description, 0 as Collected from Book where Name LIKE ?";
                 for (var i = 1; i < keys.Count; i++)
                 {
                     sql += " OR Name LIKE ?";

@@ -42,7 +42,7 @@ namespace Hymn.Tests
             Global.CopyFiles();
             foreach (var db in new[] { Book.dbName, Personal.dbName, OfflineDB.dbName })
             {
-                Assert.True(SqliteUtils.Check(SqliteUtils.GetConnection(db), "select 1 as _id from sqlite_master where name = 'kept'"));
+                Assert.True(SqliteUtils.Check(db, "select 1 as _id from sqlite_master where name = 'kept'"));
                 SqliteUtils.Execute(db, "drop table kept");
             }
         }

@@ -166,7 +166,7 @@ namespace Hymn.ViewModels
 
         public async Task<string> DownloadLrcAsync(int musicId)
         {
-            var request = NewRestRequest("sync/lrc", Method.GET);
+            var request = NewRestRequest($"sync/lrc?musicId={musicId}", Method.GET);
             var content = await ExecuteAsync(request);
           
             // An empty Msg is taken as success; any message makes this return an empty string

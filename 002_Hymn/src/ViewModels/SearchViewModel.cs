@@ -70,9 +70,9 @@ namespace Hymn.ViewModels
                     foreach (var key in Keys)
                     {
                         // Single quotes are doubled because each key is placed inside a quoted SQL
-                        // literal. '$' is doubled because it is the ESCAPE character of the LIKE
-                        // below.
-                        var temp = key.Replace("$", "$$").Replace("'", "''").Replace("%", "%%").Trim();
+                        // literal. '$' is the ESCAPE character of the LIKE below, so '$' becomes
+                        // "$$" and a literal '%' "$%".
+                        var temp = key.Replace("$", "$$").Replace("'", "''").Replace("%", "$%").Trim();
                         if (string.IsNullOrEmpty(temp)) continue;
                         // Keys are joined with AND, so a song matches only if its lyric contains
                         // every keyword.
