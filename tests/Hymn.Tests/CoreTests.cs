@@ -72,6 +72,7 @@ namespace Hymn.Tests
         [Fact]
         public void DownloadHostFollowsGroupSpeedResponseAndErrors()
         {
+            string url = TestService.Url;
             Hosts.Parse(@"{DefaultGroup:2, GroupNames:'一AA二', UploadHost:'http://up', DownloadHosts:[
                 {Url:'http://g1', Group:1, Type:1, ResponseTime:10},
                 {Url:'http://g2a', Group:2, Type:1, ResponseTime:30},
@@ -90,6 +91,10 @@ namespace Hymn.Tests
             Assert.Equal(0, hosts.DownloadHosts[1].Speed);
             // P-type downloads take types 2 and 3 only.
             Assert.Equal("http://p", hosts.PDownloadHost.Url);
+
+            // The stand-in's list again, for the other tests.
+            new ViewModels.LoadPageModel().UpdateHosts();
+            TestService.WaitUntil(() => Hosts.Default.DownloadHost == url);
         }
     }
 }

@@ -41,7 +41,8 @@ namespace Hymn.Tests
             OnlineConfig.Update();
             WaitUntil(() => OptionHelper.ReadString("SYSTEM", "url_1", "") != "");
             new LoadPageModel().Load(() => LoadEnded = true);
-            WaitUntil(() => LoadEnded && Hosts.Default.DownloadHosts.Count > 0);
+            // Until its ping answers, no download host qualifies.
+            WaitUntil(() => LoadEnded && Hosts.Default.DownloadHost == baseUrl);
             return baseUrl;
         }
 

@@ -31,9 +31,11 @@ namespace Hymn.ViewModels
             Global.CopyFiles();
             Book.LoadBooksFromDB();
             Book.RefreshCustomBooks();
-            // The three calls above it are async void, so they return at their first await; the
-            // elapsed time counts only the synchronous copy and book loading. If that took over a
-            // second, wait is negative.
+            // Auto sign-in with the saved login, once the personal database is in place.
+            Login();
+            // The four async void calls above return at their first await; the elapsed time
+            // counts only the synchronous copy and book loading. If that took over a second, wait
+            // is negative.
             TimeSpan wait = dt.AddSeconds(1) - DateTime.Now;
             Commons.Global.SetTimeout(wait.TotalSeconds, () => callback?.Invoke());
         }
