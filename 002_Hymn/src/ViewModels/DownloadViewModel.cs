@@ -95,10 +95,9 @@ namespace Hymn.ViewModels
 					}
 					if (book.GChecked) {
 						foreach (HymnSong song in b.Songs) {
-							// The G and B passes both check the same music path, so either kind
-							// already on disk skips the song for both.
+							// Songs without music are left out; one already on disk is skipped.
 							string music = song.SearchMusicPath (true);
-							if (File.Exists (music))
+							if (!song.HasMP3 || File.Exists (music))
 								continue;
 							DownloadSong ds = new DownloadSong ();
 							ds.Song = song;
@@ -114,8 +113,8 @@ namespace Hymn.ViewModels
 					}
 					if (book.BChecked) {
 						foreach (HymnSong song in b.Songs) {
-							string music = song.SearchMusicPath (true);
-							if (File.Exists (music))
+							string music = song.SearchMusicPath (false);
+							if (!song.HasMid || File.Exists (music))
 								continue;
 							DownloadSong ds = new DownloadSong ();
 							ds.Song = song;
@@ -139,7 +138,11 @@ namespace Hymn.ViewModels
 			try {
 				var request = NewRestRequest (song.Url);
 				var client = new RestClient (host.Url);
-				var bytes = client.DownloadData (request);
+				var response = client.Execute (request);
+				// An error answer (404, 500) is not the file: "Fail" stops the run.
+				if (!response.IsSuccessful)
+					throw new Exception (String.Format ("下载失败 (Fail {0})：{1}", (int)response.StatusCode, song.Url));
+				var bytes = response.RawBytes;
 				// Speed is in KB/s, measured over the fetch alone. It drops to 0 on failure and is
 				// shown in the next title.
 				host.Speed = (bytes.Length / 1024d) / (DateTime.Now - s).TotalSeconds;
