@@ -113,6 +113,67 @@ namespace Hymn.WPF
                 Toast.Show(msg);
         }
 
+        private void OnLoginClick(object sender, RoutedEventArgs e)
+        {
+            var view = new LoginView { OnClose = CloseView };
+            ShowView(view);
+            view.Refresh();
+        }
+
+        /// <summary>
+        /// Asks for one value; null when cancelled. The check keeps the window open on a refusal.
+        /// </summary>
+        private string Ask(string title, Func<string, bool> check)
+        {
+            string value = null;
+            var window = new InputWindow(title, "", s => !string.IsNullOrEmpty(s) && check(value = s)) { Owner = this };
+            return window.ShowDialog() == true ? value : null;
+        }
+
+        private bool Done(string msg)
+        {
+            Toast.Show(string.IsNullOrEmpty(msg) ? "成功" : msg);
+            return string.IsNullOrEmpty(msg);
+        }
+
+        private async void OnSignUpClick(object sender, RoutedEventArgs e)
+        {
+            string name = Ask("登录名", s => true);
+            string password = name == null ? null : Ask("密码", s => true);
+            if (password != null)
+                Done(await new LoginViewModel().AddAccount(name, password));
+        }
+
+        private void OnRenameClick(object sender, RoutedEventArgs e)
+        {
+            if (LoginViewModel.loginResult == null)
+            {
+                Toast.Show("请先登录");
+                return;
+            }
+            var data = (LoginResult)LoginViewModel.loginResult.Clone();
+            Ask("昵称", s => { data.Name = s; return Done(new LoginViewModel().UpdateInfo(data)); });
+        }
+
+        private void OnPasswordClick(object sender, RoutedEventArgs e)
+        {
+            string old = Ask("原密码", s => true);
+            if (old != null)
+                Ask("新密码", s => Done(new LoginViewModel().ModifyPassword(old, s)));
+        }
+
+        private void OnSmsClick(object sender, RoutedEventArgs e)
+        {
+            var type = (SMSWindow.CIAType)Enum.Parse(typeof(SMSWindow.CIAType), (string)((MenuItem)sender).Tag);
+            new SMSWindow(type, (Account)null) { Owner = this }.ShowDialog();
+        }
+
+        private void OnLogoutClick(object sender, RoutedEventArgs e)
+        {
+            Global.Logout();
+            Toast.Show("已退出登录");
+        }
+
         private void OnHelpClick(object sender, RoutedEventArgs e)
         {
             new AppMessageWindow("帮助", Global.HelpPage) { Owner = this }.Show();

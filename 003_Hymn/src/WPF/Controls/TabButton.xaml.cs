@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -13,6 +14,10 @@ namespace Hymn.WPF.Controls
     {
         public event EventHandler CheckedChanged;
         public event EventHandler Tapped;
+        /// <summary>
+        /// Raised on every click, checked or not, after Select(): the owner switches on it.
+        /// </summary>
+        public event RoutedEventHandler Click;
 
         /// <summary>
         /// Property-changed callbacks run only when a value differs from its default, so each
@@ -114,6 +119,23 @@ namespace Hymn.WPF.Controls
                 CheckedChanged?.Invoke(this, new EventArgs());
                 Tapped?.Invoke(this, new EventArgs());
             }
+            if (Click != null)
+            {
+                Select();
+                Click(this, new RoutedEventArgs());
+            }
+        }
+
+        /// <summary>
+        /// Checks this tab and clears the other tabs in its panel.
+        /// </summary>
+        public void Select()
+        {
+            if (Parent is Panel panel)
+                foreach (var tab in panel.Children.OfType<TabButton>())
+                    tab.IsChecked = tab == this;
+            else
+                IsChecked = true;
         }
     }
 }

@@ -24,7 +24,23 @@ namespace Hymn.WPF.Windows
             /// <summary>
             /// 重置密码
             /// </summary>
-            ResetPassword
+            ResetPassword,
+            /// <summary>
+            /// 绑定手机号 (as Binding)
+            /// </summary>
+            BindingPhone,
+            /// <summary>
+            /// 验证资料
+            /// </summary>
+            LoadInfo,
+            /// <summary>
+            /// 短信登录
+            /// </summary>
+            SmsLogin,
+            /// <summary>
+            /// 手机号登录
+            /// </summary>
+            CIALogin
         }
         private Func<CIAType, string, bool> _mobileCodeFunc;
         private Func<CIAType, string, string, bool> _execute;
