@@ -168,6 +168,16 @@ namespace Hymn.WPF
             new SMSWindow(type, (Account)null) { Owner = this }.ShowDialog();
         }
 
+        private void OnPhoneClick(object sender, RoutedEventArgs e)
+        {
+            Ask("手机号", s => { Toast.Show(new LoginViewModel().IsPhoneExists(s) ? "该手机号已注册" : "该手机号未注册"); return true; });
+        }
+
+        private void OnDeviceClick(object sender, RoutedEventArgs e)
+        {
+            Ask("设备序列号", s => Done(new LoginViewModel().Binding(s).Msg));
+        }
+
         private void OnLogoutClick(object sender, RoutedEventArgs e)
         {
             Global.Logout();
