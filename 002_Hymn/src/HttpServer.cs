@@ -31,6 +31,9 @@ namespace Hymn
             _port = port;
             _httpListener = new HttpListener();
             _infoMap = new Dictionary<string, JArray>();
+            _acceptPost = TransferManager.Shared.AcceptPost;
+            _ignoreExist = TransferManager.Shared.IgnoreWhenExists;
+            TransferManager.Shared.Server = this;
         }
 
         // 003 calls it between the constructor and Start; the listing is built by Start.
@@ -68,8 +71,8 @@ namespace Hymn
                 _httpListener.Start();
                 ListenClientAPIAsync();
                 _infoMap.Clear();
-                var root = GetInfo(new DirectoryInfo(Settings.RootPath), true);
-                _infoMap.Add(Settings.RootPath, root);
+                var root = GetInfo(new DirectoryInfo(Root), true);
+                _infoMap.Add(Root, root);
             }
             catch (Exception)
             {
@@ -138,7 +141,7 @@ namespace Hymn
                             if (key.Equals("path"))
                             {
                                 unescapeFilePath = Base64.Decode(headerCollection[key]);
-                                saveFile = Settings.RootPath + unescapeFilePath;
+                                saveFile = Root + unescapeFilePath;
                             }
                         }
 
@@ -191,8 +194,8 @@ namespace Hymn
                         string query = url.Substring(
                             url.IndexOf($"{Port}", StringComparison.Ordinal) + Port.ToString().Length)
                             .ToLower();
-                        var rootPath = Settings.RootPath;
-                        if (!query.Equals("/")) rootPath = Settings.RootPath + query;
+                        var rootPath = Root;
+                        if (!query.Equals("/")) rootPath = Root + query;
                         if (!IsInsideRoot(rootPath))
                         {
                             break;
@@ -260,6 +263,9 @@ namespace Hymn
             }
         }
         
+        // WPF keeps RootPath empty, meaning the working folder; the listing's paths need it in full.
+        internal static string Root => string.IsNullOrEmpty(Settings.RootPath) ? Path.GetFullPath(".") : Settings.RootPath;
+
         private static bool IsInsideRoot(string path)
         {
             var basePath = string.IsNullOrEmpty(Settings.RootPath) ? "." : Settings.RootPath;
@@ -295,7 +301,7 @@ namespace Hymn
                 try
                 {
                     info["name"] = e.Name;
-                    info["path"] = e.FullName.Replace(Settings.RootPath, "").Replace(@"\", "/");
+                    info["path"] = e.FullName.Replace(Root, "").Replace(@"\", "/");
                     info["type"] = "folder";
                     json.Add(info);
                 }
@@ -316,13 +322,13 @@ namespace Hymn
                 JObject info = new JObject();
                 try
                 {
-                    if (asServer && fileInfo.Directory.FullName.Equals(Settings.RootPath))
+                    if (asServer && fileInfo.Directory.FullName.Equals(Root))
                     {
                         continue;
                     }
                     
                     info["name"] = fileInfo.Name;
-                    info["path"] = fileInfo.FullName.Replace(Settings.RootPath, "").Replace(@"\", "/");
+                    info["path"] = fileInfo.FullName.Replace(Root, "").Replace(@"\", "/");
                     info["type"] = "info";
                     json.Add(info);
                 }

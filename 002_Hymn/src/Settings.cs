@@ -6,7 +6,7 @@ using Hymn.Utils;
 
 namespace Hymn
 {
-    public class Settings
+    public partial class Settings
     {
         private static string _PersonalPath;
         // 持久化数据文件夹

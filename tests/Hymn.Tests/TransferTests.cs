@@ -150,5 +150,30 @@ namespace Hymn.Tests
                 Assert.Equal(5, items.Count);
             });
         }
+
+        [Fact]
+        public void EmptyRootPathServesWorkingFolder()
+        {
+            // WPF keeps RootPath empty: the data folder is then the working folder.
+            string old = Settings.RootPath, cwd = Environment.CurrentDirectory;
+            string root = Path.Combine(TestSetup.DataHome, "transfer-cwd-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "music"));
+            File.WriteAllText(Path.Combine(root, "music", "a.mp3"), "abc");
+            int port = TestService.FreePort();
+            var server = new HttpServer(port, "");
+            try
+            {
+                Settings.RootPath = "";
+                Environment.CurrentDirectory = root;
+                Assert.True(server.Start());
+                Assert.Equal(new[] { "/music", "/music/a.mp3" }, new TransferViewModel().Connect($"http://127.0.0.1:{port}/").Select(i => i.Path));
+            }
+            finally
+            {
+                server.Stop();
+                Environment.CurrentDirectory = cwd;
+                Settings.RootPath = old;
+            }
+        }
     }
 }

@@ -13,11 +13,11 @@ using static Hymn.mnNFvGhQWW1TFUu3tE.kmOa8KvVbbcfhvLABm;
 
 namespace Hymn.ViewModels
 {
-    public class TransferViewModel
+    public partial class TransferViewModel
     {
         public List<Item> All { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
         [DataContract]
-        public class Item
+        public partial class Item
         {
             [DataMember(Name = "name")]
             public string Name { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }

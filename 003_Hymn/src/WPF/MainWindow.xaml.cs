@@ -184,6 +184,11 @@ namespace Hymn.WPF
             Toast.Show("已退出登录");
         }
 
+        private void OnTransferClick(object sender, RoutedEventArgs e)
+        {
+            ShowView(new TransferView { OnClose = CloseView });
+        }
+
         private void OnHelpClick(object sender, RoutedEventArgs e)
         {
             new AppMessageWindow("帮助", Global.HelpPage) { Owner = this }.Show();

@@ -709,7 +709,7 @@ namespace Hymn.WPF.Views
             if (txtHost.Text == "") return;
             if (AppData.Settings.SaveTransferHostHistory && (AppData.Settings.TransferHost.Header.Length == 0 || !AppData.Settings.TransferHost.Header.Contains(txtHost.Text)))
             {
-                AppData.Settings.TransferHost.Header.Append(txtHost.Text);
+                AppData.Settings.TransferHost.Header = AppData.Settings.TransferHost.Header.Append(txtHost.Text).ToArray();
             }
 
             var current = ViewModel.CurrentTree as Directory;
