@@ -30,6 +30,11 @@ namespace Hymn.Models
         public int CustomOrder { get; set; } = 99;
         [SQLite.Ignore, JsonIgnore]
         public List<HymnSong> Songs { get; set; } = new List<HymnSong>();
+        // The catalogue view's names: BookID is Id, Index the number of the song to open.
+        [SQLite.Ignore, JsonIgnore]
+        public int BookID { get { return Id; } }
+        [SQLite.Ignore, JsonIgnore]
+        public int Index { get; set; }
 
         public static Book FindById(int id)
         {

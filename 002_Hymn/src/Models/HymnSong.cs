@@ -8,6 +8,16 @@ namespace Hymn.Models
     /// </summary>
     public class HymnSong
     {
+        public HymnSong() { }
+
+        /// <summary>
+        /// An entry holding only a text, such as the search view's not-found message.
+        /// </summary>
+        public HymnSong(string name)
+        {
+            Name = name;
+        }
+
         public int Id { get; set; }
         public int No { get; set; }
         [SQLite.Column("n")]
@@ -41,6 +51,13 @@ namespace Hymn.Models
         /// </summary>
         public bool IsOnline { get { return Id > 0; } }
         public bool ShouldUpdate { get; set; }
+        [SQLite.Ignore]
+        public bool IsEmpty { get { return string.IsNullOrEmpty(Name); } }
+        /// <summary>
+        /// The song's page on the server: its score image.
+        /// </summary>
+        [SQLite.Ignore, Newtonsoft.Json.JsonIgnore]
+        public string Url { get { return ImageUrl; } }
 
         public string DestImagePath
         {

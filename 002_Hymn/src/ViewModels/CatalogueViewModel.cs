@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Hymn.Models;
 using Hymn.Utils;
 
@@ -7,6 +10,11 @@ namespace Hymn.ViewModels
     public class CatalogueViewModel : PropertyChangedBase
     {
         public static Book SelectedBook;
+
+        /// <summary>
+        /// The one the catalogue view shares with the main window.
+        /// </summary>
+        public static CatalogueViewModel Instance { get; } = new CatalogueViewModel();
 
         public ObservableCollection<Book> Books { get; set; } = new ObservableCollection<Book>();
 
@@ -43,6 +51,76 @@ namespace Hymn.ViewModels
                     Books.Add(book);
             }
         }
+
+        #region The catalogue view's steps
+
+        /// <summary>
+        /// The songs of the chosen book (or of its category).
+        /// </summary>
+        public List<HymnSong> Songs { get; private set; } = new List<HymnSong>();
+
+        /// <summary>
+        /// The song the last SearchSong found alone, or the one picked among several; the main
+        /// window opens it.
+        /// </summary>
+        public HymnSong SelectedSong { get; set; }
+
+        public Book goto_BookItem { get => SelectedBook; set => SelectedBook = value; }
+        public int goto_TheBook { get; set; }
+        public int GotoItem { get; set; }
+
+        bool isHiddenGoto;
+        /// <summary>
+        /// The view's "only favourites" box: while set, the book list keeps only favourite books.
+        /// </summary>
+        public bool IsHiddenGoto
+        {
+            get => isHiddenGoto;
+            set
+            {
+                isHiddenGoto = value;
+                Refresh(-1, value, null);
+            }
+        }
+
+        public void SearchBooks(int bookId)
+        {
+            SelectedBook = Books.FirstOrDefault(b => b.Id == bookId) ?? Book.FindById(bookId);
+            SetSongs(SelectedBook?.Songs ?? new List<HymnSong>());
+        }
+
+        public void SearchCategory(string name)
+        {
+            SetSongs((SelectedBook?.Songs ?? new List<HymnSong>()).Where(s => s.Category == name).ToList());
+        }
+
+        /// <summary>
+        /// The songs matching the key, by their index in Songs: "Nr. n" matches the song number,
+        /// "(n)" the n-th song of the list, any other key the titles holding it.
+        /// </summary>
+        public Dictionary<int, HymnSong> SearchSong(string key)
+        {
+            var found = new Dictionary<int, HymnSong>();
+            var m = Regex.Match(key ?? "", @"^(?:Nr\. (\d+)|\((\d+)\))$");
+            for (int i = 0; i < Songs.Count; i++)
+            {
+                var song = Songs[i];
+                if (m.Groups[1].Success ? song.No.ToString() == m.Groups[1].Value
+                    : m.Groups[2].Success ? (i + 1).ToString() == m.Groups[2].Value
+                    : !string.IsNullOrEmpty(key) && (song.Name ?? "").Contains(key))
+                    found.Add(i, song);
+            }
+            SelectedSong = found.Count == 1 ? found.Values.First() : null;
+            return found;
+        }
+
+        private void SetSongs(List<HymnSong> songs)
+        {
+            Songs = songs;
+            base.OnPropertyChanged("Songs");
+        }
+
+        #endregion
 
         private bool IsMatch(Book book, int bookType, bool onlyFavorite, string searchKey)
         {

@@ -91,6 +91,17 @@ namespace Hymn.WPF
                 lbSongs.SelectedItem = found;
         }
 
+        private void OnCatalogueClick(object sender, RoutedEventArgs e)
+        {
+            CatalogueViewModel.Instance.Refresh(-1, false, null);
+            ShowView(new CatalogueView { OnClose = CloseView });
+        }
+
+        private void OnSearchClick(object sender, RoutedEventArgs e)
+        {
+            ShowView(new SearchView { OnClose = CloseView });
+        }
+
         private void OnDeleteClick(object sender, RoutedEventArgs e)
         {
             if (vm.Song == null)

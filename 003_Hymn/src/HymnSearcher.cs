@@ -1,0 +1,33 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Hymn.Models;
+using Hymn.ViewModels;
+
+namespace Hymn
+{
+    /// <summary>
+    /// The search view's search, over SearchViewModel.Search. The view's types are 1 title, 2 lyrics,
+    /// 3 number; the view model's are 1 lyrics, 2 titles (offline database), 3 titles online.
+    /// </summary>
+    public class HymnSearcher
+    {
+        private readonly string key;
+        private readonly int type;
+
+        public HymnSearcher(string key, int type)
+        {
+            this.key = key;
+            this.type = type;
+        }
+
+        public async Task<HymnSong[]> SearchResult()
+        {
+            // The view model has no number search: the local books' songs are matched here.
+            if (type == 3)
+                return Book.AllBooks.SelectMany(b => b.Songs).Where(s => s.No.ToString() == key.Trim()).ToArray();
+            var vm = new SearchViewModel();
+            await vm.Search(key, type == 1 ? 2 : 1);
+            return vm.SearchResult.ToArray();
+        }
+    }
+}
