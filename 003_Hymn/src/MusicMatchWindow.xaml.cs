@@ -210,7 +210,7 @@ namespace Hymn
             if (this.viewModel.SrcSong != null)
             {
                 this.cbSrcBook.SelectedValue = this.viewModel.SrcBook;
-                this.tbSrcInfo.Text = $"{this.viewModel.SrcSong.HymnAllTitles}";
+                this.tbSrcInfo.Text = $"{this.viewModel.SrcSong.FullName}";
                 // Not awaited: the image loads in the background with its own progress ring, and
                 // Show handles its own errors.
                 this.Show(this.viewModel.SrcSong, this.imgSrc, this.scrollViewer2, this.progressRing2);

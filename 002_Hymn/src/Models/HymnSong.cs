@@ -171,6 +171,15 @@ namespace Hymn.Models
             }
         }
 
+        /// <summary>
+        /// The song's music (the MP3 of GId), as the lyric maker names it.
+        /// </summary>
+        public Music Music { get { return new Music { MusicId = GId, ImageId = Id, BookId = BookId, MusicName = Name }; } }
+        /// <summary>
+        /// The book database's song of that image id, or null.
+        /// </summary>
+        public static HymnSong TryParse(int imageId) { return Book.GetSongById(imageId); }
+
         public string State { get { return IsDeleted ? LanguageSettings.Default.StateDeleted : ""; } }
         public string FullName { get {
                 string a = IsAddendum ? "补_" : "";

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using SQLite;
 
 namespace Hymn.Models
@@ -57,5 +58,31 @@ namespace Hymn.Models
         /// </summary>
         public string ForegroundColor { get; set; }
 
+        #region 同曲匹配窗口（不映射）
+        [Ignore] public string Src { get; set; }
+        [Ignore] public HymnSong SrcSong { get; set; }
+        [Ignore] public System.Uri SrcTrack { get; set; }
+        [Ignore] public string Dest { get; set; }
+        [Ignore] public HymnSong DestSong { get; set; }
+        [Ignore] public HymnProgram DestProgram { get; set; }
+        [Ignore] public MatchStatus Status { get; set; }
+        #endregion
+    }
+
+    public enum MatchStatus { Normal }
+
+    /// <summary>
+    /// The destination a song is expected to match: Songs[0].Book and .SongNumber, the song's place
+    /// in its book counted from 1 (the window selects list index SongNumber - 1).
+    /// </summary>
+    public class HymnProgram
+    {
+        public List<HymnProgramSong> Songs { get; } = new List<HymnProgramSong>();
+    }
+
+    public class HymnProgramSong
+    {
+        public string SongNumber { get; set; }
+        public string Book { get; set; }
     }
 }

@@ -41,6 +41,10 @@ namespace Hymn.ViewModels
         /// </summary>
         public int CheckCount { get; private set; }
         /// <summary>
+        /// 当前打标行
+        /// </summary>
+        public int NoteIndex { get; set; }
+        /// <summary>
         /// Null means the server has not been asked yet; once set it is reused for every later song
         /// and never asked again.
         /// </summary>

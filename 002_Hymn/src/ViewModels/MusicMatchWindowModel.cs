@@ -12,6 +12,56 @@ namespace Hymn.ViewModels
     {
         public ObservableCollection<Book> SourceBooks { get; set; }
         private List<string> Names;
+
+        #region 同曲匹配窗口
+        /// <summary>
+        /// The song whose tune is matched, set by the window's opener.
+        /// </summary>
+        public HymnSong SrcSong { get; set; }
+        public string SrcBook { get; private set; }
+        /// <summary>
+        /// The song's MP3 in the data folder (it may not be downloaded yet).
+        /// </summary>
+        public Uri SrcTrack { get; private set; }
+        /// <summary>
+        /// Where the song's tune was matched before, or null.
+        /// </summary>
+        public HymnProgram ExpectedHymnProgram { get; private set; }
+
+        public Task<ActionResult> AddMatchAsync(MatchResult match)
+        {
+            return MatchMusic(match.DestSong.Id, match.SrcSong.Id, match.SrcSong.GId);
+        }
+
+        /// <summary>
+        /// Reads the song's book, music file and earlier match (its row on the source side of
+        /// Search in any destination book).
+        /// </summary>
+        public Task InitMatchResultAsync()
+        {
+            if (SrcSong == null)
+                return Task.CompletedTask;
+            var srcBook = Book.FindById(SrcSong.BookId);
+            SrcBook = srcBook?.Name;
+            var path = SrcSong.SearchMusicPath(true);
+            SrcTrack = new Uri(System.IO.Path.GetFullPath(string.IsNullOrEmpty(path) ? Global.GetMusicPath(SrcSong.GId) : path));
+            MatchResult found = null;
+            foreach (var book in Book.AllBooks)
+            {
+                if (srcBook == null || (found = Search(book, srcBook).Find(r => r.ImageId2 == SrcSong.Id)) != null)
+                    break;
+            }
+            var dest = found == null ? null : Book.GetSongById(found.ImageId1);
+            var destBook = dest == null ? null : Book.FindById(dest.BookId);
+            if (destBook != null)
+            {
+                ExpectedHymnProgram = new HymnProgram();
+                ExpectedHymnProgram.Songs.Add(new HymnProgramSong { Book = destBook.Name, SongNumber = (destBook.Songs.IndexOf(dest) + 1).ToString() });
+                OnPropertyChanged(nameof(ExpectedHymnProgram));
+            }
+            return Task.CompletedTask;
+        }
+        #endregion
         /// <summary>
         /// Posts the pairing of two page images with the source music id, recorded under the
         /// current login name.

@@ -78,8 +78,8 @@ namespace Hymn.Dialogs
                 }
             }
             string msg = string.Format("対象「{0} {1}」、移動先「{2} {3}」が交換しますか？ 曲情報も入れ替わりますので戻せません！！！",
-                LibraryData.Books[indexSrcBook].Name, srcInfo.Index,
-                LibraryData.Books[indexDestBook].Name, destInfo.Index);
+                LibraryData.Books[indexSrcBook].Name, srcInfo.No,
+                LibraryData.Books[indexDestBook].Name, destInfo.No);
             if (sWarning != string.Empty) {
                 msg += sWarning;
             }

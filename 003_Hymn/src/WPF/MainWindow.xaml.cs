@@ -200,6 +200,31 @@ namespace Hymn.WPF
             ShowView(new TransferView { OnClose = CloseView });
         }
 
+        private void OnLrcMakerClick(object sender, RoutedEventArgs e)
+        {
+            if (vm.Song == null)
+                return;
+            var window = new LrcMakerWindow { Owner = this };
+            window.SetMusic(vm.Song, vm.Song.Music.MusicId);
+            window.Play(vm.Song.Music.MusicId);
+            window.Show();
+        }
+
+        private void OnMusicMatchClick(object sender, RoutedEventArgs e)
+        {
+            if (vm.Song != null)
+                new MusicMatchWindow(vm.Song) { Owner = this }.Show();
+        }
+
+        private async void OnMatchClick(object sender, RoutedEventArgs e)
+        {
+            var window = new MatchWindow { Owner = this };
+            if (window.ShowDialog() != true)
+                return;
+            var result = await new MusicMatchWindowModel().MatchMusic(window.DestSong.Id, window.SrcSong.Id, window.SrcSong.GId);
+            Toast.Show(string.IsNullOrEmpty(result.Msg) ? "已匹配" : result.Msg);
+        }
+
         private void OnHelpClick(object sender, RoutedEventArgs e)
         {
             new AppMessageWindow("帮助", Global.HelpPage) { Owner = this }.Show();
