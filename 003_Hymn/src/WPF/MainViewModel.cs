@@ -77,7 +77,7 @@ namespace Hymn.WPF
             AudioPlayer.Instance().Pause();
         }
 
-        private void Play(string path)
+        public void Play(string path)
         {
             AudioPlayer.Instance().Play(path, state => OnPropertyChanged(nameof(IsPlaying)), (current, total) =>
             {

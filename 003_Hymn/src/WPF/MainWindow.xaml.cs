@@ -225,6 +225,16 @@ namespace Hymn.WPF
             Toast.Show(string.IsNullOrEmpty(result.Msg) ? "已匹配" : result.Msg);
         }
 
+        private void OnCloudClick(object sender, RoutedEventArgs e)
+        {
+            ShowView(new CloudView { OnClose = CloseView });
+        }
+
+        private void OnUploadClick(object sender, RoutedEventArgs e)
+        {
+            new UploadWindow { Owner = this }.ShowDialog();
+        }
+
         private void OnHelpClick(object sender, RoutedEventArgs e)
         {
             new AppMessageWindow("帮助", Global.HelpPage) { Owner = this }.Show();
