@@ -35,6 +35,10 @@ namespace Hymn.ViewModels
         }
 
         public int CheckCount { get; private set; } = 0;
+        /// <summary>
+        /// The shown explanation's version (its Id), which Upload must send back.
+        /// </summary>
+        public int Version { get { return songWord == null ? 0 : songWord.Id; } }
         public bool IsModeVisible { get; set; } = false;
 
         public string TotalText { get; set; }

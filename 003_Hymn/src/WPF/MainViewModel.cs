@@ -19,7 +19,7 @@ namespace Hymn.WPF
         /// </summary>
         public string ScoreImage { get; private set; }
 
-        public string Lyrics { get; private set; }
+        public string Lyrics { get; set; }
 
         /// <summary>
         /// "mm:ss/mm:ss" while playing.

@@ -124,6 +124,27 @@ namespace Hymn.WPF
                 Toast.Show(msg);
         }
 
+        private async void OnTextOnlineClick(object sender, RoutedEventArgs e)
+        {
+            HymnSong song = vm.Song;
+            if (song == null)
+                return;
+            // The fetched text is stored offline; empty when the service has none.
+            if (string.IsNullOrEmpty(await new WordsViewModel().GetSongTextOnline(song)))
+            {
+                Toast.Show("没有获取到歌词文本");
+                return;
+            }
+            vm.Lyrics = OfflineDB.GetText(song);
+            vm.OnPropertyChanged(nameof(vm.Lyrics));
+            OnTabTapped(tabLyrics, EventArgs.Empty);
+        }
+
+        private void OnLrcListClick(object sender, RoutedEventArgs e)
+        {
+            new LrcListWindow { Owner = this, OnOpen = lrc => OpenLrcMaker(Book.GetSongById(lrc.ImageId), lrc.MusicId) }.Show();
+        }
+
         private void OnLoginClick(object sender, RoutedEventArgs e)
         {
             var view = new LoginView { OnClose = CloseView };
@@ -202,11 +223,17 @@ namespace Hymn.WPF
 
         private void OnLrcMakerClick(object sender, RoutedEventArgs e)
         {
-            if (vm.Song == null)
+            if (vm.Song != null)
+                OpenLrcMaker(vm.Song, vm.Song.Music.MusicId);
+        }
+
+        private void OpenLrcMaker(HymnSong song, int musicId)
+        {
+            if (song == null)
                 return;
             var window = new LrcMakerWindow { Owner = this };
-            window.SetMusic(vm.Song, vm.Song.Music.MusicId);
-            window.Play(vm.Song.Music.MusicId);
+            window.SetMusic(song, musicId);
+            window.Play(musicId);
             window.Show();
         }
 
