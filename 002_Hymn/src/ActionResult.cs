@@ -20,5 +20,10 @@ namespace Hymn
         /// 允许为空
         /// </summary>
         public object Result { get; set; }
+
+        // The names 003's views use: success is an empty Msg.
+        public string ErrorMessage => Msg;
+        public string Response => Result?.ToString();
+        public static implicit operator bool(ActionResult r) => string.IsNullOrEmpty(r.Msg);
     }
 }

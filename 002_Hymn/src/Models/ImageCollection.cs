@@ -1,5 +1,7 @@
+using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 
 namespace Hymn.Models
 {
@@ -24,6 +26,15 @@ namespace Hymn.Models
         public string Name { get; set; }
         public string Remark { get; set; }
         public string LoginName { get; set; }
+        /// <summary>
+        /// Stores a new collection on the server through UpdateCollection, which gives it the
+        /// server's Id and adds it to the list; a refusal throws with the server's message.
+        /// </summary>
+        public async Task StoreDataAsync(ViewModels.FavoriteViewModel owner)
+        {
+            string msg = await owner.UpdateCollection(this);
+            if (!string.IsNullOrEmpty(msg)) throw new Exception(msg);
+        }
         public void Refresh()
         {
             // Raises change notice under the name "r", which listeners treat as a refresh signal,

@@ -18,6 +18,25 @@ namespace Hymn.ViewModels
 
 		public bool IsDownloading { get; set; }
 
+		#region DownloadView
+		// DownloadView's names: files are written only during a run, and its filter box.
+		public bool Writing { get { return IsDownloading; } }
+		public DownloadViewModel CurrentDownload { get { return this; } }
+		public string SteamLink { set { ShowDownload (value); } }
+
+		/// <summary>
+		/// Ticks every format each listed book offers; files already on disk are skipped by the run.
+		/// </summary>
+		public void SelectAll ()
+		{
+			foreach (DownloadBook b in DownloadBooks) {
+				b.PChecked = true;
+				b.GChecked = b.IsGVisible;
+				b.BChecked = b.IsBVisible;
+			}
+		}
+		#endregion
+
 		public DownloadViewModel ()
 		{
 			All = new ObservableCollection<DownloadBook> ();

@@ -364,6 +364,30 @@ namespace Hymn.ViewModels
             return r.Msg;
         }
 
+        #region ImageCollectionWindow
+        /// <summary>
+        /// What ImageCollection.StoreDataAsync stores a new collection through (UpdateCollection).
+        /// </summary>
+        public FavoriteViewModel Token => this;
+
+        /// <summary>
+        /// StoreDataAsync's UpdateCollection has added the new collection already.
+        /// </summary>
+        public void AddItem(ImageCollection collection)
+        {
+            if (!ImageCollections.Contains(collection)) ImageCollections.Add(collection);
+        }
+
+        /// <summary>
+        /// The window does not wait: a failure is only logged.
+        /// </summary>
+        public async void UpdateItem(ImageCollection collection)
+        {
+            string msg = await UpdateCollection(collection);
+            if (!string.IsNullOrEmpty(msg)) LogUtils.Warn("UpdateItem: " + msg);
+        }
+        #endregion
+
         public async Task<string> DeleteCollection(ImageCollection ic)
         {
             RestRequest request = NewRestRequest("api/delicd", Method.POST);

@@ -14,6 +14,8 @@ namespace Hymn.ViewModels
         }
         public ObservableCollection<HymnSong> Songs { get; private set; } = new ObservableCollection<HymnSong>();
         public HymnSong CurrentSong = null;
+        // SameView's play/pause button state.
+        public bool IsPlaying { get; set; }
         private string _sortedName;
         public void Show(HymnSong song, bool isEditingWords = false)
         {

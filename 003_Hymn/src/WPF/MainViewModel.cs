@@ -72,6 +72,16 @@ namespace Hymn.WPF
                 null, ex => Toast.Show(ex.Message));
         }
 
+        /// <summary>
+        /// Shows and plays another song (SameView's list).
+        /// </summary>
+        public void PlaySong(HymnSong song)
+        {
+            SelectSong(song, true);
+            if (!Settings.AutoPlay)
+                PlaySong();
+        }
+
         public void Pause()
         {
             AudioPlayer.Instance().Pause();

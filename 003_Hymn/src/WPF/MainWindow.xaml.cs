@@ -19,6 +19,10 @@ namespace Hymn.WPF
     {
         public static MainWindow Instance { get; private set; }
 
+        private readonly FavoriteViewModel favorite = new FavoriteViewModel();
+        // The collection shown in the song list, where a new favourite goes.
+        private ImageCollection collection;
+
         public MainViewModel ViewModel
         {
             get { return vm; }
@@ -30,6 +34,7 @@ namespace Hymn.WPF
             Instance = this;
             DataContext = ViewModel;
             vm.PropertyChanged += (s, e) => circleProgress.Text = vm.Progress;
+            miCollections.ItemsSource = favorite.ImageCollections;
             loadFrame.Navigate(new LoadPage { OnClose = ShowMain });
         }
 
@@ -38,6 +43,7 @@ namespace Hymn.WPF
             loadFrame.Visibility = Visibility.Collapsed;
             cbBooks.ItemsSource = Book.AllBooks;
             cbBooks.SelectedIndex = 0;
+            favorite.Reload();
         }
 
         private void ShowView(UserControl view)
@@ -260,6 +266,60 @@ namespace Hymn.WPF
         private void OnUploadClick(object sender, RoutedEventArgs e)
         {
             new UploadWindow { Owner = this }.ShowDialog();
+        }
+
+        private async void OnFavoriteClick(object sender, RoutedEventArgs e)
+        {
+            if (vm.Song == null)
+                return;
+            string msg = await favorite.SetFavorite(vm.Song, collection);
+            if (!string.IsNullOrEmpty(msg))
+                Toast.Show(msg);
+        }
+
+        private void OnCollectionClick(object sender, RoutedEventArgs e)
+        {
+            // The click bubbles up from the collection's own item.
+            if (!((e.OriginalSource as MenuItem)?.DataContext is ImageCollection ic))
+                return;
+            collection = ic;
+            favorite.GetFavoriteImages(ic);
+            lbSongs.ItemsSource = favorite.FavoriteSource;
+        }
+
+        private void OnNewCollectionClick(object sender, RoutedEventArgs e)
+        {
+            new ImageCollectionWindow(favorite) { Owner = this }.ShowDialog();
+        }
+
+        private void OnEditCollectionClick(object sender, RoutedEventArgs e)
+        {
+            // The two local collections (all, none) are not on the server.
+            if (collection == null || collection.Id <= 0)
+            {
+                Toast.Show("请先从收藏夹中选一个");
+                return;
+            }
+            new ImageCollectionWindow(favorite, collection) { Owner = this }.ShowDialog();
+        }
+
+        private void OnSameClick(object sender, RoutedEventArgs e)
+        {
+            if (vm.Song == null)
+                return;
+            var view = new SameView { OnClose = CloseView };
+            ShowView(view);
+            view.Show(vm.Song);
+        }
+
+        private void OnDownloadClick(object sender, RoutedEventArgs e)
+        {
+            ShowView(new DownloadView { OnClose = CloseView });
+        }
+
+        private void OnFrontCoverClick(object sender, RoutedEventArgs e)
+        {
+            new FrontCoverWindow { Owner = this }.Show();
         }
 
         private void OnHelpClick(object sender, RoutedEventArgs e)

@@ -23,17 +23,18 @@ namespace Hymn.WPF.Views
     public partial class DownloadView : System.Windows.Controls.UserControl
     {
         public Action OnClose;
-        private DownloadViewModel viewModel;
+        private DownloadViewModel viewModel = new DownloadViewModel();
         private bool loaded;
 
         public DownloadView()
         {
             InitializeComponent();
+            DataContext = viewModel;
         }
 
         /// <summary>
-        /// Ignored while the view model reports a write or an active download, so a second lookup
-        /// cannot start mid-transfer. Throws if the view model has not been assigned yet.
+        /// Ignored while the view model reports a write or an active download, so a second run
+        /// cannot start mid-transfer.
         /// </summary>
         private async void btnBack_Click(object sender, RoutedEventArgs e)
         {
@@ -47,9 +48,9 @@ namespace Hymn.WPF.Views
                 .Replace("http://steamcommunity.com/sharedfiles/filedetails/?id=", "")
                 .Trim();
 
-            // The box is overwritten with the lookup's result, which raises TextChanged and pushes
-            // the new value into SteamLink.
-            txtKey.Text = await SteamWorkshop.DownloadGUI(cleanerKey);
+            // The box is overwritten with the run's result (the key), which raises TextChanged and
+            // pushes the new value into SteamLink.
+            txtKey.Text = await DownloadGUI(cleanerKey);
 
             viewModel.SelectAll();
         }

@@ -31,7 +31,7 @@ namespace Hymn.WPF.Views
             // a cleared list from starting playback.
             if (listView.SelectedItem != null)
             {
-                var song = (HymnSearchResult)listView.SelectedItem;
+                var song = (HymnSong)listView.SelectedItem;
                 ((HymnPage)Application.Current.MainWindow).vm.PlaySong(song);
             }
         }
@@ -49,7 +49,7 @@ namespace Hymn.WPF.Views
             Visibility = Visibility.Visible;
             tbName.Text = "- " + song.Name + " -";
 
-            vm.Init(song);
+            vm.Show(song, isEditingWords);
         }
 
         /// <summary>

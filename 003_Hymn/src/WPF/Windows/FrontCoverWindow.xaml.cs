@@ -16,21 +16,21 @@ namespace Hymn.WPF.Windows
     /// </summary>
     public partial class FrontCoverWindow : Window
     {
-        private readonly FrontCoverViewModel viewModel;
+        private readonly FrontCoverViewModel viewModel = new FrontCoverViewModel();
 
         public FrontCoverWindow()
         {
             InitializeComponent();
+            DataContext = viewModel;
         }
 
         /// <summary>
-        /// Shows the progress ring for a fixed two seconds on load; it waits on no actual loading
-        /// work.
+        /// Shows the progress ring while the song lists load.
         /// </summary>
         private async void OnLoaded(object e, RoutedEventArgs o)
         {
             progressRing.Visibility = Visibility.Visible;
-            await Task.Delay(2000);
+            await viewModel.GetSongListAsync();
             progressRing.Visibility = Visibility.Hidden;
         }
 
@@ -43,15 +43,15 @@ namespace Hymn.WPF.Windows
 
         private async void OnUploadButtonClick(object e, RoutedEventArgs o)
         {
-            SpotifyToken item = (SpotifyToken)listView.SelectedItem;
+            SongList item = (SongList)listView.SelectedItem;
             ProgressDialog dialog = new ProgressDialog("上傳中..")
             {
                 Owner = this
             };
             dialog.Show(false);
-            // The selected token's key goes first and the text box value second, so an edited text
-            // box can differ from the selected item's key.
-            ActionResult result = await viewModel.FrontCoverConvertAsync(item.Key, tbKey.Text);
+            // The selected list goes first and the text box value second, so an edited text box
+            // can differ from the list's name.
+            ActionResult result = await viewModel.FrontCoverConvertAsync(item, tbKey.Text);
             dialog.Close();
             if (result)
             {
@@ -68,12 +68,12 @@ namespace Hymn.WPF.Windows
         private void OnSelectionChanged(object e, SelectionChangedEventArgs o)
         {
             // Ignores selection changes that clear the selection or hold something other than a
-            // token, leaving the text box as it was.
-            if (e is not ListView source || source.SelectedItem is not SpotifyToken model)
+            // song list, leaving the text box as it was.
+            if (e is not ListView source || source.SelectedItem is not SongList model)
             {
                 return;
             }
-            tbKey.Text = model.Key;
+            tbKey.Text = model.Name;
         }
     }
 }
