@@ -303,6 +303,66 @@ namespace Hymn.WPF
             new ImageCollectionWindow(favorite, collection) { Owner = this }.ShowDialog();
         }
 
+        private async void OnDeleteCollectionClick(object sender, RoutedEventArgs e)
+        {
+            if (collection == null || collection.Id <= 0)
+            {
+                Toast.Show("请先从收藏夹中选一个");
+                return;
+            }
+            if (Done(await favorite.DeleteCollection(collection)))
+                collection = null;
+        }
+
+        private void OnFilterClick(object sender, RoutedEventArgs e)
+        {
+            if (collection != null)
+                Ask("名称包含", s => { favorite.ShowFavorite(collection, s); return true; });
+        }
+
+        private async void OnRecommendedClick(object sender, RoutedEventArgs e)
+        {
+            string msg = await favorite.GetRecommended();
+            if (!string.IsNullOrEmpty(msg))
+                Toast.Show(msg);
+            lbSongs.ItemsSource = favorite.RecommendedSource.Select(x => Book.GetSongById(x.ImageId)).Where(x => x != null).ToList();
+        }
+
+        private async void OnHottestClick(object sender, RoutedEventArgs e)
+        {
+            string msg = await favorite.GetHottest();
+            if (!string.IsNullOrEmpty(msg))
+                Toast.Show(msg);
+            lbSongs.ItemsSource = favorite.HottestSource.Select(x => Book.GetSongById(x.ImageId)).Where(x => x != null).ToList();
+        }
+
+        private void OnFavoriteBookClick(object sender, RoutedEventArgs e)
+        {
+            if (!(cbBooks.SelectedItem is Book book))
+                return;
+            book.IsFavorite = !book.IsFavorite;
+            Personal.Default.UpdateBook(book);
+            Toast.Show(book.IsFavorite ? "已收藏" : "已取消收藏");
+        }
+
+        private void OnBookOrderClick(object sender, RoutedEventArgs e)
+        {
+            if (cbBooks.SelectedItem is Book book)
+                Ask("排序号", s => { if (!int.TryParse(s, out int order)) return false; book.CustomOrder = order; Personal.Default.UpdateBook(book); return true; });
+        }
+
+        private void OnHistoryClick(object sender, RoutedEventArgs e)
+        {
+            History.Load();
+            lbSongs.ItemsSource = History.All.Select(h => Book.FindByName(h.BookName)?.Songs.FirstOrDefault(x => x.No == h.No && x.MultiTag == h.MultiTag)).Where(x => x != null).ToList();
+        }
+
+        private void OnClearHistoryClick(object sender, RoutedEventArgs e)
+        {
+            History.Clear();
+            lbSongs.ItemsSource = null;
+        }
+
         private void OnSameClick(object sender, RoutedEventArgs e)
         {
             if (vm.Song == null)
