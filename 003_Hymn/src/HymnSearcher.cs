@@ -7,7 +7,8 @@ namespace Hymn
 {
     /// <summary>
     /// The search view's search, over SearchViewModel.Search. The view's types are 1 title, 2 lyrics,
-    /// 3 number; the view model's are 1 lyrics, 2 titles (offline database), 3 titles online.
+    /// 3 number; the view model's are 1 lyrics, 2 titles (offline database), 3 titles online, which a
+    /// title search asks when the offline database has none.
     /// </summary>
     public class HymnSearcher
     {
@@ -27,6 +28,8 @@ namespace Hymn
                 return Book.AllBooks.SelectMany(b => b.Songs).Where(s => s.No.ToString() == key.Trim()).ToArray();
             var vm = new SearchViewModel();
             await vm.Search(key, type == 1 ? 2 : 1);
+            if (type == 1 && vm.SearchResult.Count == 0)
+                await vm.Search(key, 3);
             return vm.SearchResult.ToArray();
         }
     }

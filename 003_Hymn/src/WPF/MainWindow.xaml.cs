@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Hymn.Dialogs;
@@ -8,6 +12,7 @@ using Hymn.Utils;
 using Hymn.ViewModels;
 using Hymn.WPF.Views;
 using Hymn.WPF.Windows;
+using Newtonsoft.Json.Linq;
 
 namespace Hymn.WPF
 {
@@ -135,15 +140,82 @@ namespace Hymn.WPF
             HymnSong song = vm.Song;
             if (song == null)
                 return;
-            // The fetched text is stored offline; empty when the service has none.
-            if (string.IsNullOrEmpty(await new WordsViewModel().GetSongTextOnline(song)))
+            // The fetched text is stored offline; empty when the service has none, then the
+            // image's own text is asked for.
+            string text = await new WordsViewModel().GetSongTextOnline(song);
+            if (string.IsNullOrEmpty(text))
+                text = (await new SearchViewModel().GetText(song.Id)).Result?.ToString();
+            else
+                text = OfflineDB.GetText(song);
+            if (string.IsNullOrEmpty(text))
             {
                 Toast.Show("没有获取到歌词文本");
                 return;
             }
-            vm.Lyrics = OfflineDB.GetText(song);
+            vm.Lyrics = text;
             vm.OnPropertyChanged(nameof(vm.Lyrics));
             OnTabTapped(tabLyrics, EventArgs.Empty);
+        }
+
+        private async void OnDownloadLrcClick(object sender, RoutedEventArgs e)
+        {
+            if (vm.Song == null)
+                return;
+            // Cached where GetLrc(musicId) looks first.
+            string lrc = await vm.DownloadLrcAsync(vm.Song.GId);
+            if (string.IsNullOrEmpty(lrc))
+            {
+                Toast.Show("没有歌词");
+                return;
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(Global.GetLrcPath(vm.Song.GId)));
+            File.WriteAllText(Global.GetLrcPath(vm.Song.GId), lrc);
+            vm.Lyrics = Regex.Replace(vm.GetLrc(vm.Song.GId), @"\[[^\]]*\]", "");
+            vm.OnPropertyChanged(nameof(vm.Lyrics));
+        }
+
+        private void OnDescriptionClick(object sender, RoutedEventArgs e)
+        {
+            if (vm.Song != null)
+                Toast.Show(OfflineDB.GetDescription(vm.Song.Id) is string d && d != "" ? d : "没有说明");
+        }
+
+        private void OnNextBookClick(object sender, RoutedEventArgs e)
+        {
+            if (vm.Song != null)
+                cbBooks.SelectedItem = (string)((MenuItem)sender).Tag == "1" ? vm.GetNextBook(vm.Song) : vm.GetPreviousBook(vm.Song);
+        }
+
+        private void OnSortClick(object sender, RoutedEventArgs e)
+        {
+            if (!(cbBooks.SelectedItem is Book book))
+                return;
+            var orders = new IComparer<HymnSong>[] { new SongComparer(), new LetterComparer(), new StrokeComparer() };
+            lbSongs.ItemsSource = book.Songs.OrderBy(x => x, orders[int.Parse((string)((MenuItem)sender).Tag)]).ToList();
+        }
+
+        private async void OnCheckUpdateClick(object sender, RoutedEventArgs e)
+        {
+            var result = await vm.CheckUpdate();
+            if (!string.IsNullOrEmpty(result.Msg))
+            {
+                Toast.Show(result.Msg);
+                return;
+            }
+            if (!(bool)JObject.Parse(result.Result.ToString())["HasUpdate"])
+            {
+                Toast.Show("已是最新");
+                return;
+            }
+            await Task.Run(() => vm.DownloadOfflineDB());
+            Toast.Show("数据已更新到版本 " + OfflineDB.GetLocalVer());
+        }
+
+        private async void OnSyncCatalogueClick(object sender, RoutedEventArgs e)
+        {
+            var books = await vm.UpdateBooksAsync(0);
+            var songs = await vm.UpdateImagesAsync(0);
+            Toast.Show(books == null || songs == null ? "同步失败" : $"目录：{books.Count} 本诗歌本，{songs.Count} 首诗歌");
         }
 
         private void OnLrcListClick(object sender, RoutedEventArgs e)
