@@ -70,6 +70,12 @@ namespace Hymn.Dialogs
             tbMsg.Text = string.IsNullOrEmpty(msg) ? await model.Show(model.CurrentSong, true) : msg;
         }
 
+        private void OnSameClick(object sender, RoutedEventArgs e)
+        {
+            if (model.CurrentSong != null)
+                WPF.MainWindow.Instance.ShowSame(model.CurrentSong, true);
+        }
+
         private async void OnCheckClick(object sender, RoutedEventArgs e)
         {
             tbMsg.Text = await model.Check();

@@ -439,9 +439,17 @@ namespace Hymn.WPF
         {
             if (vm.Song == null)
                 return;
+            ShowSame(vm.Song, false);
+        }
+
+        /// <summary>
+        /// While editing words, the other same-title songs' missing scores are downloaded.
+        /// </summary>
+        public void ShowSame(HymnSong song, bool isEditingWords)
+        {
             var view = new SameView { OnClose = CloseView };
             ShowView(view);
-            view.Show(vm.Song);
+            view.Show(song, isEditingWords);
         }
 
         private void OnDownloadClick(object sender, RoutedEventArgs e)
