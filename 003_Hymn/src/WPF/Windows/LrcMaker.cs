@@ -155,24 +155,6 @@ namespace Hymn
             return WPF.MainWindow.Instance.ViewModel.GetLrc(musicId);
         }
     }
-
-    /// <summary>
-    /// Stand-in for a recorder that the program doesn't have: it never runs.
-    /// </summary>
-    public static class SoundCapture
-    {
-        public static bool IsRunning
-        {
-            get { return false; }
-        }
-
-        public static CaptureState ViewModel { get; } = new CaptureState();
-
-        public class CaptureState
-        {
-            public bool IsStop { get; set; }
-        }
-    }
 }
 
 // Namespaces that only LrcMakerWindow's using lines name.
