@@ -30,7 +30,8 @@ namespace Hymn
             await vm.Search(key, type == 1 ? 2 : 1);
             if (type == 1 && vm.SearchResult.Count == 0)
                 await vm.Search(key, 3);
-            return vm.SearchResult.ToArray();
+            // The offline database's titles carry no book: the local book's song of that id has it.
+            return vm.SearchResult.Select(s => Book.GetSongById(s.Id) ?? s).ToArray();
         }
     }
 }

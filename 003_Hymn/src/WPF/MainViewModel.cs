@@ -39,7 +39,8 @@ namespace Hymn.WPF
             ScoreImage = File.Exists(song.DestImagePath) ? Path.GetFullPath(song.DestImagePath) : song.IsOnline ? song.ImageUrl : null;
             // LRC text: the time tags are dropped for reading.
             Lyrics = Regex.Replace(GetLrc(song, true) ?? "", @"\[[^\]]*\]", "");
-            if (addToHistory)
+            // Only a book's song: History compares the book name and tag of every entry.
+            if (addToHistory && song.BookName != null)
                 History.AddToHistory(song);
             OnPropertyChanged(string.Empty);
             if (Settings.AutoPlay)

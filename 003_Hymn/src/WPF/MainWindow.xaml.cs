@@ -53,13 +53,13 @@ namespace Hymn.WPF
 
         private void ShowView(UserControl view)
         {
-            contentArea.Content = view;
+            contentArea.Child = view;
             contentArea.Visibility = Visibility.Visible;
         }
 
         private void CloseView()
         {
-            contentArea.Content = null;
+            contentArea.Child = null;
             contentArea.Visibility = Visibility.Collapsed;
         }
 
@@ -372,7 +372,7 @@ namespace Hymn.WPF
                 Toast.Show("请先从收藏夹中选一个");
                 return;
             }
-            new ImageCollectionWindow(favorite, collection) { Owner = this }.ShowDialog();
+            new ImageCollectionWindow(favorite, collection) { Owner = this, DataContext = collection }.ShowDialog();
         }
 
         private async void OnDeleteCollectionClick(object sender, RoutedEventArgs e)
