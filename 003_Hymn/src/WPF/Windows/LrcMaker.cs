@@ -44,6 +44,9 @@ namespace Hymn
     {
         public static HymnSong Song { get; set; }
 
+        // The music timed: the opener's id, which for an accompaniment or a cover is not Song's GId.
+        public static int MusicId { get; private set; }
+
         public static ObservableCollection<LrcLine> Lines { get; } = new ObservableCollection<LrcLine>();
 
         /// <summary>
@@ -54,9 +57,10 @@ namespace Hymn
             get { return Lines.Count == 0 ? null : string.Join("\n", Lines); }
         }
 
-        public static void SetLrc(HymnSong song, string lrc)
+        public static void SetLrc(HymnSong song, int musicId, string lrc)
         {
             Song = song;
+            MusicId = musicId;
             SetLrc(lrc);
         }
 
@@ -105,7 +109,7 @@ namespace Hymn
 
         public static async Task<bool> UploadWorkAsync(HymnSong song, string notes)
         {
-            return string.IsNullOrEmpty(await Works.Upload(song.Music.MusicId, notes));
+            return string.IsNullOrEmpty(await Works.Upload(LrcMaker.MusicId, notes));
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace Hymn.WPF.Windows
             btnCheck.IsEnabled = true;
         }
 
-        public void SetMusic(HymnSong song, int musicId) => LrcMaker.SetLrc(song, SettingService.GetSongLrc(musicId));
+        public void SetMusic(HymnSong song, int musicId) => LrcMaker.SetLrc(song, musicId, SettingService.GetSongLrc(musicId));
 
         private async void btnCheck_Click(object sender, RoutedEventArgs e)
         {
@@ -87,7 +87,7 @@ namespace Hymn.WPF.Windows
                     return;
                 }
 
-                var works = await SentryMethods.GetWorksAsync(LrcMaker.Song.Music.MusicId);
+                var works = await SentryMethods.GetWorksAsync(LrcMaker.MusicId);
                 // Only null is treated as "nothing shared"; an empty collection still opens the
                 // selector.
                 if (works == null)
@@ -102,7 +102,7 @@ namespace Hymn.WPF.Windows
                 // A WorkId of zero or less counts as no choice even when the dialog returns true.
                 if (workSelector.DialogResult == true && workSelector.WorkId > 0)
                 {
-                    var work = new SentryWork(workSelector.WorkId, LrcMaker.Song.Music.MusicId);
+                    var work = new SentryWork(workSelector.WorkId, LrcMaker.MusicId);
                     // The song is replaced from the shared work before its notes are applied, so
                     // the lyrics match the chosen song.
                     LrcMaker.Song = HymnSong.TryParse(work.Song);
