@@ -225,7 +225,8 @@ namespace Hymn.WPF
 
         private void OnLoginClick(object sender, RoutedEventArgs e)
         {
-            var view = new LoginView { OnClose = CloseView };
+            // A sign-in syncs the favourites, so they are read again when the view closes.
+            var view = new LoginView { OnClose = () => { CloseView(); favorite.Reload(); } };
             ShowView(view);
             view.Refresh();
         }
