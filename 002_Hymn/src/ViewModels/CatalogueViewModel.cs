@@ -96,7 +96,7 @@ namespace Hymn.ViewModels
 
         /// <summary>
         /// The songs matching the key, by their index in Songs: "Nr. n" matches the song number,
-        /// "(n)" the n-th song of the list, any other key the titles holding it.
+        /// "(n)" the n-th song of the list, any other key the titles holding it (and filters Books).
         /// </summary>
         public Dictionary<int, HymnSong> SearchSong(string key)
         {
@@ -111,6 +111,9 @@ namespace Hymn.ViewModels
                     found.Add(i, song);
             }
             SelectedSong = found.Count == 1 ? found.Values.First() : null;
+            // A plain key is also the search box's: the book list keeps the books it names.
+            if (!m.Success)
+                Refresh(-1, isHiddenGoto, key);
             return found;
         }
 
