@@ -192,8 +192,3 @@ namespace Hymn.WPF.Workers
         }
     }
 }
-
-// SMSWindow's `using Hymn.WPF.Common;` needs the namespace; nothing in it is used.
-namespace Hymn.WPF.Common
-{
-}
