@@ -463,6 +463,16 @@ namespace Hymn.WPF
             new FrontCoverWindow { Owner = this }.Show();
         }
 
+        private void OnProjectionClick(object sender, RoutedEventArgs e)
+        {
+            // On: a window maximized on each chosen monitor (scaleX: screen pixels to WPF units); off: they close.
+            if (HymnScreen.ProjectionWindow.IsOn)
+                HymnScreen.ProjectionWindow.Close();
+            else if (new ScreenWindow { Owner = this } is var window && window.ShowDialog() == true)
+                HymnScreen.ProjectionWindow.Open(window.SelectedScreens, 1 / System.Windows.Media.VisualTreeHelper.GetDpi(this).DpiScaleX);
+            ((MenuItem)sender).IsChecked = HymnScreen.ProjectionWindow.IsOn;
+        }
+
         private void OnHelpClick(object sender, RoutedEventArgs e)
         {
             new AppMessageWindow("帮助", Global.HelpPage) { Owner = this }.Show();

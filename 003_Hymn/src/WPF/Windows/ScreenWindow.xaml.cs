@@ -41,6 +41,11 @@ namespace Hymn.WPF.Windows
 
         List<ScreenEntry> Monitors = new List<ScreenEntry>();
 
+        /// <summary>
+        /// The checked monitors, found by their number in the system's list.
+        /// </summary>
+        public IEnumerable<System.Windows.Forms.Screen> SelectedScreens => Monitors.Where(x => x.IsChecked).Select(x => System.Windows.Forms.Screen.AllScreens[x.GetSortIndex() - 1]);
+
         public ScreenWindow()
         {
             InitializeComponent();
