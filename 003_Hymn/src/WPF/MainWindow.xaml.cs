@@ -463,6 +463,23 @@ namespace Hymn.WPF
             new FrontCoverWindow { Owner = this }.Show();
         }
 
+        private void OnShareInstallClick(object sender, RoutedEventArgs e)
+        {
+            new ShareInstallWindow { Owner = this }.Show();
+        }
+
+        private void OnMdbPathClick(object sender, RoutedEventArgs e)
+        {
+            // A dialog: its OK sets DialogResult.
+            new RootWindow { Owner = this }.ShowDialog();
+        }
+
+        private void OnSortImageClick(object sender, RoutedEventArgs e)
+        {
+            // Starts in the current song's score-image folder; with no song, in none until one is picked.
+            new SortImageWindow(Path.GetDirectoryName(vm.Song?.DestImagePath)) { Owner = this }.ShowDialog();
+        }
+
         private void OnHelpClick(object sender, RoutedEventArgs e)
         {
             new AppMessageWindow("帮助", Global.HelpPage) { Owner = this }.Show();
