@@ -51,16 +51,30 @@ namespace Hymn
             this.InitializeComponent();
         }
 
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            this.loadSongs();
+            this.setTitle();
+            this.reloadBtnState();
+        }
+
+        private void loadSongs()
+        {
+            // The current mode's songs: the book's main songs or its addendum.
+            this.hymnSongs = new ObservableCollection<HymnSong>(HymnDatabase.Instance.GetHymnSongs(this.addendumClicked));
+            this.listBox.ItemsSource = this.hymnSongs;
+        }
+
         private void setTitle()
         {
             // In the main book the title is the book name; in the addendum it is built from the
             // selected song number, with an empty number when nothing is selected.
-            this.PageTitle.Text = !this.addendumClicked ? this.songName : "추가 찬송가 " + (this.SelectedSong == null ? string.Empty : this.SelectedSong.SongNo.ToString()) + "장";
+            this.PageTitle.Text = !this.addendumClicked ? this.songName : "추가 찬송가 " + (this.SelectedSong == null ? string.Empty : this.SelectedSong.No.ToString()) + "장";
         }
 
         private void setNo()
         {
-            this.tbNo.Text = this.SelectedSong == null ? string.Empty : this.SelectedSong.SongNo.ToString();
+            this.tbNo.Text = this.SelectedSong == null ? string.Empty : this.SelectedSong.No.ToString();
         }
 
         private void reloadBtnState()
@@ -79,22 +93,23 @@ namespace Hymn
         private void btnAddendum_Click(object sender, RoutedEventArgs e)
         {
             this.AddendumClicked = !this.AddendumClicked;
+            this.loadSongs();
             int maxPage = this.getMaxPage(this.AddendumClicked);
             // Clamp the current number to the last page of the newly chosen book, so switching
             // from a high number in the main book lands on the addendum's last hymn instead of a
             // missing page; with no selection it starts at 1.
-            int pageNo = Math.Min(this.SelectedSong == null ? 1 : Convert.ToInt32(this.SelectedSong.SongNo), maxPage);
+            int pageNo = Math.Min(this.SelectedSong == null ? 1 : Convert.ToInt32(this.SelectedSong.No), maxPage);
             HymnSong hymnSong = HymnDatabase.Instance.GetHymnSongByPage(pageNo, this.AddendumClicked);
             this.SelectedSong = hymnSong;
             this.setTitle();
             this.reloadBtnState();
             // Set directly from the fetched song because SelectedSong was just replaced and setNo
             // would read the same value.
-            this.tbNo.Text = hymnSong.SongNo.ToString();
+            this.tbNo.Text = hymnSong.No.ToString();
             ((SongView)this.FindResource((object)"SongViewModel")).Reset();
             // Selecting in the list raises SelectionChanged, which repeats the title, number and
             // reset work for the matching item; if no item matches, nothing is selected.
-            this.selectSongNo(Convert.ToInt32(hymnSong.SongNo));
+            this.selectSongNo(Convert.ToInt32(hymnSong.No));
             this.listBox.Focus();
         }
 
@@ -116,7 +131,7 @@ namespace Hymn
             foreach (object item in this.listBox.Items)
             {
                 HymnSong hymnSong = item as HymnSong;
-                if (hymnSong != null && Convert.ToInt32(hymnSong.SongNo) == songNo)
+                if (hymnSong != null && Convert.ToInt32(hymnSong.No) == songNo)
                 {
                     this.listBox.SelectedItem = item;
                     break;

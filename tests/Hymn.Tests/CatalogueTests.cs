@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Hymn.Common;
 using Hymn.Models;
 using Hymn.ViewModels;
 using Newtonsoft.Json.Linq;
@@ -51,6 +52,20 @@ namespace Hymn.Tests
             Assert.Same(first, vm.GetNextBook(last.Songs[0]));
             Assert.Same(last, vm.GetPreviousBook(first.Songs[0]));
             Assert.Null(vm.GetPreviousBook(new HymnSong { BookName = "无此书" }));
+        }
+
+        [Fact]
+        public void SongByNumberAmongMainOrAddendumSongs()
+        {
+            _ = TestService.Url;
+            // 诗歌本: main 1, 2a, 2b; addendum 1.
+            var db = HymnDatabase.Instance;
+            db.Book = Book.FindByName("诗歌本");
+            Assert.Equal(2, db.GetMaxPage(false));
+            Assert.Equal(1, db.GetMaxPage(true));
+            Assert.Equal(1001, db.GetHymnSongByPage(1, false).Id);
+            Assert.Equal(1004, db.GetHymnSongByPage(1, true).Id);
+            Assert.Equal(new[] { 1004 }, db.GetHymnSongs(true).Select(s => s.Id));
         }
 
         [Fact]

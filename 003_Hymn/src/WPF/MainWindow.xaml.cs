@@ -96,10 +96,12 @@ namespace Hymn.WPF
         {
             if (!(cbBooks.SelectedItem is Book book))
                 return;
-            HymnSong found = null;
-            var window = new InputWindow("诗歌编号", "", s => (found = book.Songs.FirstOrDefault(x => x.No.ToString() == s)) != null) { Owner = this };
-            if (window.ShowDialog() == true)
-                lbSongs.SelectedItem = found;
+            Hymn.Common.HymnDatabase.Instance.Book = book;
+            var window = new NoWindow { Owner = this, BookName = book.Name };
+            window.ShowDialog();
+            // Closed with a song chosen in its list: it becomes the current song, as in the song list.
+            if (window.SelectedSong != null)
+                vm.SelectSong(window.SelectedSong, true);
         }
 
         private void OnCatalogueClick(object sender, RoutedEventArgs e)
