@@ -276,6 +276,23 @@ namespace Hymn
                 return s;
             }
         }
+
+        /// <summary>
+        /// 程序更新清单（AutoUpdate 读取的 XML）
+        /// </summary>
+        public static string UpdateManifestUrl
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                var s = OnlineConfig.Get("update_url", "");
+                if (string.IsNullOrEmpty(s))
+                {
+                    s = ServiceHost + "/update/Hymn.xml";
+                }
+                return s;
+            }
+        }
         #endregion
 
         #region 用户状态

@@ -30,6 +30,7 @@ namespace HymnApi
             var app = builder.Build();
             var s = new Store();
             Map(app, s);
+            UpdateServer.Map(app, s);
             app.Start();
             // The actual address (a port 0 is bound by now) goes into the config and the host list.
             s.SetBase(app.Urls.First());

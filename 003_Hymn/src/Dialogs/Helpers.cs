@@ -15,5 +15,13 @@ namespace Hymn.Dialogs
                 return Path.GetFullPath(url);
             return url.Contains("://") ? url : "http://" + url;
         }
+
+        /// <summary>
+        /// A folder in the one form the update code takes: its full path, ending in one separator.
+        /// </summary>
+        public static string ConvertToAppDir(string dir)
+        {
+            return Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+        }
     }
 }

@@ -49,6 +49,7 @@ namespace Hymn.WPF
             cbBooks.ItemsSource = Book.AllBooks;
             cbBooks.SelectedIndex = 0;
             favorite.Reload();
+            UpdateWindow.CheckAtStart(this);
         }
 
         private void ShowView(UserControl view)

@@ -1,0 +1,50 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using Hymn.Utils;
+
+namespace Hymn.Dialogs
+{
+    /// <summary>
+    /// Hands the update in Status to the updater, 001_AutoUpdate, built into the program's folder:
+    /// once shown, starts it from Status.BaseDir with the application's name and the manifest URL. The
+    /// updater shows the download's progress, ends this program and starts it again.
+    /// </summary>
+    public class UpdateProgressWindow : Window
+    {
+        public UpdateProgressWindow(string url, Progress<string> progress)
+        {
+            var info = new TextBlock { Margin = new Thickness(0, 0, 0, 8), TextWrapping = TextWrapping.Wrap };
+            EventHandler<string> show = (s, text) => info.Text = text;
+            progress.ProgressChanged += show;
+            Closed += (s, e) => progress.ProgressChanged -= show;
+            Title = url;
+            Width = 400;
+            SizeToContent = SizeToContent.Height;
+            ResizeMode = ResizeMode.NoResize;
+            WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            ShowInTaskbar = false;
+            Content = new StackPanel { Margin = new Thickness(12), Children = { info, new ProgressBar { Height = 16, IsIndeterminate = true } } };
+            Loaded += (s, e) => StartUpdater(progress);
+        }
+
+        private static void StartUpdater(IProgress<string> progress)
+        {
+            var start = new ProcessStartInfo(Path.Combine(Status.BaseDir, "AutoUpdate.exe")) { WorkingDirectory = Status.BaseDir };
+            start.ArgumentList.Add(Assembly.GetEntryAssembly().GetName().Name);
+            start.ArgumentList.Add(Global.UpdateManifestUrl);
+            progress.Report(start.FileName + " " + string.Join(" ", start.ArgumentList));
+            try
+            {
+                Process.Start(start);
+            }
+            catch (Exception ex)
+            {
+                progress.Report(ex.Message);
+            }
+        }
+    }
+}
