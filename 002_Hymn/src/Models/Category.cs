@@ -19,4 +19,9 @@ namespace Hymn.Models
         /// </summary>
         public List<string> Items { get; private set; }
     }
+
+    /// <summary>
+    /// A category of the catalogue's category step.
+    /// </summary>
+    public class HymnCategory : Category { }
 }

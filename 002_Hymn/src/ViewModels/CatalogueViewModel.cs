@@ -65,6 +65,16 @@ namespace Hymn.ViewModels
         /// </summary>
         public HymnSong SelectedSong { get; set; }
 
+        /// <summary>
+        /// The category step's list: the categories of the chosen book's songs, in book order.
+        /// </summary>
+        public List<HymnCategory> Categories { get; private set; } = new List<HymnCategory>();
+
+        /// <summary>
+        /// The index step's list: the chosen book's songs by letter.
+        /// </summary>
+        public List<HymnSong> IndexSongs { get; private set; } = new List<HymnSong>();
+
         public Book goto_BookItem { get => SelectedBook; set => SelectedBook = value; }
         public int goto_TheBook { get; set; }
         public int GotoItem { get; set; }
@@ -87,6 +97,10 @@ namespace Hymn.ViewModels
         {
             SelectedBook = Books.FirstOrDefault(b => b.Id == bookId) ?? Book.FindById(bookId);
             SetSongs(SelectedBook?.Songs ?? new List<HymnSong>());
+            Categories = Songs.Select(s => s.Category).Where(c => !string.IsNullOrEmpty(c)).Distinct().Select(c => new HymnCategory { Name = c }).ToList();
+            IndexSongs = Songs.OrderBy(s => s, new LetterComparer()).ToList();
+            base.OnPropertyChanged("Categories");
+            base.OnPropertyChanged("IndexSongs");
         }
 
         public void SearchCategory(string name)

@@ -98,11 +98,3 @@ namespace Hymn.WPF.Extensions
         }
     }
 }
-
-namespace Hymn.Models
-{
-    /// <summary>
-    /// A category of the catalogue's category step.
-    /// </summary>
-    public class HymnCategory : Category { }
-}

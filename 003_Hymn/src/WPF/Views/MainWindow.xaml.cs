@@ -196,6 +196,13 @@ namespace Hymn.WPF.Views
             }
         }
 
+        private void OnStepTapped(object sender, EventArgs e)
+        {
+            // The tabs in order are the steps 0 to 3.
+            catItem = Array.IndexOf(new[] { button1, button2, button3, button4 }, sender);
+            ShowCatalogue(catItem);
+        }
+
         private void CheckedChanged(object sender, EventArgs e)
         {
             // Handles both Checked and Unchecked, so the flag always mirrors the box. A null
@@ -359,6 +366,8 @@ namespace Hymn.WPF.Views
                     PropertyHelper.IncreaseOpacity(btnBookType2, visible: true, explicitDuration: TimeSpan.FromMilliseconds(50));
                     break;
             }
+            PropertyHelper.IncreaseOpacity(spButtons);
+            PropertyHelper.IncreaseOpacity(gBookType);
 
             UpdateProgress(item);
         }
