@@ -27,8 +27,10 @@ namespace HymnApi
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ApplicationName = typeof(ApiServer).Assembly.GetName().Name, ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.UseUrls(url);
-            var app = builder.Build();
             var s = new Store();
+            // Tests add a book through app.Services: the service has no call for that.
+            builder.Services.AddSingleton(s);
+            var app = builder.Build();
             Map(app, s);
             app.Start();
             // The actual address (a port 0 is bound by now) goes into the config and the host list.

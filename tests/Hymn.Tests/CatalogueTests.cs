@@ -218,5 +218,34 @@ namespace Hymn.Tests
                 song.MP3Path = song.SongPath = null;
             });
         }
+
+        [Fact]
+        public async Task CatalogueSyncStoresNewBooksAndSongsAndKeepsLocalPaths()
+        {
+            _ = TestService.Url;
+            var store = (HymnApi.Store)TestService.App.Services.GetService(typeof(HymnApi.Store));
+            var book = new HymnApi.Book { Id = 9, Name = "新诗歌本", Remark = "", BookType = 3 };
+            var song = new HymnApi.HymnSong { Id = 9001, No = 1, Name = "新歌", BookId = 9, MultiTag = "", Category = "赞美" };
+            lock (store) { store.Books.Add(book); store.Songs.Add(song); store.Touch(song); }
+            try
+            {
+                Utils.SqliteUtils.Execute(Book.dbName, "update HymnSong set ip = 'p.png' where Id = 1001");
+                // What 同步目录 does.
+                var vm = new MainPageModel();
+                Assert.True(Book.SaveBooksToDB(await vm.UpdateBooksAsync(0), await vm.UpdateImagesAsync(0)));
+                Assert.Equal("新歌", Book.FindById(9).Songs.Single().Name);
+                Assert.True(Utils.SqliteUtils.Check(Book.dbName, "select Id as _id from HymnSong where Id = 9001 and bookid = 9 and n = '新歌'"));
+                Assert.Equal("p.png", Book.GetSongById(1001).SongPath);
+            }
+            finally
+            {
+                lock (store) { store.Books.Remove(book); store.Songs.Remove(song); }
+                // Back to the shipped book database, the way a first run extracts it.
+                OptionHelper.WriteInt("login", "bookVer", 0);
+                Global.CopyFiles();
+                Book.LoadBooksFromDB();
+                Book.RefreshCustomBooks();
+            }
+        }
     }
 }

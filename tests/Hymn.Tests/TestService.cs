@@ -20,6 +20,7 @@ namespace Hymn.Tests
         public static bool LoadEnded;
 
         public static string Url => url.Value;
+        public static WebApplication App { get; private set; }
 
         public static int FreePort()
         {
@@ -34,7 +35,7 @@ namespace Hymn.Tests
 
         private static string Start()
         {
-            var app = StartServer();
+            var app = App = StartServer();
             string baseUrl = app.Urls.First();
             Settings.TestApiHost = baseUrl;
             // The remote config first, so the hosts the chain pings (url_1..url_4) are the stand-in.

@@ -96,6 +96,42 @@ namespace Hymn.Models
         }
 
         /// <summary>
+        /// Stores what the catalogue sync fetched in the book database, then reads the books again
+        /// as the load does. A song's local columns (ip, gp, bp, Lyric) stay as they are.
+        /// </summary>
+        public static bool SaveBooksToDB(List<Book> books, List<HymnSong> songs)
+        {
+            var connect = SqliteUtils.GetConnection(dbName);
+            if (connect == null)
+                return false;
+            bool saved = false;
+            try
+            {
+                connect.RunInTransaction(() =>
+                {
+                    foreach (var book in books)
+                        connect.Execute("insert or replace into Book(Id, Name, Remark, BookType, OrderIndex) values(?, ?, ?, ?, ?)",
+                            book.Id, book.Name, book.Remark, book.BookType, book.OrderIndex);
+                    foreach (var s in songs)
+                    {
+                        connect.Execute("insert or ignore into HymnSong(Id) values(?)", s.Id);
+                        connect.Execute("update HymnSong set No = ?, n = ?, bookid = ?, mt = ?, a = ?, GId = ?, BId = ?, NumberOfStrokes = ?, FirstLetter = ?, Category = ?, IsDeleted = ?, Timestamp = ?, fs = ? where Id = ?",
+                            s.No, s.Name, s.BookId, s.MultiTag, s.IsAddendum, s.GId, s.BId, s.NumberOfStrokes, s.FirstLetter, s.Category, s.IsDeleted, s.Timestamp, s.FileSize, s.Id);
+                    }
+                });
+                saved = true;
+            }
+            catch (Exception ex)
+            {
+                LogUtils.Error("保存目录失败", ex);
+            }
+            SqliteUtils.Close(dbName);
+            LoadBooksFromDB();
+            RefreshCustomBooks();
+            return saved;
+        }
+
+        /// <summary>
         /// Applies the favourite and custom-order settings; books the user ordered come first, the
         /// others keep the book database's order.
         /// </summary>

@@ -215,6 +215,13 @@ namespace Hymn.WPF
         {
             var books = await vm.UpdateBooksAsync(0);
             var songs = await vm.UpdateImagesAsync(0);
+            // Stored and read again as the load reads them; the book list then holds new objects.
+            if (books != null && songs != null && Book.SaveBooksToDB(books, songs))
+            {
+                int bookId = (cbBooks.SelectedItem as Book)?.Id ?? 0;
+                cbBooks.Items.Refresh();
+                cbBooks.SelectedItem = Book.FindById(bookId);
+            }
             Toast.Show(books == null || songs == null ? "同步失败" : $"目录：{books.Count} 本诗歌本，{songs.Count} 首诗歌");
         }
 
