@@ -126,8 +126,11 @@ namespace Hymn.Models
                 LogUtils.Error("保存目录失败", ex);
             }
             SqliteUtils.Close(dbName);
-            LoadBooksFromDB();
-            RefreshCustomBooks();
+            if (saved)
+            {
+                LoadBooksFromDB();
+                RefreshCustomBooks();
+            }
             return saved;
         }
 
