@@ -110,7 +110,7 @@ namespace Hymn.ViewModels
 
         /// <summary>
         /// The songs matching the key, by their index in Songs: "Nr. n" matches the song number,
-        /// "(n)" the n-th song of the list, any other key the titles holding it (and filters Books).
+        /// "(n)" the n-th song of the list, any other key the titles holding it.
         /// </summary>
         public Dictionary<int, HymnSong> SearchSong(string key)
         {
@@ -125,9 +125,6 @@ namespace Hymn.ViewModels
                     found.Add(i, song);
             }
             SelectedSong = found.Count == 1 ? found.Values.First() : null;
-            // A plain key is also the search box's: the book list keeps the books it names.
-            if (!m.Success)
-                Refresh(-1, isHiddenGoto, key);
             return found;
         }
 

@@ -401,6 +401,8 @@ namespace Hymn.WPF.Views
             // Runs on every keystroke, and the result is not used here. The view model updates its
             // own lists.
             context.SearchSong(((TextBox)e).Text);
+            // The key also filters the book list beside the box (lvBooks).
+            context.Refresh(-1, context.IsHiddenGoto, ((TextBox)e).Text);
         }
 
         private void OnToggleFullscreen(object e, RoutedEventArgs o)
