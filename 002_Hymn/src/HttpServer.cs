@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Hymn.Utils;
 using Newtonsoft.Json.Linq;
 
@@ -122,6 +125,22 @@ namespace Hymn
                     return;
                 }
 
+                // The transfer view's routes: dir/ and file/ with the path from the root, escaped whole.
+                var route = Regex.Match(request.RawUrl, "^/(dir|file)/([^/]*)$");
+                var routePath = Root + Uri.UnescapeDataString(route.Groups[2].Value);
+                if (route.Success && !IsInsideRoot(routePath))
+                {
+                    response.StatusCode = 403;
+                    WriteJsonResponse(response, "forbidden!");
+                    return;
+                }
+
+                if (route.Groups[1].Value == "file")
+                {
+                    await TransferFile(request, response, new FileInfo(routePath));
+                    return;
+                }
+
                 switch (request.HttpMethod)
                 {
                     case "POST":
@@ -195,7 +214,8 @@ namespace Hymn
                             url.IndexOf($"{Port}", StringComparison.Ordinal) + Port.ToString().Length)
                             .ToLower();
                         var rootPath = Root;
-                        if (!query.Equals("/")) rootPath = Root + query;
+                        if (route.Success) rootPath = routePath;
+                        else if (!query.Equals("/")) rootPath = Root + query;
                         if (!IsInsideRoot(rootPath))
                         {
                             break;
@@ -263,6 +283,78 @@ namespace Hymn
             }
         }
         
+        // file/: GET answers the bytes held (where an upload resumes); POST sends the file gzip'd then
+        // AES-encrypted, or with as-slice its rest from skip as it is; PUT stores an upload's rest from skip.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private async Task TransferFile(HttpListenerRequest request, HttpListenerResponse response, FileInfo file)
+        {
+            long skip = long.Parse(request.Headers["skip"] ?? "0");
+            var key = AESHelper.GetAESKey(Settings.Default.Safety_TransferKey, 16);
+            switch (request.HttpMethod)
+            {
+                case "GET":
+                {
+                    var data = Encoding.UTF8.GetBytes((file.Exists ? file.Length : 0).ToString());
+                    await response.OutputStream.WriteAsync(data, 0, data.Length);
+                    break;
+                }
+                case "POST":
+                {
+                    if (!file.Exists)
+                    {
+                        response.StatusCode = 404;
+                        break;
+                    }
+
+                    // The client counts the file's own bytes against compress-size in both forms.
+                    response.Headers.Add("compress-size", file.Length.ToString());
+                    using (var reader = file.OpenRead())
+                    {
+                        response.Headers.Add("Full-File-MD5", Convert.ToBase64String(MD5.Create().ComputeHash(reader)));
+                        bool slice = request.Headers["as-slice"] == "1";
+                        reader.Seek(slice ? skip : 0, SeekOrigin.Begin);
+                        if (slice)
+                        {
+                            await reader.CopyToAsync(response.OutputStream);
+                            break;
+                        }
+
+                        var gzipped = new MemoryStream();
+                        using (var gzip = new GZipStream(gzipped, CompressionMode.Compress)) await reader.CopyToAsync(gzip);
+                        var data = AESHelper.AESEncrypt(gzipped.ToArray(), key, new sbyte[16]);
+                        await response.OutputStream.WriteAsync(data, 0, data.Length);
+                    }
+                    break;
+                }
+                case "PUT":
+                {
+                    if (!_acceptPost)
+                    {
+                        response.StatusCode = 405;
+                        WriteJsonResponse(response, "POST disabled!");
+                        break;
+                    }
+
+                    if (file.Exists && _ignoreExist)
+                    {
+                        WriteJsonResponse(response, "exists!");
+                        break;
+                    }
+
+                    var body = AESHelper.AESDecrypt(Misc.ToByteArray(request.InputStream), key, new sbyte[16]);
+                    file.Directory.Create();
+                    using (var gzip = new GZipStream(new MemoryStream(body), CompressionMode.Decompress))
+                    using (var writer = file.Open(FileMode.OpenOrCreate))
+                    {
+                        writer.SetLength(skip);
+                        writer.Seek(skip, SeekOrigin.Begin);
+                        await gzip.CopyToAsync(writer);
+                    }
+                    break;
+                }
+            }
+        }
+
         // WPF keeps RootPath empty, meaning the working folder; the listing's paths need it in full.
         internal static string Root => string.IsNullOrEmpty(Settings.RootPath) ? Path.GetFullPath(".") : Settings.RootPath;
 

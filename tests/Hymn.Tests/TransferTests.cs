@@ -1,11 +1,13 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
 using Hymn.Utils;
 using Hymn.ViewModels;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Hymn.Tests
@@ -174,6 +176,128 @@ namespace Hymn.Tests
                 Environment.CurrentDirectory = cwd;
                 Settings.RootPath = old;
             }
+        }
+
+        private static readonly byte[] key = AESHelper.GetAESKey(Settings.Default.Safety_TransferKey, 16);
+
+        [Fact]
+        public void FileIsDownloadedWholeWithItsMD5()
+        {
+            Serve((server, url, root) =>
+            {
+                string path = Path.Combine(root + "-client", "b.html");
+                Directory.CreateDirectory(root + "-client");
+                var request = new HttpRequestMessage(HttpMethod.Post, url + "file/" + Uri.EscapeDataString("/music/1/b.html"));
+                using (var resp = client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).Result)
+                using (var gstream = new GZipStream(new MemoryStream(AESHelper.AESDecrypt(Misc.ToByteArray(resp.Content.ReadAsStreamAsync().Result), key, new sbyte[16])), CompressionMode.Decompress))
+                using (var fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+                {
+                    gstream.CopyTo(fileStream);
+                    Assert.Equal(fileStream.Length, long.Parse(resp.Headers.GetValues("compress-size").First()));
+                    fileStream.Close();
+                    using (var md5 = MD5.Create())
+                    using (var written = File.OpenRead(path))
+                        Assert.Equal(resp.Headers.GetValues("Full-File-MD5").First(), Convert.ToBase64String(md5.ComputeHash(written)));
+                }
+                Assert.Equal("<p>b</p>", File.ReadAllText(path));
+            });
+        }
+
+        [Fact]
+        public void PartialDownloadIsResumedWithSkip()
+        {
+            Serve((server, url, root) =>
+            {
+                File.WriteAllText(Path.Combine(root, "music", "a.mp3"), "the whole song");
+                string path = Path.Combine(root + "-client", "a.mp3");
+                Directory.CreateDirectory(root + "-client");
+                File.WriteAllText(path, "the wh");
+                using (var writer = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+                {
+                    var request = new HttpRequestMessage(HttpMethod.Post, url + "file/" + Uri.EscapeDataString("/music/a.mp3"));
+                    request.Headers.Add("skip", writer.Length.ToString());
+                    request.Headers.Add("as-slice", "1");
+                    writer.Seek(0, SeekOrigin.End);
+                    using (var resp = client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).Result)
+                    {
+                        resp.Content.ReadAsStreamAsync().Result.CopyTo(writer);
+                        Assert.Equal(writer.Length, long.Parse(resp.Headers.GetValues("compress-size").First()));
+                    }
+                }
+                Assert.Equal("the whole song", File.ReadAllText(path));
+            });
+        }
+
+        [Fact]
+        public void FolderTreeIsCreated()
+        {
+            Serve((server, url, root) =>
+            {
+                // The connect check lists the root.
+                Assert.Equal(4, JToken.Parse(client.GetStringAsync(url + "dir/").Result).Count());
+                var listing = JToken.Parse(client.GetStringAsync(url + "dir/" + Uri.EscapeDataString("/music")).Result);
+                // Directory.Create makes the folders in this machine's data folder.
+                Settings.RootPath = root + "-client";
+                Models.TransferModel.Directory.FromJToken(listing).Create("music");
+                Assert.True(Directory.Exists(Path.Combine(root + "-client", "music", "1")));
+            });
+        }
+
+        [Fact]
+        public void FileIsUploadedWithPutAndResumed()
+        {
+            Serve((server, url, root) =>
+            {
+                string path = Path.Combine(root + "-client", "up.txt");
+                Directory.CreateDirectory(root + "-client");
+                File.WriteAllText(path, "sent from the client");
+                Directory.CreateDirectory(Path.Combine(root, "up"));
+                File.WriteAllText(Path.Combine(root, "up", "held.txt"), "sent f");
+                // A new file sent whole, then one an interrupted upload left in part.
+                foreach (var (name, held) in new[] { ("new.txt", 0), ("held.txt", 6) })
+                {
+                    string file = url + "file/" + Uri.EscapeDataString("/up/" + name);
+                    var start = long.Parse(JToken.Parse(client.GetStringAsync(file).Result).ToString());
+                    Assert.Equal(held, start);
+                    var wStream = new HttpRequestMessage(HttpMethod.Put, file);
+                    wStream.Headers.Add("skip", start.ToString());
+                    using (var fileStream = new FileStream(path, FileMode.Open))
+                    using (var outStream = new MemoryStream())
+                    {
+                        fileStream.Seek(start, SeekOrigin.Begin);
+                        using (var gzip = new GZipStream(outStream, CompressionMode.Compress))
+                            fileStream.CopyTo(gzip);
+                        var buffer = outStream.ToArray();
+                        wStream.Content = new ByteArrayContent(AESHelper.AESEncrypt(buffer, key, new sbyte[16]));
+                        wStream.Headers.Add("size", buffer.LongLength.ToString());
+                        wStream.Headers.Add("full-size", fileStream.Length.ToString());
+                        fileStream.Seek(0, SeekOrigin.Begin);
+                        wStream.Headers.Add("full-file-md5", Convert.ToBase64String(MD5.Create().ComputeHash(fileStream)));
+                        Assert.Equal(HttpStatusCode.OK, client.Send(wStream).StatusCode);
+                    }
+                    Assert.Equal("sent from the client", File.ReadAllText(Path.Combine(root, "up", name)));
+                }
+            }, acceptPost: true);
+        }
+
+        [Fact]
+        public void TransferRoutesRefuseUploadsAndPathsOutsideRoot()
+        {
+            Serve((server, url, root) =>
+            {
+                HttpStatusCode Send(HttpMethod method, string path) =>
+                    client.Send(new HttpRequestMessage(method, url + "file/" + Uri.EscapeDataString(path)) { Content = new ByteArrayContent(AESHelper.AESEncrypt(new byte[0], key, new sbyte[16])) }).StatusCode;
+                Assert.Equal(HttpStatusCode.MethodNotAllowed, Send(HttpMethod.Put, "/up/new.txt"));
+                Assert.False(File.Exists(Path.Combine(root, "up", "new.txt")));
+                server.AcceptPost = true;
+                Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Put, "/../outside.txt"));
+                Assert.Equal(HttpStatusCode.Forbidden, Send(HttpMethod.Post, "/../outside.txt"));
+                Assert.False(File.Exists(Path.Combine(TestSetup.DataHome, "outside.txt")));
+                // A file already there is kept while IgnoreExist.
+                server.IgnoreExist = true;
+                Send(HttpMethod.Put, "/music/a.mp3");
+                Assert.Equal("abc", File.ReadAllText(Path.Combine(root, "music", "a.mp3")));
+            });
         }
     }
 }

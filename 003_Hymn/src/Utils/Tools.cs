@@ -16,14 +16,13 @@ namespace Hymn
     public static class Tools
     {
         /// <summary>
-        /// Reads a listing through TransferViewModel.Get. The program's server answers at the path
-        /// right after the port, so the view's "dir/" and "file/" markers are dropped and its escaped
-        /// path is passed plain. Throws when nothing readable came back, as a failed connect must.
+        /// Reads the server's JSON answer through TransferViewModel.Get, at the request's resource after
+        /// the base (HttpServer answers "dir/" and "file/" with the escaped path). Throws when nothing
+        /// readable came back, as a failed connect must.
         /// </summary>
         public static JToken Get(RestClient client, RestRequest request)
         {
-            string path = Uri.UnescapeDataString(Regex.Replace(request.Resource, "^/?(dir|file)/", "")).TrimStart('/');
-            return JToken.Parse(TransferViewModel.Get(client.BaseUrl.ToString().TrimEnd('/') + "/" + path));
+            return JToken.Parse(TransferViewModel.Get(client.BaseUrl.ToString().TrimEnd('/') + "/" + request.Resource.TrimStart('/')));
         }
 
         public static string BytesToAuto(long bytes)
@@ -41,33 +40,12 @@ namespace Hymn
             return Path.GetFullPath(path);
         }
 
-        /// <summary>
-        /// The transfer key (Settings.Default.Safety_TransferKey) as an AES key of length bytes.
-        /// </summary>
-        public static byte[] GetAESKey(string key, int length)
-        {
-            byte[] bytes = Encoding.UTF8.GetBytes(key ?? "");
-            Array.Resize(ref bytes, length);
-            return bytes;
-        }
+        // The AES helper lives in the core (AESHelper), which HttpServer shares.
+        public static byte[] GetAESKey(string key, int length) => AESHelper.GetAESKey(key, length);
 
-        public static byte[] AESEncrypt(byte[] data, byte[] key, sbyte[] iv)
-        {
-            using (var aes = Aes.Create())
-            {
-                aes.Key = key;
-                return aes.EncryptCbc(data, iv.Select(b => (byte)b).ToArray());
-            }
-        }
+        public static byte[] AESEncrypt(byte[] data, byte[] key, sbyte[] iv) => AESHelper.AESEncrypt(data, key, iv);
 
-        public static byte[] AESDecrypt(byte[] data, byte[] key, sbyte[] iv)
-        {
-            using (var aes = Aes.Create())
-            {
-                aes.Key = key;
-                return aes.DecryptCbc(data, iv.Select(b => (byte)b).ToArray());
-            }
-        }
+        public static byte[] AESDecrypt(byte[] data, byte[] key, sbyte[] iv) => AESHelper.AESDecrypt(data, key, iv);
     }
 
     public static partial class StreamHelper
