@@ -1,9 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
-using System.Text.RegularExpressions;
 using Hymn.ViewModels;
 using Newtonsoft.Json.Linq;
 using RestSharp;
