@@ -189,15 +189,12 @@ namespace Hymn.Tests
                 Directory.CreateDirectory(root + "-client");
                 var request = new HttpRequestMessage(HttpMethod.Post, url + "file/" + Uri.EscapeDataString("/music/1/b.html"));
                 using (var resp = client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).Result)
-                using (var gstream = new GZipStream(new MemoryStream(AESHelper.AESDecrypt(Misc.ToByteArray(resp.Content.ReadAsStreamAsync().Result), key, new sbyte[16])), CompressionMode.Decompress))
-                using (var fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
                 {
-                    gstream.CopyTo(fileStream);
-                    Assert.Equal(fileStream.Length, long.Parse(resp.Headers.GetValues("compress-size").First()));
-                    fileStream.Close();
-                    using (var md5 = MD5.Create())
-                    using (var written = File.OpenRead(path))
-                        Assert.Equal(resp.Headers.GetValues("Full-File-MD5").First(), Convert.ToBase64String(md5.ComputeHash(written)));
+                    using (var gstream = new GZipStream(new MemoryStream(AESHelper.AESDecrypt(Misc.ToByteArray(resp.Content.ReadAsStreamAsync().Result), key, new sbyte[16])), CompressionMode.Decompress))
+                    using (var fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
+                        gstream.CopyTo(fileStream);
+                    Assert.Equal(new FileInfo(path).Length, long.Parse(resp.Headers.GetValues("compress-size").First()));
+                    Assert.Equal(resp.Headers.GetValues("Full-File-MD5").First(), Convert.ToBase64String(MD5.Create().ComputeHash(File.ReadAllBytes(path))));
                 }
                 Assert.Equal("<p>b</p>", File.ReadAllText(path));
             });
