@@ -8,8 +8,8 @@ namespace Hymn
     /// </summary>
     public class ProgressDialog : Window
     {
-        private readonly TextBlock text = new TextBlock { Margin = new Thickness(0, 0, 0, 8) };
-        private readonly ProgressBar bar = new ProgressBar { Height = 16 };
+        protected readonly TextBlock text = new TextBlock { Margin = new Thickness(0, 0, 0, 8) };
+        protected readonly ProgressBar bar = new ProgressBar { Height = 16 };
 
         public ProgressDialog() : this("")
         {

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Windows;
-using System.Windows.Controls;
 using Hymn.Utils;
 
 namespace Hymn.Dialogs
@@ -13,21 +11,14 @@ namespace Hymn.Dialogs
     /// once shown, starts it from Status.BaseDir with the application's name and the manifest URL. The
     /// updater shows the download's progress, ends this program and starts it again.
     /// </summary>
-    public class UpdateProgressWindow : Window
+    public class UpdateProgressWindow : ProgressDialog
     {
-        public UpdateProgressWindow(string url, Progress<string> progress)
+        public UpdateProgressWindow(string url, Progress<string> progress) : base(url)
         {
-            var info = new TextBlock { Margin = new Thickness(0, 0, 0, 8), TextWrapping = TextWrapping.Wrap };
-            EventHandler<string> show = (s, text) => info.Text = text;
+            bar.IsIndeterminate = true;
+            EventHandler<string> show = (s, message) => text.Text = message;
             progress.ProgressChanged += show;
             Closed += (s, e) => progress.ProgressChanged -= show;
-            Title = url;
-            Width = 400;
-            SizeToContent = SizeToContent.Height;
-            ResizeMode = ResizeMode.NoResize;
-            WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            ShowInTaskbar = false;
-            Content = new StackPanel { Margin = new Thickness(12), Children = { info, new ProgressBar { Height = 16, IsIndeterminate = true } } };
             Loaded += (s, e) => StartUpdater(progress);
         }
 
