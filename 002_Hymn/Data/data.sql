@@ -12,6 +12,8 @@ INSERT INTO text VALUES(1001, '奇异恩典 何等甘甜 我罪已得赦免
 如此恩典 使我敬畏 使我心得安慰');
 INSERT INTO text VALUES(2002, '主我神 我每逢安静深思
 你真伟大 何等伟大');
+-- Songs whose text is not kept yet: their rows wait for the text fetched online (OfflineDB.SaveText).
+INSERT INTO text VALUES(1002, ''), (1003, ''), (1004, ''), (2001, ''), (2003, '');
 INSERT INTO lrc VALUES(501, '[ti:奇异恩典]
 [ar:约翰·牛顿]
 [00:00.00]奇异恩典

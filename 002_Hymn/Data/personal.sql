@@ -16,3 +16,6 @@ CREATE TABLE IF NOT EXISTS settings(Id INTEGER PRIMARY KEY, Name TEXT UNIQUE, Va
 
 INSERT INTO book_name VALUES(1, '诗歌本', '诗歌本');
 INSERT INTO book_name VALUES(2, '补充本', '补充本');
+-- The pages FavoriteImage.Load lists (it joins favorite_image.image_id to image_code): one per song of the book database.
+INSERT INTO r_bible_collection(image_code, name, book_id) VALUES(1001, '诗歌本', 1), (1002, '诗歌本', 1), (1003, '诗歌本', 1),
+  (1004, '诗歌本', 1), (2001, '补充本', 2), (2002, '补充本', 2), (2003, '补充本', 2);

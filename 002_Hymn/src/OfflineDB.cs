@@ -46,8 +46,8 @@ namespace Hymn
         {
             try
             {
-                // Insert or replace: a song with no text row yet must keep what was fetched too.
-                SqliteUtils.Execute(SqliteUtils.GetConnection(dbName), "insert or replace into Text ([Content], Id) values (?, ?)", new object[] { text, id });
+                // The argument array order matches the placeholders: content first, then id.
+                SqliteUtils.Execute(SqliteUtils.GetConnection(dbName), "update Text set [Content] = ? where Id = ?", new object[] { text, id });
                 SqliteUtils.Close(dbName);
             }
             catch (Exception e)

@@ -7,7 +7,8 @@
 // sync/lrc takes the music id as query `musicId` or header `MusicId`; sync/version_check answers
 // {VersionCode, HasUpdate}; a word explanation's version is SongWord.Id (If-Match: "<Id>");
 // the SMS code is the one the client sends, and the user types it whole or its last 5 digits;
-// a password reset sets the password to those 5 digits.
+// a password reset sets the password to those 5 digits; the remote config's page_* keys point at plain
+// pages under pages/.
 using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
@@ -27,8 +28,9 @@ namespace HymnApi
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ApplicationName = typeof(ApiServer).Assembly.GetName().Name, ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.UseUrls(url);
-            var app = builder.Build();
             var s = new Store();
+            builder.Services.AddSingleton(s);
+            var app = builder.Build();
             Map(app, s);
             app.Start();
             // The actual address (a port 0 is bound by now) goes into the config and the host list.
@@ -65,11 +67,13 @@ namespace HymnApi
             #region config, hosts, ping
 
             app.MapGet("/Config/GetAppConfig/{appId:int}", (int appId, int? timestamp) => { lock (s)
-                return Ok(s.Config.Where(c => c.Ts > (timestamp ?? 0)).Select(c => new { c.Id, AppId = appId, c.Key, Value = s.Base, UpdateTime = DateTimeOffset.FromUnixTimeSeconds(c.Ts).LocalDateTime, Timestamp = c.Ts }).ToList()); });
+                return Ok(s.Config.Where(c => c.Ts > (timestamp ?? 0)).Select(c => new { c.Id, AppId = appId, c.Key, c.Value, UpdateTime = DateTimeOffset.FromUnixTimeSeconds(c.Ts).LocalDateTime, Timestamp = c.Ts }).ToList()); });
             app.MapGet("api/hosts", () => { lock (s)
                 return Ok(new { DefaultGroup = 1, GroupNames = "默认AA本机", UploadHost = s.Base, DownloadHosts = new[] {
                     new { Url = s.Base, Group = 1, GroupName = "本机", Type = 1 }, new { Url = s.Base, Group = 1, GroupName = "本机", Type = 2 } } }); });
             app.MapGet("api/ping", () => Ok("pong"));
+            app.MapGet("pages/{name}", (string name) => Store.Pages.TryGetValue(name, out var title)
+                ? Results.Content($"<html><head><meta charset=\"utf-8\"><title>{title}</title></head><body><h3>诗歌本 · {title}</h3></body></html>", "text/html; charset=utf-8") : Results.NotFound());
 
             #endregion
 

@@ -174,7 +174,9 @@ namespace HymnApi
         public List<HymnSong> Songs;
         public int Version;
         public byte[] DbZip;
-        public List<(int Id, string Key, int Ts)> Config = new List<(int, string, int)>();
+        public List<(int Id, string Key, string Value, int Ts)> Config = new List<(int, string, string, int)>();
+        /// <summary>The pages Global reads from the config (page_help, page_home, ...): plain pages served under pages/.</summary>
+        public static readonly Dictionary<string, string> Pages = new Dictionary<string, string> { ["help"] = "帮助", ["home"] = "主页", ["pay"] = "支付", ["android"] = "Android", ["ios"] = "iOS", ["wp"] = "Windows Phone" };
 
         public List<LoginResult> Accounts = new List<LoginResult>();
         public Dictionary<string, string> Sms = new Dictionary<string, string>();
@@ -250,7 +252,9 @@ namespace HymnApi
         {
             Base = url.TrimEnd('/');
             foreach (var key in new[] { "url_1", "url_2", "url_3", "url_4", "book_url" })
-                Config.Add((Config.Count + 1, key, Tick()));
+                Config.Add((Config.Count + 1, key, Base, Tick()));
+            foreach (var page in Pages.Keys)
+                Config.Add((Config.Count + 1, "page_" + page, Base + "/pages/" + page, Tick()));
         }
 
         /// <summary>Server timestamp: Unix seconds, strictly increasing.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for MaterialDesignThemes, which NuGet doesn't serve here: only the members 003 uses.
+// Stand-in for MaterialDesignThemes, a WPF control library the program's windows use: only the members 003 uses.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;

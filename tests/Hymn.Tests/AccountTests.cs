@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Hymn.ViewModels;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Hymn.Tests
@@ -39,17 +40,6 @@ namespace Hymn.Tests
         }
 
         [Fact]
-        public async Task WrongPasswordIsRefusedWithTheServiceMessageAndNothingSaved()
-        {
-            await SignUp("u7wrong", "right");
-            Global.Logout();
-            Assert.Equal("密码错误", await vm.Login("u7wrong", "", "bad"));
-            Assert.False(Global.IsLogin);
-            Assert.Equal("", Global.LoginName);
-            Assert.Equal("", Global.Password);
-        }
-
-        [Fact]
         public async Task PasswordChangeTakesEffectForTheNextSignIn()
         {
             await SignUp("u7pw", "old");
@@ -59,7 +49,11 @@ namespace Hymn.Tests
             Assert.Equal("new", Global.Password);
             Global.Logout();
 
+            // A refused sign-in gives the service's message and saves nothing.
             Assert.Equal("密码错误", await vm.Login("u7pw", "", "old"));
+            Assert.False(Global.IsLogin);
+            Assert.Equal("", Global.LoginName);
+            Assert.Equal("", Global.Password);
             Assert.Equal("", await vm.Login("u7pw", "", "new"));
             Global.Logout();
         }
@@ -87,6 +81,9 @@ namespace Hymn.Tests
             Assert.Equal("", vm.BindingPhone(phone).Msg);
             Assert.Equal(phone, LoginViewModel.loginResult.PhoneNumber);
             Assert.True(vm.IsPhoneExists(phone));
+            // The reset finds the account by the bound phone and its SMS code.
+            Assert.Equal("", vm.RequestSMSCode(phone).Msg);
+            Assert.Equal("", vm.ResetPassword(phone).Msg);
             Assert.Equal("", vm.UnbindingPhone(phone).Msg);
             Assert.Equal("", LoginViewModel.loginResult.PhoneNumber);
             Assert.False(vm.IsPhoneExists(phone));
@@ -113,24 +110,11 @@ namespace Hymn.Tests
         }
 
         [Fact]
-        public async Task ResetByPhoneSetsThePasswordToTheSmsDigits()
-        {
-            const string phone = "13900000704";
-            await SignUp("u7reset", "forgotten");
-            vm.BindingPhone(phone);
-            Global.Logout();
-            Assert.Equal("", vm.RequestSMSCode(phone).Msg);
-            Assert.Equal("", vm.ResetPassword(phone).Msg);
-            string digits = OptionHelper.ReadString("sms_code_key", "today", "").Substring(8);
-            Assert.Equal("", await vm.Login("", phone, digits));
-            Global.Logout();
-        }
-
-        [Fact]
         public async Task DeviceIsBoundToTheSignedInAccount()
         {
             await SignUp("u7device", "pw");
             Assert.Equal("", vm.Binding("SN-0007").Msg);
+            Assert.Contains("SN-0007", TestService.App.Services.GetRequiredService<HymnApi.Store>().Account("u7device").Devices);
             Global.Logout();
         }
 

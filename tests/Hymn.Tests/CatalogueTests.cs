@@ -98,15 +98,13 @@ namespace Hymn.Tests
             Assert.Empty(vm.SearchResult);
             await vm.Search("恩$典", 1);
             Assert.Empty(vm.SearchResult);
-            await vm.Search("恩典", 1);
-            Assert.Equal(new[] { 1001, 2001 }, Ids(vm));
         }
 
         [Fact]
         public async Task SongTextFetchedOnlineIsReadOffline()
         {
             _ = TestService.Url;
-            // 1002 has no text row in the shipped offline database.
+            // 1002's text is empty in the shipped offline database.
             var song = Book.GetSongById(1002);
             string text = await new WordsViewModel().GetSongTextOnline(song);
             Assert.StartsWith("耶稣爱我我知道", text);

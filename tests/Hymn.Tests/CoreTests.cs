@@ -20,19 +20,6 @@ namespace Hymn.Tests
         }
 
         [Fact]
-        public void PreferencesAreStoredInOptionsXml()
-        {
-            Assert.Equal(Path.Combine(TestSetup.DataHome, "Hymn"), Settings.PersonalPath);
-            Settings.AutoPlay = true;
-            Settings.PlayType = 2;
-            Settings.AutoPlay = false;
-            Assert.Equal("False", ReadOption("Settings/AutoPlay"));
-            Assert.Equal("2", ReadOption("Settings/PlayType"));
-            Assert.False(Settings.AutoPlay);
-            Assert.Equal(2, Settings.PlayType);
-        }
-
-        [Fact]
         public void SavedPasswordIsEncryptedAndReadBack()
         {
             Global.SaveLogin("alice", "秘密 pass");

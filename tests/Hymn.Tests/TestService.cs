@@ -21,6 +21,8 @@ namespace Hymn.Tests
 
         public static string Url => url.Value;
 
+        public static WebApplication App { get; private set; }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -34,15 +36,13 @@ namespace Hymn.Tests
 
         private static string Start()
         {
-            var app = StartServer();
-            string baseUrl = app.Urls.First();
+            App = StartServer();
+            string baseUrl = App.Urls.First();
             Settings.TestApiHost = baseUrl;
-            // The remote config first, so the hosts the chain pings (url_1..url_4) are the stand-in.
-            OnlineConfig.Update();
-            WaitUntil(() => OptionHelper.ReadString("SYSTEM", "url_1", "") != "");
             new LoadPageModel().Load(() => LoadEnded = true);
-            // Until its ping answers, no download host qualifies.
-            WaitUntil(() => LoadEnded && Hosts.Default.DownloadHost == baseUrl);
+            // Until its ping answers, no download host qualifies. The remote config is the chain's own first
+            // step: without it this times out, and every test with it.
+            WaitUntil(() => LoadEnded && Hosts.Default.DownloadHost == baseUrl && OptionHelper.ReadString("SYSTEM", "url_1", "") != "");
             return baseUrl;
         }
 

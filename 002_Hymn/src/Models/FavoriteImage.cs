@@ -61,10 +61,13 @@ insert into favorite_image(image_id, ts, lt)
 select distinct image_code as image_id, fav_pt as ts, 0 as lt from r_book_collection rbc 
 where rbc.fav_pt > 0 and not exists (select 1 from favorite_image fi where rbc.image_code = fi.image_id)
             ");
+            // ImageId and CollectionId are added to the select: the given aliases (image_code, id)
+            // name no member, so every row came back as image 0 in no collection.
             string sql1 = @"
 select 
  fi.ts
-, fi.image_code as ImageCode
+, fi.image_id as image_code
+, fi.image_id as ImageId
 , fi.collection_id as CollectionId
 , rbc.name as bookname
 , 0 as no
@@ -72,7 +75,7 @@ select
 , 0 as a
 , 0 as gid
 , rbc.book_id as bid
-, fi.image_id as ImageId
+, -1 as id
 , fi.lt 
 , rbc.creation_data as creation_data
 , rbc.author as author
@@ -81,7 +84,7 @@ select
 , rbc.melody_instrument as melody_instrument
 , rbc.harmony_instrument as harmony_instrument
 from favorite_image fi
-left join r_bible_collection rbc on fi.image_id = rbc.image_code 
+inner join r_bible_collection rbc on fi.image_id = rbc.image_code 
 where fi.is_deleted = 0
 order by fi.lt desc, rbc.book_id, substr(fi.image_id, 1, 3), CAST(substr(fi.image_id, 4, length(fi.image_id) -2) as integer)
 ";
@@ -89,15 +92,15 @@ order by fi.lt desc, rbc.book_id, substr(fi.image_id, 1, 3), CAST(substr(fi.imag
             // other.
             var result = connection.Query<FavoriteImage>(sql1);
             for (int i = 0; i < result.Count; i++) {
-                // The song's details come from the catalogue; r_bible_collection only knows legacy pages.
+                // The query gives no song details (number, tag, name): they come from the catalogue.
                 var song = Book.GetSongById(result[i].ImageId);
                 if (song != null) {
                     result[i].Name = song.Name; result[i].BookName = song.BookName; result[i].NO = song.No; result[i].MultiTag = song.MultiTag;
                     result[i].IsAddendum = song.IsAddendum ? 1 : 0; result[i].GId = song.GId; result[i].BId = song.BId;
                 }
-                // Keeps only the first row of each run of equal pages; a repeat that is not adjacent
-                // would still be added.
-                if (i == 0 || result[i].ImageId != result[i - 1].ImageId || result[i].ImageCode != result[i - 1].ImageCode) {
+                // Keeps only the first row of each run of equal ImageId values; a repeat that is
+                // not adjacent would still be added.
+                if (i == 0 || (i > 0 && result[i].ImageId != result[i - 1].ImageId)) {
                     images.Add(result[i]);
                 }
             }

@@ -132,6 +132,11 @@ namespace Hymn.Models
         }
         public bool HasMid { get { return BId > 0; } }
         public bool IsMidDescVisible { get { return !string.IsNullOrEmpty(MidDesc); } }
+        /// <summary>
+        /// Stand-in: nothing the program holds marks a song as registered under 人称唱歌 (the match
+        /// window's warning), so no song is.
+        /// </summary>
+        public bool IsPersons { get { return false; } }
         public string ImageCode
         {
             get

@@ -11,20 +11,3 @@ namespace Hymn.Utils
         }
     }
 }
-
-namespace Hymn.Dialogs
-{
-    public static class MatchWindowExtensions
-    {
-        extension(HymnSong song)
-        {
-            /// <summary>
-            /// Stand-in: the book database keeps no list of songs sung by persons, so none is listed.
-            /// </summary>
-            public bool IsPersons
-            {
-                get { return false; }
-            }
-        }
-    }
-}

@@ -38,7 +38,7 @@ namespace Hymn.WPF
             Progress = "";
             ScoreImage = File.Exists(song.DestImagePath) ? Path.GetFullPath(song.DestImagePath) : song.IsOnline ? song.ImageUrl : null;
             // LRC text: the time tags are dropped for reading.
-            Lyrics = Regex.Replace(GetLrc(song, true) ?? "", @"\[[^\]]*\]", "");
+            Lyrics = Regex.Replace(GetLrc(song.GId) ?? "", @"\[[^\]]*\]", "");
             // Only a book's song: History compares the book name and tag of every entry.
             if (addToHistory && song.BookName != null)
                 History.AddToHistory(song);

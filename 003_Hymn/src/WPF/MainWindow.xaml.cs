@@ -40,6 +40,12 @@ namespace Hymn.WPF
             DataContext = ViewModel;
             vm.PropertyChanged += (s, e) => circleProgress.Text = vm.Progress;
             miCollections.ItemsSource = favorite.ImageCollections;
+            // A collection raises "r" when its name or remark was changed (ImageCollection.Refresh).
+            favorite.ImageCollections.CollectionChanged += (s, e) =>
+            {
+                foreach (ImageCollection ic in e.NewItems ?? Array.Empty<ImageCollection>())
+                    ic.PropertyChanged += (o, a) => { if (a.PropertyName == "r") miCollections.Items.Refresh(); };
+            };
             loadFrame.Navigate(new LoadPage { OnClose = ShowMain });
         }
 
@@ -257,7 +263,7 @@ namespace Hymn.WPF
 
         private void OnRenameClick(object sender, RoutedEventArgs e)
         {
-            if (LoginViewModel.loginResult == null)
+            if (!Global.IsLogin)
             {
                 Toast.Show("请先登录");
                 return;
@@ -421,13 +427,13 @@ namespace Hymn.WPF
         private void OnBookOrderClick(object sender, RoutedEventArgs e)
         {
             if (cbBooks.SelectedItem is Book book)
-                Ask("排序号", s => { if (!int.TryParse(s, out int order)) return false; book.CustomOrder = order; Personal.Default.UpdateBook(book); return true; });
+                Ask("排序号", s => { if (!int.TryParse(s, out int order)) return false; book.CustomOrder = order; Personal.Default.UpdateBook(book); Book.RefreshCustomBooks(); cbBooks.Items.Refresh(); return true; });
         }
 
         private void OnHistoryClick(object sender, RoutedEventArgs e)
         {
             History.Load();
-            lbSongs.ItemsSource = History.All.Select(h => Book.FindByName(h.BookName)?.Songs.FirstOrDefault(x => x.No == h.No && x.MultiTag == h.MultiTag)).Where(x => x != null).ToList();
+            lbSongs.ItemsSource = History.All.Select(h => Book.FindByName(h.BookName)?.Songs.FirstOrDefault(x => x.No == h.No && x.MultiTag == h.MultiTag && x.IsAddendum == h.IsAddendum)).Where(x => x != null).ToList();
         }
 
         private void OnClearHistoryClick(object sender, RoutedEventArgs e)
