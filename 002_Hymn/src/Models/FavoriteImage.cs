@@ -62,7 +62,8 @@ select distinct image_code as image_id, fav_pt as ts, 0 as lt from r_book_collec
 where rbc.fav_pt > 0 and not exists (select 1 from favorite_image fi where rbc.image_code = fi.image_id)
             ");
             // ImageId and CollectionId are added to the select: the given aliases (image_code, id)
-            // name no member, so every row came back as image 0 in no collection.
+            // name no member, so every row came back as image 0 in no collection. Rows that
+            // DeleteFavorite only marks are left out, or a removed favourite came back.
             string sql1 = @"
 select 
  fi.ts
