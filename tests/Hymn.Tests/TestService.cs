@@ -41,8 +41,8 @@ namespace Hymn.Tests
             Settings.TestApiHost = baseUrl;
             new LoadPageModel().Load(() => LoadEnded = true);
             // Until its ping answers, no download host qualifies. The remote config is the chain's own first
-            // step: without it this times out, and every test with it.
-            WaitUntil(() => LoadEnded && Hosts.Default.DownloadHost == baseUrl && OptionHelper.ReadString("SYSTEM", "url_1", "") != "");
+            // step (its timestamp is stored after all keys): without it this times out, and every test with it.
+            WaitUntil(() => LoadEnded && Hosts.Default.DownloadHost == baseUrl && OptionHelper.ReadInt("DATA", "Timestamp", 0) != 0);
             return baseUrl;
         }
 
