@@ -43,6 +43,22 @@ namespace Hymn.Tests
         }
 
         [Fact]
+        public void CatalogueStepsListCategoriesAndTheSongsOfACategoryOrKey()
+        {
+            _ = TestService.Url;
+            var vm = new CatalogueViewModel();
+            vm.Refresh(-1, false, null);
+            vm.SearchBooks(1);
+            Assert.Equal(new[] { "福音", "赞美", "圣诞" }, vm.Categories.Select(c => c.Name));
+            vm.SearchCategory("赞美");
+            Assert.Equal(new[] { 1002, 1003 }, vm.Songs.Select(s => s.Id));
+            // The search box's key lists the book's songs holding it; one found alone is the one to open.
+            vm.SearchSong("恩典");
+            Assert.Equal(new[] { 1001 }, vm.Songs.Select(s => s.Id));
+            Assert.Equal(1001, vm.SelectedSong.Id);
+        }
+
+        [Fact]
         public void NextAndPreviousBookWrapAround()
         {
             _ = TestService.Url;

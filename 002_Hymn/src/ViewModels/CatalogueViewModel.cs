@@ -110,12 +110,15 @@ namespace Hymn.ViewModels
 
         /// <summary>
         /// The songs matching the key, by their index in Songs: "Nr. n" matches the song number,
-        /// "(n)" the n-th song of the list, any other key the titles holding it.
+        /// "(n)" the n-th song of the list, any other key the titles holding it (then Songs lists just those).
         /// </summary>
         public Dictionary<int, HymnSong> SearchSong(string key)
         {
             var found = new Dictionary<int, HymnSong>();
             var m = Regex.Match(key ?? "", @"^(?:Nr\. (\d+)|\((\d+)\))$");
+            // A plain key (the search box's, or an index entry's title) lists the chosen book's songs holding it.
+            if (!m.Success)
+                SetSongs((SelectedBook?.Songs ?? new List<HymnSong>()).Where(s => (s.Name ?? "").Contains(key ?? "")).ToList());
             for (int i = 0; i < Songs.Count; i++)
             {
                 var song = Songs[i];
