@@ -212,7 +212,7 @@ namespace Hymn.WPF.Views
 
         private void OnGotoCategoryClick(object e, RoutedEventArgs o)
         {
-            context.SearchCategory((listView3.SelectedItem as HymnSong).Name);
+            context.SearchCategory((listView3.SelectedItem as HymnSong).Category);
             catItem = 3;
             ShowCatalogue(catItem);
             context.IsHiddenGoto = false;
