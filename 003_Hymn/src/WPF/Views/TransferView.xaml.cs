@@ -509,6 +509,9 @@ namespace Hymn.WPF.Views
                     return;
                 }
             }
+            // 上传 lists this PC's files, 下载 the other PC's.
+            Settings.Default.Transfer_Upload = sender != rbDownloadMode;
+            await ViewModel.LoadData();
             await ViewModel.SetButtons(spButtons, Width, ViewModel.LoadData);
             if (ViewModel.SelectedItem == null && ViewModel.Items.Any())
             {
