@@ -56,6 +56,24 @@ namespace Hymn
             }
         }
 
+        /// <summary>
+        /// 新诗歌的空歌谱行，在线获取的歌词文本由 SaveText 存入
+        /// </summary>
+        public static void AddEmptyTexts(IEnumerable<int> ids)
+        {
+            try
+            {
+                var sqlite = SqliteUtils.GetConnection(dbName);
+                foreach (var id in ids)
+                    SqliteUtils.Execute(sqlite, "insert or ignore into text(id, content) values(?, '')", new object[] { id });
+                SqliteUtils.Close(dbName);
+            }
+            catch (Exception e)
+            {
+                LogUtils.Error("保存歌谱出错", e);
+            }
+        }
+
         public static string GetLrc(int id)
         {
             var text = "";

@@ -254,7 +254,7 @@ namespace Hymn.Tests
             _ = TestService.Url;
             var store = (HymnApi.Store)TestService.App.Services.GetService(typeof(HymnApi.Store));
             var book = new HymnApi.Book { Id = 9, Name = "新诗歌本", Remark = "", BookType = 3 };
-            var song = new HymnApi.HymnSong { Id = 9001, No = 1, Name = "新歌", BookId = 9, MultiTag = "", Category = "赞美" };
+            var song = new HymnApi.HymnSong { Id = 9001, No = 1, Name = "新歌", BookId = 9, MultiTag = "", Category = "赞美", Lyric = "新歌的歌词" };
             lock (store) { store.Books.Add(book); store.Songs.Add(song); store.Touch(song); }
             try
             {
@@ -265,10 +265,14 @@ namespace Hymn.Tests
                 Assert.Equal("新歌", Book.FindById(9).Songs.Single().Name);
                 Assert.True(Utils.SqliteUtils.Check(Book.dbName, "select Id as _id from HymnSong where Id = 9001 and bookid = 9 and n = '新歌'"));
                 Assert.Equal("p.png", Book.GetSongById(1001).SongPath);
+                // 在线获取歌词文本 on the new song: the fetched text is kept offline.
+                Assert.Equal("新歌的歌词", await new WordsViewModel().GetSongTextOnline(Book.GetSongById(9001)));
+                Assert.Equal("新歌的歌词", OfflineDB.GetText(Book.GetSongById(9001)));
             }
             finally
             {
                 lock (store) { store.Books.Remove(book); store.Songs.Remove(song); }
+                Utils.SqliteUtils.Execute(OfflineDB.dbName, "delete from text where id = 9001");
                 // Back to the shipped book database, the way a first run extracts it.
                 OptionHelper.WriteInt("login", "bookVer", 0);
                 Global.CopyFiles();

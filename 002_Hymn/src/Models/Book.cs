@@ -97,7 +97,8 @@ namespace Hymn.Models
 
         /// <summary>
         /// Stores what the catalogue sync fetched in the book database, then reads the books again
-        /// as the load does. A song's local columns (ip, gp, bp, Lyric) stay as they are.
+        /// as the load does. A song's local columns (ip, gp, bp, Lyric) stay as they are; a new song gets
+        /// its empty offline text row, as the shipped ones without text have.
         /// </summary>
         public static bool SaveBooksToDB(List<Book> books, List<HymnSong> songs)
         {
@@ -128,6 +129,7 @@ namespace Hymn.Models
             SqliteUtils.Close(dbName);
             if (saved)
             {
+                OfflineDB.AddEmptyTexts(songs.Select(s => s.Id));
                 LoadBooksFromDB();
                 RefreshCustomBooks();
             }

@@ -149,13 +149,13 @@ namespace Hymn.WPF
             HymnSong song = vm.Song;
             if (song == null)
                 return;
-            // The fetched text is stored offline; empty when the service has none, then the
-            // image's own text is asked for.
+            // The fetched text is shown and stored offline; empty when the service has none, then
+            // the stored text, then the image's own text is asked for.
             string text = await new WordsViewModel().GetSongTextOnline(song);
             if (string.IsNullOrEmpty(text))
-                text = (await new SearchViewModel().GetText(song.Id)).Result?.ToString();
-            else
                 text = OfflineDB.GetText(song);
+            if (string.IsNullOrEmpty(text))
+                text = (await new SearchViewModel().GetText(song.Id)).Result?.ToString();
             if (string.IsNullOrEmpty(text))
             {
                 Toast.Show("没有获取到歌词文本");
