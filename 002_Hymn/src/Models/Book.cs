@@ -36,6 +36,14 @@ namespace Hymn.Models
         [SQLite.Ignore, JsonIgnore]
         public int Index { get; set; }
 
+        /// <summary>
+        /// Returns the Name, so a list bound to the books themselves shows their names.
+        /// </summary>
+        public override string ToString()
+        {
+            return Name;
+        }
+
         public static Book FindById(int id)
         {
             return AllBooks.FirstOrDefault(b => b.Id == id);
