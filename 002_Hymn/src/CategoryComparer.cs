@@ -32,7 +32,7 @@ namespace Hymn
         {
             if (Categories != null)
             {
-                // A null Category on the first song compares equal to anything.
+                // A null Category sorts before any category, as string.CompareTo puts null first.
                 if (song1.Category != null)
                 {
                     // Same category falls back to book order: main book before addenda, then No,
@@ -49,11 +49,12 @@ namespace Hymn
                     }
 
                     // Ranks by position in the flattened list; a category not in it gets -1 and
-                    // sorts before all listed ones.
-                    return Categories.IndexOf(song1.Category) > Categories.IndexOf(song2.Category) ? 1 : -1;
+                    // sorts before all listed ones, and two such categories by their names.
+                    int index1 = Categories.IndexOf(song1.Category), index2 = Categories.IndexOf(song2.Category);
+                    return index1 != index2 ? (index1 > index2 ? 1 : -1) : song1.Category.CompareTo(song2.Category);
                 }
 
-                return 0;
+                return song2.Category == null ? 0 : -1;
             }
 
             return 0;

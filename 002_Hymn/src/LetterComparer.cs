@@ -10,8 +10,7 @@ namespace Hymn
     {
         public int Compare(HymnSong song1, HymnSong song2)
         {
-            // A null FirstLetter on the first song compares equal to anything, so such songs keep
-            // no fixed place.
+            // A null FirstLetter sorts before any letter, as string.CompareTo puts null first.
             if (song1.FirstLetter != null)
             {
                 // Same letter falls back to book order: main book before addenda, then No, then
@@ -30,7 +29,7 @@ namespace Hymn
                 return song1.FirstLetter.CompareTo(song2.FirstLetter);
             }
 
-            return 0;
+            return song2.FirstLetter == null ? 0 : -1;
         }
     }
 }

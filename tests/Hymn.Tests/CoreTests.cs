@@ -43,15 +43,19 @@ namespace Hymn.Tests
             var b = new HymnSong { Name = "b", No = 1, MultiTag = "b", FirstLetter = "A", NumberOfStrokes = 9, Category = "祷告" };
             var c = new HymnSong { Name = "c", No = 1, MultiTag = "a", FirstLetter = "C", NumberOfStrokes = 4, Category = "赞美" };
             var d = new HymnSong { Name = "d", No = 1, MultiTag = "", FirstLetter = "A", NumberOfStrokes = 4, IsAddendum = true, Category = "祷告" };
-            string Order(IComparer<HymnSong> comparer)
+            var e = new HymnSong { Name = "e", No = 2, MultiTag = "", FirstLetter = null };
+            string Order(IComparer<HymnSong> comparer, params HymnSong[] more)
             {
                 var list = new List<HymnSong> { a, b, c, d };
+                list.AddRange(more);
                 list.Sort(comparer);
                 return string.Concat(list.Select(s => s.Name));
             }
 
             Assert.Equal("cbad", Order(new SongComparer()));
             Assert.Equal("bdac", Order(new LetterComparer()));
+            // A song with no first letter goes first, wherever it stood.
+            Assert.Equal("ebdac", Order(new LetterComparer(), e));
             Assert.Equal("cdba", Order(new StrokeComparer()));
             Assert.Equal("bdca", Order(new CategoryComparer(new List<string> { "祷告", "赞美" })));
         }
