@@ -55,7 +55,8 @@ namespace Hymn.Tests
                 Assert.Equal("编辑：u9lrcedit 审核：u9lrcauditor ", audit.InfoText);
                 Assert.Equal("", await list.GetDone(book));
                 Assert.Contains(list.DoneList, l => l.MusicId == 604);
-                // A music id the service does not hold: its message comes back.
+                // A music id the service does not hold: its message comes back, asked again too.
+                Assert.NotEmpty(await audit.Show(song, 999999));
                 Assert.NotEmpty(await audit.Show(song, 999999));
             }
             finally

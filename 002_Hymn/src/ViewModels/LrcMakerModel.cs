@@ -120,8 +120,8 @@ namespace Hymn.ViewModels
                 var result = await GetLrcHistory(musicId);
                 if (!string.IsNullOrEmpty(result.Msg))
                 {
-                    // The song id and song are already switched at this point, so a failed load
-                    // leaves the old lyrics shown under the new id.
+                    // No id is kept for a failed load, so the next call for the song loads again.
+                    CurrentMusicId = 0;
                     return result.Msg;
                 }
                 currentLrc = JsonConvert.DeserializeObject<Lrc>(result.Result.ToString());
