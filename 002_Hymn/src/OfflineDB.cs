@@ -29,12 +29,14 @@ namespace Hymn
                 {
                     text = common.Content;
                 }
-
-                SqliteUtils.Close(dbName);
             }
             catch (Exception e)
             {
                 LogUtils.Error("从数据库中解析歌谱出错", e);
+            }
+            finally
+            {
+                SqliteUtils.Close(dbName);
             }
             return text;
         }
@@ -86,12 +88,14 @@ namespace Hymn
                 {
                     text = common.Content;
                 }
-
-                SqliteUtils.Close(dbName);
             }
             catch (Exception e)
             {
                 LogUtils.Error("从数据库中解析歌词出错", e);
+            }
+            finally
+            {
+                SqliteUtils.Close(dbName);
             }
             return text;
         }
@@ -114,11 +118,14 @@ namespace Hymn
                 {
                     localVer = details.VersionCode;
                 }
-                SqliteUtils.Close(dbName);
             }
             catch (Exception e)
             {
                 LogUtils.Error("从数据库中解析版本信息出错", e);
+            }
+            finally
+            {
+                SqliteUtils.Close(dbName);
             }
             return localVer;
         }
@@ -160,13 +167,18 @@ namespace Hymn
                 }
                 sql += ") order by Id desc";
 
-                // If the query throws, the catch skips the detach and close, and an empty list is
-                // returned.
-                songs = sqlite.Query<HymnSong>(sql, args.ToArray());
-
-                SqliteUtils.Execute(sqlite, "DETACH Book;");
-                SqliteUtils.Execute(sqlite, "DETACH Personal;");
-                SqliteUtils.Close(dbName);
+                // If the query throws, the databases are still detached and closed, and an empty
+                // list is returned.
+                try
+                {
+                    songs = sqlite.Query<HymnSong>(sql, args.ToArray());
+                }
+                finally
+                {
+                    SqliteUtils.Execute(sqlite, "DETACH Book;");
+                    SqliteUtils.Execute(sqlite, "DETACH Personal;");
+                    SqliteUtils.Close(dbName);
+                }
             }
             catch (Exception e)
             {
@@ -190,11 +202,14 @@ namespace Hymn
                 {
                     description = common.Content;
                 }
-                SqliteUtils.Close(dbName);
             }
             catch (Exception e)
             {
                 LogUtils.Error("从数据库中解析诗歌详情出错", e);
+            }
+            finally
+            {
+                SqliteUtils.Close(dbName);
             }
             return description;
         }

@@ -99,6 +99,11 @@ namespace Hymn.Tests
             Assert.Equal(2, vm.SearchResult.Count);
             await vm.Search("恩典 圣婴", 1);
             Assert.Empty(vm.SearchResult);
+            // A key of white space alone fails the query: the personal database is detached all the same.
+            await vm.Search("\u00A0", 1);
+            var db = Utils.SqliteUtils.GetConnection(Book.dbName);
+            try { Assert.Equal(0, db.ExecuteScalar<int>("select count(*) from pragma_database_list where name = 'Personal'")); }
+            finally { Utils.SqliteUtils.Close(Book.dbName); }
 
             // Titles in the offline database: any keyword, with name and number.
             await vm.Search("伟大 恩典", 2);

@@ -84,26 +84,32 @@ namespace Hymn.ViewModels
                     var sql = $@"SELECT * FROM HymnSong WHERE {lyricSql}";
 
                     // The personal database is attached for the length of the query and detached
-                    // after it.
+                    // after it, also when the query fails.
                     SqliteUtils.Execute(db, $"ATTACH '{Personal.dbName}' AS Personal;");
 
-                    foreach (var s in db.Query<HymnSong>(sql))
+                    try
                     {
-                        // Songs whose book is not found are skipped. BookName is filled in from
-                        // the book, not read from the row.
-                        var book = Book.FindById(s.BookId);
-                        if (book == null) continue;
+                        foreach (var s in db.Query<HymnSong>(sql))
+                        {
+                            // Songs whose book is not found are skipped. BookName is filled in from
+                            // the book, not read from the row.
+                            var book = Book.FindById(s.BookId);
+                            if (book == null) continue;
 
-                        s.BookName = book.Name;
-                        SearchResult.Add(s);
+                            s.BookName = book.Name;
+                            SearchResult.Add(s);
+                        }
                     }
-
-                    SqliteUtils.Execute(db, "DETACH Personal");
-                    SqliteUtils.Close(Book.dbName);
+                    finally
+                    {
+                        SqliteUtils.Execute(db, "DETACH Personal");
+                        SqliteUtils.Close(Book.dbName);
+                    }
                 }
                 catch (Exception ex)
                 {
                     LogUtils.Error("搜尋資料庫錯誤", ex);
+                    return "搜尋資料庫錯誤";
                 }
             }
             else if (type == 2)
