@@ -710,7 +710,7 @@ namespace Hymn
 		/// <summary>
 		/// minus
 		/// </summary>
-		public const string MinusLight = "\uE6DE";
+		public const string MinusLight = "\uE6D9";
 
 		/// <summary>
 		/// minus
