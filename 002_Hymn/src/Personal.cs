@@ -301,6 +301,7 @@ namespace Hymn
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async void CheckImagesOnline(int ts, Action<bool> callback = null)
         {
+            var merged = true;
             try
             {
                 var connect = SqliteUtils.GetConnection(dbName);
@@ -315,11 +316,14 @@ namespace Hymn
                 try
                 {
                     localImages = connect.Query<FavoriteImage>(Sqls.FavoriteImageSelect);
-                    SqliteUtils.Close(dbName);
                 }
                 catch (Exception ex)
                 {
                     LogUtils.Error("导入离线书本图片记录失败", ex);
+                }
+                finally
+                {
+                    SqliteUtils.Close(dbName);
                 }
 
                 try
@@ -448,8 +452,8 @@ namespace Hymn
                             }
 
                             // All statements run in one transaction so the download point is only
-                            // advanced together with the merged rows; an exception is logged and
-                            // the connection is closed without a commit.
+                            // advanced together with the merged rows; an exception is logged, the
+                            // connection is closed without a commit and the callback gets false.
                             connect.BeginTransaction();
                             foreach (var sql in sqls)
                             {
@@ -461,6 +465,7 @@ namespace Hymn
                         catch (Exception ex)
                         {
                             LogUtils.Error("导入/更新离线书本图片记录失败", ex);
+                            merged = false;
                         }
 
                         SqliteUtils.Close(dbName);
@@ -498,7 +503,7 @@ namespace Hymn
                 LogUtils.Error("书本图片记录上传失败", ex);
             }
 
-            callback?.Invoke(true);
+            callback?.Invoke(merged);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -534,11 +539,14 @@ namespace Hymn
                                 ts = int.Parse(m.Value);
                             }
                         }
-                        SqliteUtils.Close(dbName);
                     }
                     catch (Exception ex)
                     {
                         LogUtils.Error("读取数据库所有表失败", ex);
+                    }
+                    finally
+                    {
+                        SqliteUtils.Close(dbName);
                     }
 
                     /// 检查个人设置

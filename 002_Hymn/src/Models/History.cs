@@ -80,9 +80,9 @@ namespace Hymn.Models {
                 // Walks backwards so RemoveAt does not shift entries that are still to be checked.
                 for (int i = All.Count - 1; i >= 0; i--) {
                     var temp = All[i];
-                    // Unlike the SQL delete, this match leaves out Name, so an entry with a
-                    // different Name can also be removed here.
+                    // The same match as the SQL delete, so list and table keep the same entries.
                     if (temp.BookName.Equals(song.BookName)
+                        && temp.Name == song.Name
                         && temp.No == song.No
                         && temp.MultiTag.Equals(song.MultiTag)
                         && temp.IsAddendum == song.IsAddendum) {

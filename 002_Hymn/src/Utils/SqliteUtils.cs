@@ -158,8 +158,9 @@ namespace Hymn.Utils {
                 {
                     r = conn.Execute(sql, args) > 0;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    LogUtils.Error(string.Format(mnNFvGhQWW1TFUu3tE.kmOa8KvVbbcfhvLABm.DC77iEvUPt(18132), sql), ex);
                 }
                 return r;
             }
@@ -172,9 +173,14 @@ namespace Hymn.Utils {
             var conn = GetConnection(dbName);
             if (conn == null)
                 return false;
-            var Result = Check(conn, sql);
-            Close(dbName);
-            return Result;
+            try
+            {
+                return Check(conn, sql);
+            }
+            finally
+            {
+                Close(dbName);
+            }
         }
         /// <summary>
         /// Queries passed to Check must return a column named _id for the mapping.
