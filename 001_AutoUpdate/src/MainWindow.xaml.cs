@@ -67,6 +67,7 @@ namespace AutoUpdate
                     if (needDown)
                     {
                         item.Url = $"{downUrl}/{ele.Attribute("Path").Value.Replace("\\","/")}";
+                        item.Md5 = ele.Attribute("MD5").Value;
                         totalSize += long.Parse(ele.Attribute("FileSize").Value);
                         list.Add(item);
                     }
@@ -146,6 +147,11 @@ namespace AutoUpdate
                 }
                 try
                 {
+                    // 内容与清单的 MD5 不符则按下载失败处理，不写入文件
+                    if (!new MD5CryptoServiceProvider().ComputeHash(args.Result).ToHexString().ToLower().Equals(item.Md5.ToLower()))
+                    {
+                        throw new InvalidDataException($"{item.Path} MD5 不符");
+                    }
                     var fileInfo = new FileInfo(item.DestPath);
                     if(fileInfo.Exists)
                     {

@@ -6,5 +6,6 @@ namespace AutoUpdate
         public string DestPath { get; set; }
         public string BackupPath { get; set; }
         public string Url { get; set; }
+        public string Md5 { get; set; }
     }
 }
