@@ -42,7 +42,7 @@ namespace AutoUpdate
                     return;
                 }
                 var doc = XDocument.Parse(args.Result);
-                var updateUrl = doc.Root.Element("UpdateUrl").Value.ToLower() + $"?x={new Random().Next()}";
+                var updateUrl = doc.Root.Element("UpdateUrl").Value + $"?x={new Random().Next()}";
                 webBrowser.Navigate(new Uri(updateUrl, UriKind.Absolute));
                 exeName = doc.Root.Element("ExeName").Value;
                 var downUrl = doc.Root.Element("DownloadUrl").Value;
