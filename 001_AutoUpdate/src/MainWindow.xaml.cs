@@ -104,7 +104,17 @@ namespace AutoUpdate
                 {
                     if (item.ProcessName.ToString().Equals(processName, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        if (appPath.Equals(item.MainModule.FileName.ToLower()))
+                        string fileName;
+                        try
+                        {
+                            fileName = item.MainModule.FileName;
+                        }
+                        catch (Exception ex) when (ex is System.ComponentModel.Win32Exception || ex is InvalidOperationException)
+                        {
+                            // 读不到模块的同名进程（位数不同、权限不足或已退出）跳过，不中止更新
+                            continue;
+                        }
+                        if (appPath.Equals(fileName.ToLower()))
                         {
                             item.Kill();
                             item.Close();
