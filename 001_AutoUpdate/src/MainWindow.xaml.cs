@@ -42,7 +42,7 @@ namespace AutoUpdate
                     return;
                 }
                 var doc = XDocument.Parse(args.Result);
-                var updateUrl = doc.Root.Element("UpdateUrl").Value.ToLower() + $"?x={new Random().Next()}";
+                var updateUrl = doc.Root.Element("UpdateUrl").Value + $"?x={new Random().Next()}";
                 webBrowser.Navigate(new Uri(updateUrl, UriKind.Absolute));
                 exeName = doc.Root.Element("ExeName").Value;
                 var downUrl = doc.Root.Element("DownloadUrl").Value;
@@ -67,6 +67,7 @@ namespace AutoUpdate
                     if (needDown)
                     {
                         item.Url = $"{downUrl}/{ele.Attribute("Path").Value.Replace("\\","/")}";
+                        item.Md5 = ele.Attribute("MD5").Value;
                         totalSize += long.Parse(ele.Attribute("FileSize").Value);
                         list.Add(item);
                     }
@@ -103,7 +104,17 @@ namespace AutoUpdate
                 {
                     if (item.ProcessName.ToString().Equals(processName, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        if (appPath.Equals(item.MainModule.FileName.ToLower()))
+                        string fileName;
+                        try
+                        {
+                            fileName = item.MainModule.FileName;
+                        }
+                        catch (Exception ex) when (ex is System.ComponentModel.Win32Exception || ex is InvalidOperationException)
+                        {
+                            // 读不到模块的同名进程（位数不同、权限不足或已退出）跳过，不中止更新
+                            continue;
+                        }
+                        if (appPath.Equals(fileName.ToLower()))
                         {
                             item.Kill();
                             item.Close();
@@ -146,6 +157,11 @@ namespace AutoUpdate
                 }
                 try
                 {
+                    // 内容与清单的 MD5 不符则按下载失败处理，不写入文件
+                    if (!new MD5CryptoServiceProvider().ComputeHash(args.Result).ToHexString().ToLower().Equals(item.Md5.ToLower()))
+                    {
+                        throw new InvalidDataException($"{item.Path} MD5 不符");
+                    }
                     var fileInfo = new FileInfo(item.DestPath);
                     if(fileInfo.Exists)
                     {
