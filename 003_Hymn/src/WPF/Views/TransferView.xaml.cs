@@ -110,8 +110,15 @@ namespace Hymn.WPF.Views
             var request = new RestRequest(string.Format("{0}/{1}", (ViewModel.SelectedItem as TransferViewModel.Item).IsDirectory ? "dir" : "file", System.Uri.EscapeDataString((ViewModel.SelectedItem as TransferViewModel.Item).RHttpPath.Replace("\\", "/"))), Method.GET);
             if ((ViewModel.SelectedItem as TransferViewModel.Item).IsDirectory)
             {
-                var dir = Directory.FromJToken(Tools.Get(client, request));
-                dir.Create((ViewModel.SelectedItem as TransferViewModel.Item).LocalPath);
+                try
+                {
+                    var dir = Directory.FromJToken(Tools.Get(client, request));
+                    dir.Create((ViewModel.SelectedItem as TransferViewModel.Item).LocalPath);
+                }
+                catch
+                {
+                    await DialogCoordinator.Instance.ShowMessageAsync(global::Hymn.WPF.MainWindow.Instance.ViewModel, this.LanguageFind("warning"), this.LanguageFind("network_error"), MessageDialogStyle.Affirmative);
+                }
             }
             else
             {
@@ -142,7 +149,7 @@ namespace Hymn.WPF.Views
                                 long readBytes = writer.Length;
                                 int len = 0;
                                 bool ds = Settings.Default.Transfer_DirectlyShow;
-                                while ((len = stream.ReadAsync(buffer, 0, buffer.Length).Result) > 0)
+                                while ((len = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
                                 {
                                     readBytes += len;
                                     if (uploadFile)
@@ -219,7 +226,7 @@ namespace Hymn.WPF.Views
                             stopwatch.Start();
                             using (var resp = await new HttpClient().SendAsync(wStream, HttpCompletionOption.ResponseHeadersRead))
                             using (var stream = await resp.Content.ReadAsStreamAsync())
-                            using (var gstream = new GZipStream(new MemoryStream(Tools.AESDecrypt(StreamHelper.ReadFully(stream), Tools.GetAESKey(Settings.Default.Safety_TransferKey, 16), new sbyte[16]).ToArray()), CompressionMode.Decompress, true))
+                            using (var gstream = new GZipStream(new MemoryStream(Tools.AESDecrypt(await Task.Run(() => StreamHelper.ReadFully(stream)), Tools.GetAESKey(Settings.Default.Safety_TransferKey, 16), new sbyte[16]).ToArray()), CompressionMode.Decompress, true))
                             using (FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
                             {
                                 var buffer = new byte[65535];
@@ -227,7 +234,7 @@ namespace Hymn.WPF.Views
                                 long readBytes = 0;
                                 int len = 0;
                                 bool ds = Settings.Default.Transfer_DirectlyShow;
-                                while ((len = gstream.ReadAsync(buffer, 0, buffer.Length).Result) > 0)
+                                while ((len = await gstream.ReadAsync(buffer, 0, buffer.Length)) > 0)
                                 {
                                     readBytes += len;
                                     if (uploadFile)
@@ -244,6 +251,7 @@ namespace Hymn.WPF.Views
                                     ds = Settings.Default.Transfer_DirectlyShow;
                                 }
                                 stopwatch.Stop();
+                                fileStream.Close();
                                 if (readBytes == total)
                                 {
                                     if (!ds)
@@ -333,13 +341,26 @@ namespace Hymn.WPF.Views
             var request = new RestRequest(string.Format("/{0}/{1}", (ViewModel.SelectedItem as TransferViewModel.Item).IsDirectory ? "dir" : "file", System.Uri.EscapeDataString((ViewModel.SelectedItem as TransferViewModel.Item).RHttpPath.Replace("\\", "/"))), Method.GET);
             if ((ViewModel.SelectedItem as TransferViewModel.Item).IsDirectory)
             {
-                var dir = Directory.FromJToken(Tools.Get(client, request));
-                dir.Create((ViewModel.SelectedItem as TransferViewModel.Item).LocalPath);
+                // A folder sends the files under it, each as its own upload; the other PC makes their
+                // folders as it stores them.
+                var folder = ViewModel.SelectedItem as TransferViewModel.Item;
+                foreach (var file in ViewModel.Items.Where(it => !it.IsDirectory && !it.Downloaded && it.LocalPath.StartsWith(folder.LocalPath + "/")).ToList())
+                {
+                    ViewModel.SelectedItem = file;
+                    listView.SelectedItem = file;
+                    await Upload();
+                }
+                await this.ShowAsync(global::Hymn.WPF.MainWindow.Instance);
+                gProgress.Visibility = Visibility.Hidden;
+                gProgress.Opacity = 0;
             }
             else
             {
                 string path = System.IO.Path.Combine(ViewModel.ClientRoot, (ViewModel.SelectedItem as TransferViewModel.Item).LocalPath);
-                var fileStream = new FileStream(path, FileMode.Open);
+                FileStream fileStream = null;
+                try
+                {
+                fileStream = new FileStream(path, FileMode.Open);
                 var start = long.Parse(Tools.Get(client, request).ToString());
                 HttpRequestMessage wStream = new HttpRequestMessage(HttpMethod.Put, string.Format("http://{0}:{1}/file/{2}", ViewModel.ServerHost, ViewModel.ServerPort, System.Uri.EscapeDataString((ViewModel.SelectedItem as TransferViewModel.Item).RHttpPath.Replace("\\", "/"))));
                 wStream.Headers.Add("skip", start.ToString());
@@ -364,6 +385,7 @@ namespace Hymn.WPF.Views
                         wStream.Headers.ExpectContinue = false;
                         using (var response = await new HttpClient().SendAsync(wStream))
                         {
+                            response.EnsureSuccessStatusCode();
                             long total = fileStream.Length - start;
                             string di = (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory == "" ? "" : (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory + "\\";
                             string parent = di == "" ? "" : di.Substring(0, di.Length - 1);
@@ -376,7 +398,7 @@ namespace Hymn.WPF.Views
                                 (ViewModel.SelectedItem as TransferViewModel.Item).Downloaded = true;
                                 (ViewModel.SelectedItem as TransferViewModel.Item).CouldDel = true;
                             }
-                            ViewModel.RemoteTree = Directory.FromJToken(Tools.Get(client, request));
+                            ViewModel.RemoteTree = Directory.FromJToken(Tools.Get(client, new RestRequest("dir/", Method.GET)));
                             ViewModel.RemoteRoot = ViewModel.RemoteTree;
                             ViewModel.SelectedItem = (ViewModel.Items.Where((it) =>
                             {
@@ -392,7 +414,7 @@ namespace Hymn.WPF.Views
                                         var buf = new byte[65536];
                                         long readBytes = 0;
                                         int len = 0;
-                                        while ((len = stream.ReadAsync(buf, 0, buf.Length).Result) > 0)
+                                        while ((len = await stream.ReadAsync(buf, 0, buf.Length)) > 0)
                                         {
                                             readBytes += len;
                                             tbInfo.Text = string.Format(this.LanguageFind("transfer_prog"), (ViewModel.SelectedItem as TransferViewModel.Item).Name, Tools.BytesToAuto(readBytes), Tools.BytesToAuto(total), Tools.BytesToAuto((long)(readBytes / stopwatch.Elapsed.TotalSeconds)) + "/s");
@@ -419,7 +441,7 @@ namespace Hymn.WPF.Views
                                             {
                                                 (ViewModel.SelectedItem as TransferViewModel.Item).Downloaded = true;
                                                 (ViewModel.SelectedItem as TransferViewModel.Item).CouldDel = true;
-                                                ViewModel.RemoteTree = Directory.FromJToken(Tools.Get(client, request));
+                                                ViewModel.RemoteTree = Directory.FromJToken(Tools.Get(client, new RestRequest("dir/", Method.GET)));
                                                 ViewModel.RemoteRoot = ViewModel.RemoteTree;
                                                 ViewModel.SelectedItem = (ViewModel.Items.Where((it) =>
                                                 {
@@ -449,6 +471,17 @@ namespace Hymn.WPF.Views
                             await ViewModel.SetButtons(spButtons, Width, ViewModel.LoadData);
                         }
                     }
+                }
+                }
+                catch
+                {
+                    // The other PC is gone, refused the file or answered what was not asked: a warning,
+                    // and the view comes back.
+                    fileStream?.Close();
+                    await DialogCoordinator.Instance.ShowMessageAsync(global::Hymn.WPF.MainWindow.Instance.ViewModel, this.LanguageFind("warning"), string.Format(this.LanguageFind("transfer_file_failed"), (ViewModel.SelectedItem as TransferViewModel.Item).Name), MessageDialogStyle.Affirmative);
+                    await this.ShowAsync(global::Hymn.WPF.MainWindow.Instance);
+                    gProgress.Visibility = Visibility.Hidden;
+                    gProgress.Opacity = 0;
                 }
             }
         }
