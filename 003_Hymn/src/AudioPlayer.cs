@@ -94,6 +94,7 @@ namespace Hymn
             // A null path with a file already loaded falls through and reloads or resumes that
             // file.
             if (path == null && filePath == null) return;
+            path = path ?? filePath;
 
             // Same file still open: resume from the current position instead of reopening it.
             if (path == filePath && player != null)
