@@ -134,9 +134,9 @@ namespace Hymn
                 Status = MatchStatus.Normal
             };
 
-            // A match is saved only when the source recording exists on disk; otherwise the click
-            // does nothing, not even a message.
-            if (File.Exists(viewModel.SrcTrack.LocalPath))
+            // A match is saved only when a source recording is loaded and exists on disk; otherwise
+            // the click does nothing, not even a message.
+            if (File.Exists(viewModel.SrcTrack?.LocalPath))
             {
                 // The box is ticked before the save completes, so it shows as confirmed even if
                 // AddMatchAsync throws.
