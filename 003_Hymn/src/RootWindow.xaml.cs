@@ -52,6 +52,7 @@ namespace Hymn
                 if (!File.Exists(mdbPath))
                 {
                     int num = (int)System.Windows.MessageBox.Show("MDB 파일을 찾을 수 없습니다\n", "에러", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return;
                 }
                 else
                 {
@@ -61,8 +62,7 @@ namespace Hymn
                         key.SetValue("MDBPath", mdbPath, RegistryValueKind.String);
                     this.DialogResult = new bool?(true);
                 }
-                // The dialog closes even when the file is missing, leaving DialogResult unset so
-                // the caller sees it as not confirmed.
+                // A missing file returned above, so the dialog stays open for another path.
                 this.Close();
             }
             catch (System.Exception ex)
