@@ -74,7 +74,7 @@ namespace Hymn.WPF.Views
         private void OnLoaded(object e, RoutedEventArgs o)
         {
             // Starts on the book list and puts focus in the search box.
-            ShowCatalogue(0);
+            ShowCatalogue(catItem = 0);
         }
 
         public void Show(Book book)
