@@ -71,7 +71,7 @@ namespace Hymn.WPF.Views
         }
 
         /// <summary>
-        /// Goes back to the line's time; the window seeks the music there through LrcChanged.
+        /// Goes back to the line's time; the window's 定位 then seeks the music there.
         /// </summary>
         public void Pause(int index)
         {
@@ -83,8 +83,8 @@ namespace Hymn.WPF.Views
         }
 
         /// <summary>
-        /// The window seeks the music to CurrentTime in whole seconds on each line change; the
-        /// clock follows, so later marks match the music.
+        /// The clock goes to CurrentTime in whole seconds, where the window seeks the music (定位,
+        /// play), so later marks match the music.
         /// </summary>
         private void SetClock()
         {
@@ -114,7 +114,9 @@ namespace Hymn.WPF.Views
         {
             if (list.SelectedItem != null)
                 list.ScrollIntoView(list.SelectedItem);
-            SetClock();
+            // While the music plays, the clock runs with it: a new line leaves it be.
+            if (!clock.IsRunning)
+                SetClock();
             LrcChanged?.Invoke(this, EventArgs.Empty);
         }
     }

@@ -257,8 +257,8 @@ namespace Hymn.WPF.Windows
         }
 
         /// <summary>
-        /// A slider drag seeks the media; UpdateTime also sets the slider, so each line change
-        /// seeks to the line's time truncated to whole seconds.
+        /// A slider drag seeks the media; UpdateTime sets the slider without it, so a line change
+        /// seeks nothing.
         /// </summary>
         private void slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
@@ -273,13 +273,16 @@ namespace Hymn.WPF.Windows
         private void btnSeek_Click(object sender, RoutedEventArgs e)
         {
             lrcView.Pause(lrcView.Current);
+            mediaElement.Position = TimeSpan.FromSeconds((int)slider.Value);
         }
 
         private void UpdateTime()
         {
             // Current is zero-based; the display adds one, so index 0 shows as line 1.
             tbInfo.Text = (lrcView.Current + 1).ToString();
+            slider.ValueChanged -= slider_ValueChanged;
             slider.Value = lrcView.CurrentTime;
+            slider.ValueChanged += slider_ValueChanged;
             label.Content = TimeSpan.FromSeconds((int)slider.Value).ToString(@"mm\:ss");
         }
 
@@ -313,6 +316,8 @@ namespace Hymn.WPF.Windows
         {
             playIcon.Kind = PackIconKind.Play;
             // Stop rewinds the media; the slider keeps its last value until the next line change.
+            // The clock stops with it, as on pause, so the next line chosen sets it again.
+            lrcView.Stop();
             mediaElement.Stop();
             isPlaying = false;
 
