@@ -37,6 +37,8 @@ namespace Hymn.WPF.Windows
         /// </summary>
         private int checkDirectory()
         {
+            // A folder without a photo leaves none to crop, not an earlier folder's.
+            _orgualImagePath = null;
             if (!Directory.Exists(ImagePath))
                 return 0;
 
@@ -105,11 +107,18 @@ namespace Hymn.WPF.Windows
             catch (Exception ex)
             {
                 Log.Write($"Funciton btnOpen_Click Exception:{ex}");
+                _orgualImagePath = null;
+                Msg.Show($"图片无法打开: {ex.Message}");
             }
         }
 
         private void btnImgSort_Click(object sender, RoutedEventArgs e)
         {
+            if (_orgualImagePath == null)
+            {
+                Msg.Show("未找到需要整理的图片!");
+                return;
+            }
             _sortedImagePath = Common.Combine(ImagePath, "已整理.jpg");
             if (!sortImage(_orgualImagePath, _sortedImagePath))
                 return;
@@ -142,6 +151,7 @@ namespace Hymn.WPF.Windows
             if (0.9 < similarityDegree && similarityDegree < 1.1)
             {
                 Msg.Show("图片长宽比过近，请确认图片是否需要整理!");
+                iBmp.Dispose();
                 return false;
             }
 
@@ -184,14 +194,14 @@ namespace Hymn.WPF.Windows
             BitmapData srcData = iBmp.LockBits(
                 new Rectangle(0, 0, IInf.Width, IInf.Height),
                 ImageLockMode.ReadOnly,
-                iBmp.PixelFormat);
+                PixelFormat.Format24bppRgb);
 
             //构建裁剪区域图像
             Bitmap bmpTmp = new Bitmap(rect.Width, rect.Height, PixelFormat.Format24bppRgb);
             BitmapData tmpData = bmpTmp.LockBits(
                 new Rectangle(0, 0, rect.Width, rect.Height),
                 ImageLockMode.WriteOnly,
-                iBmp.PixelFormat);
+                PixelFormat.Format24bppRgb);
 
             //根据原始图片，通过像素指针迭代方式按矩形区域拷贝裁剪后图像为bitmap类型
             IntPtr ptr = srcData.Scan0;
@@ -235,6 +245,7 @@ namespace Hymn.WPF.Windows
             bmpTmp = null;
             // The new file's existence decides whether the source bitmap is released.
             result.Save(saveFileName,System.Drawing.Imaging.ImageFormat.Jpeg);//保存整理后的图片，并关闭旧图片
+            result.Dispose();
             if(File.Exists(saveFileName))
                 iBmp.Dispose();//关闭旧图片
             else
