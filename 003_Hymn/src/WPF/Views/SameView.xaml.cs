@@ -33,6 +33,7 @@ namespace Hymn.WPF.Views
             {
                 var song = (HymnSong)listView.SelectedItem;
                 ((HymnPage)Application.Current.MainWindow).vm.PlaySong(song);
+                vm.IsPlaying = true;
             }
         }
 

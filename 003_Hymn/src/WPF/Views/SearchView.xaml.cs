@@ -43,13 +43,14 @@ namespace Hymn.WPF.Views
 
         private void txtKey_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            // Space is handled here and appended by hand, then the caret is moved to the end of
-            // the text.
+            // Space is handled here and typed by hand: it replaces the selection, and the caret
+            // moves past it.
             if (e.Key == System.Windows.Input.Key.Space)
             {
                 e.Handled = true;
-                txtKey.Text += " ";
-                txtKey.CaretIndex = txtKey.Text.Length + 1;
+                int caret = txtKey.SelectionStart;
+                txtKey.SelectedText = " ";
+                txtKey.CaretIndex = caret + 1;
             }
         }
 
@@ -74,8 +75,8 @@ namespace Hymn.WPF.Views
             {
                 for (int i = 0; i < list.Length; i++)
                 {
-                    // Empty results are skipped, so a list of only empty songs ends with no items
-                    // and no not-found message.
+                    // Empty results are skipped; a list of only empty songs ends with no items and
+                    // gets the not-found message below.
                     if (list[i].IsEmpty)
                     {
                         continue;
@@ -83,7 +84,7 @@ namespace Hymn.WPF.Views
                     listBox.Items.Add(list[i]);
                 }
             }
-            else
+            if (!listBox.HasItems)
             {
                 // When nothing is found, the not-found message is added as a song item, so
                 // selecting it still goes through SelectSong.
