@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text;
 using Hymn.Models;
 using Hymn.Utils;
 using Hymn.ViewModels;
@@ -70,6 +71,27 @@ namespace Hymn.Tests
             OnlineConfig.Update();
             TestService.WaitUntil(() => OnlineConfig.Get("url_2") == good);
             OptionHelper.WriteString("mode", "url", "");
+        }
+
+        [Fact]
+        public void TextFilesAreReadAsUtf8Utf16OrGb18030()
+        {
+            // As the program's start does: FileUtils reads GB18030 text.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            var gb = Encoding.GetEncoding("GB18030");
+            string path = Path.Combine(TestSetup.DataHome, "text.lrc");
+            int Detect(Encoding encoding)
+            {
+                File.WriteAllBytes(path, encoding.GetPreamble().Concat(encoding.GetBytes("奇异恩典")).ToArray());
+                return FileUtils.GetEncoding(path).CodePage;
+            }
+            Assert.Equal(65001, Detect(new UTF8Encoding(false)));
+            Assert.Equal(54936, Detect(gb));
+            Assert.Equal(1200, Detect(Encoding.Unicode));
+
+            // Only a later line shows that the file is not UTF-8.
+            File.WriteAllBytes(path, gb.GetBytes("[ti:Amazing Grace]\n奇异恩典"));
+            Assert.Equal(new[] { "[ti:Amazing Grace]", "奇异恩典" }, FileUtils.ReadLines(path));
         }
     }
 }
