@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using Hymn.Models;
@@ -32,6 +33,15 @@ namespace Hymn.Tests
             Assert.NotEqual(url, OptionHelper.ReadString("SYSTEM", "url_1", ""));
             Assert.Equal(url, OnlineConfig.Get("url_1"));
             Assert.Equal(url, Global.CatalogueHost);
+
+            // The archives are extracted by ZipUtils; a file's folder need not have an entry of its own.
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (var writer = new StreamWriter(archive.CreateEntry("sub/x.txt").Open()))
+                writer.Write("x");
+            string dest = Path.Combine(TestSetup.DataHome, "unzip");
+            ZipUtils.ExtractToDirectory(zip, dest);
+            Assert.Equal("x", File.ReadAllText(Path.Combine(dest, "sub", "x.txt")));
         }
 
         [Fact]

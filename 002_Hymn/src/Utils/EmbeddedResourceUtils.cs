@@ -93,9 +93,7 @@ namespace Hymn.Utils
             using (StreamReader reader = new StreamReader(GetResourceStream(suffix, assembly), encoding))
             {
                 string line = reader.ReadLine();
-                // Reading stops at the first empty line, not only at the end of the stream. Any
-                // lines after a blank line are dropped.
-                while (!string.IsNullOrEmpty(line))
+                while (line != null)
                 {
                     lines.Add(line);
                     line = reader.ReadLine();
@@ -150,8 +148,7 @@ namespace Hymn.Utils
                 }
             } while (!destfi.Directory.Exists);
 
-            // The resource stream is not disposed in this method.
-            Stream resStream = GetResourceStream(resourceFileName, assembly);
+            using Stream resStream = GetResourceStream(resourceFileName, assembly);
 
             // A fresh GUID folder keeps concurrent extractions from colliding.
             string tempDir = System.IO.Path.Combine(Global.TempPath, Guid.NewGuid().ToString());
@@ -165,12 +162,11 @@ namespace Hymn.Utils
                 if (files.Length != 0)
                 {
                     if (destfi.Exists) destfi.Delete();
-                    // Only the first file listed in the extracted folder's top level is used. Any
-                    // other files or subfolders stay behind, and Directory.Delete then throws on a
-                    // non-empty folder; that exception is logged.
+                    // Only the first file listed in the extracted folder's top level is used; the
+                    // rest goes with the folder.
                     files[0].MoveTo(destFullName);
                 }
-                Directory.Delete(tempDir);
+                Directory.Delete(tempDir, true);
             }
             catch (Exception ex)
             {

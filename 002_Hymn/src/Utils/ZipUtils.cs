@@ -35,12 +35,15 @@ namespace Hymn.Utils
                     string str = Path.GetFullPath(Path.Combine(extractPath, entry.FullName));
                     if (!str.StartsWith(extractPath, StringComparison.Ordinal))
                         continue;
-                    // A zero-length entry is treated as a directory, so an empty file in the
-                    // archive becomes a folder, never a file.
-                    if (entry.Length == 0L && !Directory.Exists(str))
+                    // An entry without a file name (ending in '/') is a folder; a file's folder is
+                    // made too, as an archive need not list it.
+                    if (entry.Name.Length == 0 && !Directory.Exists(str))
                         Directory.CreateDirectory(str);
-                    if (entry.Length > 0L)
+                    if (entry.Name.Length > 0)
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(str));
                         entry.ExtractToFile(str, true);
+                    }
                 }
             }
         }
