@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -10,8 +11,8 @@ namespace Hymn
 		public const string SEC_USER_SETTING = "UserSetting";
 
 		/// <summary>
-		/// This static string instance is the lock object shared by Write and ReadString, so those
-		/// calls run one at a time within the process.
+		/// This static string instance is the lock object shared by Write, ReadString and Remove, so
+		/// those calls run one at a time within the process.
 		/// </summary>
 		private static string ConfigFile = Path.Combine(Settings.PersonalPath, "Options.xml");
 
@@ -51,18 +52,17 @@ namespace Hymn
 					if (node == null)
 						node = SafeCreateNode(doc, root, path);
 
-					// Values are stored as ToString text; the Read methods parse that text back
-					// with the same culture-dependent TryParse rules.
+					// Values are stored as ToString text (dates as round-trip text); the Read
+					// methods parse that text back with TryParse.
 					node.InnerText = value.ToString();
 
 					doc.Save(ConfigFile);
 				}
 				catch(Exception ex)
 				{
-					// ignored
+					return false;
 				}
 			}
-			// Returns true even when loading or saving threw.
 			return true;
 		}
 
@@ -88,7 +88,7 @@ namespace Hymn
 
 		public static bool WriteDateTime(string section, string name, DateTime value)
 		{
-			return Write(section, name, value);
+			return Write(section, name, value.ToString("o", CultureInfo.InvariantCulture));
 		}
 
 		public static string ReadString(string section, string name, string defaultValue)
@@ -139,24 +139,29 @@ namespace Hymn
 
 		public static DateTime ReadDateTime(string section, string name, DateTime defaultValue)
 		{
-			var result = ReadString(section, name, defaultValue.ToString());
+			var result = ReadString(section, name, defaultValue.ToString("o", CultureInfo.InvariantCulture));
 			var value = defaultValue;
-			return DateTime.TryParse(result, out value) ? value : defaultValue;
+			// Round-trip text first; older files hold the culture's text.
+			return DateTime.TryParseExact(result, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out value)
+				|| DateTime.TryParse(result, out value) ? value : defaultValue;
 		}
 
 		public static void Remove(string section, string name)
 		{
-			if (File.Exists(ConfigFile))
+			lock (ConfigFile)
 			{
-				var doc = new XmlDocument();
-				doc.Load(ConfigFile);
-
-				var path = string.Join("/", "SNM", section, name);
-				var node = doc.SelectSingleNode(path);
-				if (node != null)
+				if (File.Exists(ConfigFile))
 				{
-					node.ParentNode.RemoveChild(node);
-					doc.Save(ConfigFile);
+					var doc = new XmlDocument();
+					doc.Load(ConfigFile);
+
+					var path = string.Join("/", "SNM", section, name);
+					var node = doc.SelectSingleNode(path);
+					if (node != null)
+					{
+						node.ParentNode.RemoveChild(node);
+						doc.Save(ConfigFile);
+					}
 				}
 			}
 		}

@@ -29,6 +29,8 @@ namespace Hymn.Tests
             Assert.False(string.IsNullOrEmpty(stored));
             Assert.DoesNotContain("pass", stored);
             Assert.Equal("秘密 pass", Global.Password);
+            // A setting that can't be stored is reported so.
+            Assert.False(OptionHelper.WriteString("login", "1st", "x"));
 
             Global.Logout();
             Assert.False(Global.IsLogin);
