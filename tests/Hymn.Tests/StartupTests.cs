@@ -1,5 +1,7 @@
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using Hymn.Models;
 using Hymn.Utils;
 using Hymn.ViewModels;
@@ -31,6 +33,15 @@ namespace Hymn.Tests
             Assert.NotEqual(url, OptionHelper.ReadString("SYSTEM", "url_1", ""));
             Assert.Equal(url, OnlineConfig.Get("url_1"));
             Assert.Equal(url, Global.CatalogueHost);
+
+            // The archives are extracted by ZipUtils; a file's folder need not have an entry of its own.
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (var writer = new StreamWriter(archive.CreateEntry("sub/x.txt").Open()))
+                writer.Write("x");
+            string dest = Path.Combine(TestSetup.DataHome, "unzip");
+            ZipUtils.ExtractToDirectory(zip, dest);
+            Assert.Equal("x", File.ReadAllText(Path.Combine(dest, "sub", "x.txt")));
         }
 
         [Fact]
@@ -70,6 +81,27 @@ namespace Hymn.Tests
             OnlineConfig.Update();
             TestService.WaitUntil(() => OnlineConfig.Get("url_2") == good);
             OptionHelper.WriteString("mode", "url", "");
+        }
+
+        [Fact]
+        public void TextFilesAreReadAsUtf8Utf16OrGb18030()
+        {
+            // As the program's start does: FileUtils reads GB18030 text.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            var gb = Encoding.GetEncoding("GB18030");
+            string path = Path.Combine(TestSetup.DataHome, "text.lrc");
+            int Detect(Encoding encoding)
+            {
+                File.WriteAllBytes(path, encoding.GetPreamble().Concat(encoding.GetBytes("奇异恩典")).ToArray());
+                return FileUtils.GetEncoding(path).CodePage;
+            }
+            Assert.Equal(65001, Detect(new UTF8Encoding(false)));
+            Assert.Equal(54936, Detect(gb));
+            Assert.Equal(1200, Detect(Encoding.Unicode));
+
+            // Only a later line shows that the file is not UTF-8.
+            File.WriteAllBytes(path, gb.GetBytes("[ti:Amazing Grace]\n奇异恩典"));
+            Assert.Equal(new[] { "[ti:Amazing Grace]", "奇异恩典" }, FileUtils.ReadLines(path));
         }
     }
 }
