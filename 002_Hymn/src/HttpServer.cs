@@ -209,15 +209,16 @@ namespace Hymn
                     }
                     case "GET":
                     {
-                        var url = request.Url.ToString();
-                        string query = url.Substring(
-                            url.IndexOf($"{Port}", StringComparison.Ordinal) + Port.ToString().Length)
-                            .ToLower();
+                        // The URL's path itself: the port's digits may also stand in the host name, or
+                        // be left out (port 80).
+                        string query = request.Url.LocalPath.ToLower();
                         var rootPath = Root;
                         if (route.Success) rootPath = routePath;
                         else if (!query.Equals("/")) rootPath = Root + query;
                         if (!IsInsideRoot(rootPath))
                         {
+                            response.StatusCode = 403;
+                            WriteJsonResponse(response, "forbidden!");
                             break;
                         }
 

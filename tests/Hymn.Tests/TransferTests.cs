@@ -85,6 +85,10 @@ namespace Hymn.Tests
                 var response = client.GetAsync(url + "music/1/b.html").Result;
                 Assert.Equal("text/html", response.Content.Headers.ContentType.MediaType);
                 Assert.Equal("<p>b</p>", response.Content.ReadAsStringAsync().Result);
+                // Reached under a machine name that holds the port's digits, the path asked for is served.
+                var named = new HttpRequestMessage(HttpMethod.Get, url + "music/a.mp3");
+                named.Headers.Host = "pc" + new Uri(url).Port;
+                Assert.Equal("abc", client.Send(named).Content.ReadAsStringAsync().Result);
                 // A missing path is answered, not left open.
                 Assert.Equal(HttpStatusCode.NotFound, client.GetAsync(url + "music/none.mp3").Result.StatusCode);
             });
