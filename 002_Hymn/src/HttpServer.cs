@@ -198,6 +198,8 @@ namespace Hymn
                         writer.Write(data, 0, data.Length);
                         writer.Close();
                         writer.Dispose();
+                        // The new file changes the listings of the folders above it.
+                        _infoMap.Clear();
                         
                         Dictionary<string, object> info = new Dictionary<string, object>();
                         info.Add("method", "file_download_start");
@@ -351,6 +353,7 @@ namespace Hymn
                         writer.Seek(skip, SeekOrigin.Begin);
                         await gzip.CopyToAsync(writer);
                     }
+                    _infoMap.Clear();
                     break;
                 }
             }
