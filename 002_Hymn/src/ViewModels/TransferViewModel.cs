@@ -33,8 +33,9 @@ namespace Hymn.ViewModels
         {
             try
             {
-                var _client = new WebClient();
-                return new StreamReader(_client.OpenRead(new System.Uri(url, UriKind.Absolute)), Encoding.UTF8).ReadToEnd();
+                using (var _client = new WebClient())
+                using (var reader = new StreamReader(_client.OpenRead(new System.Uri(url, UriKind.Absolute)), Encoding.UTF8))
+                    return reader.ReadToEnd();
             }
             catch (Exception exception)
             {
@@ -56,6 +57,8 @@ namespace Hymn.ViewModels
             }
             catch (Exception exception)
             {
+                // Nothing readable came back: no list, not the one read before.
+                All = null;
                 LogUtils.Error(DC77iEvUPt(10616), exception);
             }
             return All;
