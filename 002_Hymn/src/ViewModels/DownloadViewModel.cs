@@ -198,6 +198,7 @@ namespace Hymn.ViewModels
 			try {
 				foreach (DownloadSong ds in downloadSongs) {
 					if (Hosts.Default == null) {
+						IsDownloading = false;
 						if (error != null)
 							error ("注意！程序未分配下载主机列表。");
 						return;
@@ -206,7 +207,7 @@ namespace Hymn.ViewModels
 					if (string.IsNullOrEmpty (host.GroupName)) {
 						// Prefixing "AA" and splitting on "AA" while dropping empty entries turns
 						// "XAAY" into ["X","Y"]. Group 1 then selects "Y". An out-of-range Group
-						// throws into the outer catch, which ends the run silently.
+						// throws into the outer catch, which ends the run and reports the error.
 						String[] l = ("AA" + Hosts.Default.GroupNames).Split (new string[] { "AA" }, StringSplitOptions.RemoveEmptyEntries);
 						host.GroupName = l [host.Group];
 					}
@@ -234,7 +235,9 @@ namespace Hymn.ViewModels
 				// The final callback reports n of n to signal completion.
 				if (callback != null)
 					callback (n, n, "下载完成...");
-			} catch {
+			} catch (Exception e) {
+				if (error != null)
+					error ("下载失败：" + e.Message);
 			}
 			IsDownloading = false;
 		}
