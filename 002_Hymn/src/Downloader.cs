@@ -42,17 +42,16 @@ namespace Hymn
 
                     string p = Path.Combine(path, fileName);
 
-                    // The old file is deleted before the empty check, so an empty response still
-                    // removes it.
-                    if (File.Exists(p))
-                        File.Delete(p);
-
                     if (e.Result.Length == 0)
                     {
                         onError?.Invoke(new Exception("数据为空"));
 
                         return;
                     }
+
+                    // The old file is deleted only after the empty check, so an empty response keeps it.
+                    if (File.Exists(p))
+                        File.Delete(p);
 
                     // Save reports failure as a non-empty message rather than by throwing.
                     string message = FileUtils.Save(e.Result, p);
