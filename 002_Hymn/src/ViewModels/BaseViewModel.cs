@@ -96,7 +96,7 @@ namespace Hymn.ViewModels
         {
             WebClient wc = new WebClient {Encoding = System.Text.Encoding.UTF8, 
             CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.NoCacheNoStore),
-            Headers = {{"ContentType", "application/json"}}
+            Headers = {{"Content-Type", "application/json"}}
             };
             // The headers are fixed when the client is created, so a WebClient kept for a long
             // time keeps sending its first timestamp.
