@@ -132,6 +132,10 @@ namespace Hymn.Utils
                 errorCount = urls.Length;
                 LogUtils.Error(Hymn.Global.PingErrorMessage, ex);
             }
+            finally
+            {
+                ping.Dispose();
+            }
             return success;
         }
 
@@ -171,9 +175,9 @@ namespace Hymn.Utils
             }
             catch (Exception ex)
             {
-                // On failure the exception message is returned in place of an address, so callers
-                // cannot tell an error from an IP just by the type.
-                return ex.Message;
+                // On failure no address is returned, as when the host has no IPv4 address.
+                LogUtils.Error("获取本机IP地址失败", ex);
+                return string.Empty;
             }
             return result;
         }
