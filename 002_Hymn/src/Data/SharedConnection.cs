@@ -18,7 +18,8 @@ namespace Hymn.Data
 		{
 			this.databasePath = databasePath;
 			this.syncRoot = new object();
-			SharedConnection.instances.Add(this);
+			// The list is shared by every share, so it is locked on itself, not on syncRoot.
+			lock (SharedConnection.instances) SharedConnection.instances.Add(this);
 		}
 
 		public SQLiteConnection AcquireConnection()
@@ -41,7 +42,7 @@ namespace Hymn.Data
 						// If opening fails, the count is rolled back and the share is unlisted, so
 						// FindByPath stops returning it.
 						Interlocked.Decrement(ref this.referenceCount);
-						SharedConnection.instances.Remove(this);
+						lock (SharedConnection.instances) SharedConnection.instances.Remove(this);
 					}
 				}
 				else
@@ -67,7 +68,7 @@ namespace Hymn.Data
 						this.connection.Dispose();
 						this.connection = null;
 					}
-					SharedConnection.instances.Remove(this);
+					lock (SharedConnection.instances) SharedConnection.instances.Remove(this);
 					LogUtils.Debug(this.databasePath + kmOa8KvVbbcfhvLABm.DC77iEvUPt(18278));
 				}
 				else
@@ -79,13 +80,16 @@ namespace Hymn.Data
 
 		public static SharedConnection FindByPath(string databasePath)
 		{
-			foreach (SharedConnection shared in SharedConnection.instances)
+			lock (SharedConnection.instances)
 			{
-				// Paths must match exactly, with case-sensitive ordinal comparison; a null
-				// argument throws.
-				if (databasePath.Equals(shared.databasePath))
+				foreach (SharedConnection shared in SharedConnection.instances)
 				{
-					return shared;
+					// Paths must match exactly, with case-sensitive ordinal comparison; a null
+					// argument throws.
+					if (databasePath.Equals(shared.databasePath))
+					{
+						return shared;
+					}
 				}
 			}
 			return null;
