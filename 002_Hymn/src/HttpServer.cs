@@ -198,6 +198,8 @@ namespace Hymn
                         writer.Write(data, 0, data.Length);
                         writer.Close();
                         writer.Dispose();
+                        // The new file changes the listings of the folders above it.
+                        _infoMap.Clear();
                         
                         Dictionary<string, object> info = new Dictionary<string, object>();
                         info.Add("method", "file_download_start");
@@ -209,15 +211,16 @@ namespace Hymn
                     }
                     case "GET":
                     {
-                        var url = request.Url.ToString();
-                        string query = url.Substring(
-                            url.IndexOf($"{Port}", StringComparison.Ordinal) + Port.ToString().Length)
-                            .ToLower();
+                        // The URL's path itself: the port's digits may also stand in the host name, or
+                        // be left out (port 80).
+                        string query = request.Url.LocalPath.ToLower();
                         var rootPath = Root;
                         if (route.Success) rootPath = routePath;
                         else if (!query.Equals("/")) rootPath = Root + query;
                         if (!IsInsideRoot(rootPath))
                         {
+                            response.StatusCode = 403;
+                            WriteJsonResponse(response, "forbidden!");
                             break;
                         }
 
@@ -350,6 +353,7 @@ namespace Hymn
                         writer.Seek(skip, SeekOrigin.Begin);
                         await gzip.CopyToAsync(writer);
                     }
+                    _infoMap.Clear();
                     break;
                 }
             }
