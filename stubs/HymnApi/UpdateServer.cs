@@ -1,4 +1,4 @@
-// Stand-in for the program's update server: the manifest that 001_AutoUpdate reads (UpdateUrl, ExeName,
+// Stand-in for the program's update server: the manifest that AutoUpdate reads (UpdateUrl, ExeName,
 // DownloadUrl, Files with Path, MD5 and FileSize), computed on each request from the real files in the
 // folder release/ beside the stand-in (none: an empty release), the files themselves, and a release page.
 using System.Security.Cryptography;

@@ -7,7 +7,7 @@ using Hymn.Utils;
 namespace Hymn.Dialogs
 {
     /// <summary>
-    /// Hands the update in Status to the updater, 001_AutoUpdate, built into the program's folder:
+    /// Hands the update in Status to the updater, AutoUpdate, built into the program's folder:
     /// once shown, starts it from Status.BaseDir with the application's name and the manifest URL. The
     /// updater shows the download's progress, ends this program and starts it again.
     /// </summary>
