@@ -8,7 +8,7 @@ using Hymn.WPF.Workers;
 namespace Hymn
 {
     /// <summary>
-    /// LoginView's account: a sign-in through 002's LoginViewModel, by login name or by phone
+    /// LoginView's account: a sign-in through the core's LoginViewModel, by login name or by phone
     /// number. LoginViewModel saves the login itself on success (Global.SaveLogin).
     /// </summary>
     public class Account
@@ -112,7 +112,7 @@ namespace Hymn
     }
 
     /// <summary>
-    /// LoginView's saved accounts: the one login 002 keeps (Global.LoginName/Password in
+    /// LoginView's saved accounts: the one login the core keeps (Global.LoginName/Password in
     /// Options.xml, written by LoginViewModel.Login), and what was typed to sign in this run.
     /// </summary>
     public class AccountConfig
@@ -140,7 +140,7 @@ namespace Hymn
         }
 
         /// <summary>
-        /// 002 keeps one login, already saved by LoginViewModel.Login.
+        /// The core keeps one login, already saved by LoginViewModel.Login.
         /// </summary>
         public void AddOrUpdateAccount(string user, CIA cia)
         {

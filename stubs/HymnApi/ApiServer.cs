@@ -1,6 +1,6 @@
 // Stand-in for the program's web service (the core's ServiceHost, catalogue, upload and download hosts),
 // so the core's remote calls run against 127.0.0.1. State lives in memory only; the catalogue and the
-// offline database are the program's own 002_Hymn/Data/book.sql and data.sql, loaded at start.
+// offline database are the program's own Hymn.Core/Data/book.sql and data.sql, loaded at start.
 // Answers: JSON {Code, Msg, Result}, Msg "" on success, a message and no Result on failure (HTTP 200);
 // raw downloads answer bytes or 404. AppId/TimeStamp/Token headers and URL signatures are ignored.
 // Decisions: auditors (roles, User/GetAdmin, User/AddCheck) are login names containing "auditor";

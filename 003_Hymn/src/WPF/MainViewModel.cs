@@ -8,7 +8,7 @@ using Hymn.ViewModels;
 namespace Hymn.WPF
 {
     /// <summary>
-    /// The main window's view model: the current song and its playback, over 002's MainPageModel.
+    /// The main window's view model: the current song and its playback, over the core's MainPageModel.
     /// </summary>
     public class MainViewModel : MainPageModel
     {

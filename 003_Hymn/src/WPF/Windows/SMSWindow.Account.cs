@@ -3,7 +3,7 @@ using Hymn.ViewModels;
 namespace Hymn.WPF.Windows
 {
     /// <summary>
-    /// The SMS steps through 002's LoginViewModel: the code is requested and committed there,
+    /// The SMS steps through the core's LoginViewModel: the code is requested and committed there,
     /// then the window's job (bind, unbind, reset the password) runs.
     /// </summary>
     public partial class SMSWindow

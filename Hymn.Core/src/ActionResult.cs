@@ -21,7 +21,7 @@ namespace Hymn
         /// </summary>
         public object Result { get; set; }
 
-        // The names 003's views use: success is an empty Msg.
+        // The names the program's views use: success is an empty Msg.
         public string ErrorMessage => Msg;
         public string Response => Result?.ToString();
         public static implicit operator bool(ActionResult r) => string.IsNullOrEmpty(r.Msg);

@@ -26,7 +26,7 @@ namespace Hymn
         
         private Dictionary<string, JArray> _infoMap;
 
-        // root is the client-tree folder 003 serves from; it only allows its top (""), so the
+        // root is the client-tree folder the program serves from; it only allows its top (""), so the
         // server always serves Settings.RootPath.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public HttpServer(int port, string root)
@@ -39,7 +39,7 @@ namespace Hymn
             TransferManager.Shared.Server = this;
         }
 
-        // 003 calls it between the constructor and Start; the listing is built by Start.
+        // The program calls it between the constructor and Start; the listing is built by Start.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void bytes()
         {
