@@ -1,4 +1,4 @@
-// Stand-in for MaterialDesignThemes, a WPF control library the program's windows use: only the members 003 uses.
+// Stand-in for MaterialDesignThemes, a WPF control library the program's windows use: only the members the program uses.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
