@@ -102,7 +102,7 @@ namespace AutoUpdate
                 var processName = exeName.ToLower().Replace(".exe", "");
                 foreach (var item in Process.GetProcesses())
                 {
-                    if (item.ProcessName.ToString().Equals(processName, StringComparison.CurrentCultureIgnoreCase))
+                    if (item.ProcessName.Equals(processName, StringComparison.CurrentCultureIgnoreCase))
                     {
                         string fileName;
                         try
@@ -136,11 +136,6 @@ namespace AutoUpdate
             {
                 Recover();
             }
-
-            this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
-            {
-                return;
-            }));
         }
         void Download(UpdateItem item, Action<Exception> onError)
         {
