@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Hymn.Utils;
-using mnNFvGhQWW1TFUu3tE;
 using SQLite;
 
 namespace Hymn.Data
@@ -34,11 +33,11 @@ namespace Hymn.Data
 					try
 					{
 						this.connection = new SQLiteConnection(this.databasePath, true);
-						LogUtils.Debug(this.databasePath + kmOa8KvVbbcfhvLABm.DC77iEvUPt(18174));
+						LogUtils.Debug(this.databasePath + HiddenStrings.Get(18174));
 					}
 					catch (Exception ex)
 					{
-						LogUtils.Error(kmOa8KvVbbcfhvLABm.DC77iEvUPt(18194), ex);
+						LogUtils.Error(HiddenStrings.Get(18194), ex);
 						// If opening fails, the count is rolled back and the share is unlisted, so
 						// FindByPath stops returning it.
 						Interlocked.Decrement(ref this.referenceCount);
@@ -47,7 +46,7 @@ namespace Hymn.Data
 				}
 				else
 				{
-					LogUtils.Debug(this.databasePath + kmOa8KvVbbcfhvLABm.DC77iEvUPt(18256));
+					LogUtils.Debug(this.databasePath + HiddenStrings.Get(18256));
 				}
 			}
 			return this.connection;
@@ -69,11 +68,11 @@ namespace Hymn.Data
 						this.connection = null;
 					}
 					lock (SharedConnection.instances) SharedConnection.instances.Remove(this);
-					LogUtils.Debug(this.databasePath + kmOa8KvVbbcfhvLABm.DC77iEvUPt(18278));
+					LogUtils.Debug(this.databasePath + HiddenStrings.Get(18278));
 				}
 				else
 				{
-					LogUtils.Debug(this.databasePath + kmOa8KvVbbcfhvLABm.DC77iEvUPt(18296));
+					LogUtils.Debug(this.databasePath + HiddenStrings.Get(18296));
 				}
 			}
 		}

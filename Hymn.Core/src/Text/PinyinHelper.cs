@@ -2,7 +2,6 @@ namespace Hymn.Text {
     using System;
     using System.Runtime.CompilerServices;
     using System.Text.RegularExpressions;
-    using static mnNFvGhQWW1TFUu3tE.kmOa8KvVbbcfhvLABm;
     using System.Text;
 
 
@@ -10,7 +9,7 @@ namespace Hymn.Text {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsChineseWord(string s)
         {
-            Regex reg = new Regex(DC77iEvUPt(11634));
+            Regex reg = new Regex(HiddenStrings.Get(11634));
             return reg.IsMatch(s);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -18,17 +17,17 @@ namespace Hymn.Text {
         {
             // An empty or blank input throws here, outside the try, because Substring(0, 1) needs
             // at least one character.
-            string x = s.Replace(DC77iEvUPt(11648), "").Replace(DC77iEvUPt(11654), "").Trim().Substring(0, 1);
+            string x = s.Replace(HiddenStrings.Get(11648), "").Replace(HiddenStrings.Get(11654), "").Trim().Substring(0, 1);
             // Only the first non-space character is looked up; anything not matched as Chinese is
             // returned unchanged.
             if (!IsChineseWord(x))
                 return x;
             // This one character bypasses the table and gets a fixed result.
-            if (x.Equals(DC77iEvUPt(11660)))
-                return DC77iEvUPt(11666);
+            if (x.Equals(HiddenStrings.Get(11660)))
+                return HiddenStrings.Get(11666);
             try
             {
-                byte[] t = Encoding.GetEncoding(DC77iEvUPt(10902)).GetBytes(x);
+                byte[] t = Encoding.GetEncoding(HiddenStrings.Get(10902)).GetBytes(x);
                 // Subtracting 160 (0xA0) from each GB2312 byte gives the area and position
                 // numbers. The hex round trip leaves the value unchanged, e.g. bytes 0xB0 0xA1
                 // give 16 and 1, so the code is 16*100+1 = 1601.
@@ -38,7 +37,7 @@ namespace Hymn.Text {
             }
             catch
             {
-                x = DC77iEvUPt(11672);
+                x = HiddenStrings.Get(11672);
             }
             return x;
         }
@@ -47,7 +46,7 @@ namespace Hymn.Text {
         public string ConvertText(string s)
         {
             string x = string.Empty;
-            Encoding g2b2312 = Encoding.GetEncoding(DC77iEvUPt(10902));
+            Encoding g2b2312 = Encoding.GetEncoding(HiddenStrings.Get(10902));
             int z;
             for (z = 0; z < s.Length; z++)
             {
@@ -71,60 +70,60 @@ namespace Hymn.Text {
             // The ranges are contiguous and ordered, so each check relies on the earlier ones
             // having failed.
             if (s >= 1601 && s < 1637)
-                return DC77iEvUPt(11678);
+                return HiddenStrings.Get(11678);
             if (s >= 1637 && s < 1833)
-                return DC77iEvUPt(11684);
+                return HiddenStrings.Get(11684);
             if (s >= 1833 && s < 2078)
-                return DC77iEvUPt(11690);
+                return HiddenStrings.Get(11690);
 
             if (s >= 2078 && s < 2274)
-                return DC77iEvUPt(11696);
+                return HiddenStrings.Get(11696);
             if (s >= 2274 && s < 2302)
-                return DC77iEvUPt(11702);
+                return HiddenStrings.Get(11702);
             if (s >= 2302 && s < 2433)
-                return DC77iEvUPt(11708);
+                return HiddenStrings.Get(11708);
 
             if (s >= 2433 && s < 2594)
-                return DC77iEvUPt(11714);
+                return HiddenStrings.Get(11714);
             if (s >= 2594 && s < 2787)
-                return DC77iEvUPt(11720);
+                return HiddenStrings.Get(11720);
             if (s >= 2787 && s < 3106)
-                return DC77iEvUPt(11726);
+                return HiddenStrings.Get(11726);
             if (s >= 3106 && s < 3212)
-                return DC77iEvUPt(11732);
+                return HiddenStrings.Get(11732);
             if (s >= 3212 && s < 3472)
-                return DC77iEvUPt(11738);
+                return HiddenStrings.Get(11738);
             if (s >= 3472 && s < 3635)
-                return DC77iEvUPt(11744);
+                return HiddenStrings.Get(11744);
             if (s >= 3635 && s < 3722)
-                return DC77iEvUPt(11750);
+                return HiddenStrings.Get(11750);
             if (s >= 3722 && s < 3730)
-                return DC77iEvUPt(11756);
+                return HiddenStrings.Get(11756);
             if (s >= 3730 && s < 3858)
-                return DC77iEvUPt(11762);
+                return HiddenStrings.Get(11762);
             if (s >= 3858 && s < 4027)
-                return DC77iEvUPt(11768);
+                return HiddenStrings.Get(11768);
             if (s >= 4027 && s < 4086)
-                return DC77iEvUPt(11774);
+                return HiddenStrings.Get(11774);
             if (s >= 4086 && s < 4390)
-                return DC77iEvUPt(11780);
+                return HiddenStrings.Get(11780);
 
             if (s >= 4390 && s < 4558)
-                return DC77iEvUPt(11666);
+                return HiddenStrings.Get(11666);
             if (s >= 4558 && s < 4684)
-                return DC77iEvUPt(11786);
+                return HiddenStrings.Get(11786);
             if (s >= 4684 && s < 4925)
-                return DC77iEvUPt(11792);
+                return HiddenStrings.Get(11792);
             if (s >= 4925 && s < 5249)
-                return DC77iEvUPt(11798);
+                return HiddenStrings.Get(11798);
             if (s >= 5249 && s < 5590)
-                return DC77iEvUPt(11804);
+                return HiddenStrings.Get(11804);
 
             // Codes 5590 to 5600, below 1601 and above 8794 have no letter and get the fallback.
             if (s < 5601 || s > 8794)
-                return DC77iEvUPt(11672);
+                return HiddenStrings.Get(11672);
 
-            string x = DC77iEvUPt(11810);
+            string x = HiddenStrings.Get(11810);
             string y = s.ToString();
             // Areas from 56 onward index a string holding one entry per character, 94 per area.
             // For example, 5601 gives (56-56)*94+1 = 1, which is the first character, and 5701

@@ -64,7 +64,7 @@ namespace Hymn.Utils {
 
             // The name is lowercased and single quotes are doubled so it can sit inside a SQL
             // string literal.
-            string sql = string.Format(mnNFvGhQWW1TFUu3tE.kmOa8KvVbbcfhvLABm.DC77iEvUPt(17830), tableName.ToLower().Replace("'", "''"));
+            string sql = string.Format(HiddenStrings.Get(17830), tableName.ToLower().Replace("'", "''"));
             return conn.Query<SqliteMasterRow>(sql).Count != 0;
         }
 
@@ -98,7 +98,7 @@ namespace Hymn.Utils {
                 return false;
             // The column check also goes through sqlite_master, so both names are escaped the same
             // way.
-            string sql = string.Format(mnNFvGhQWW1TFUu3tE.kmOa8KvVbbcfhvLABm.DC77iEvUPt(17970), tableName.ToLower().Replace("'", "''"), columnName.ToLower().Replace("'", "''"));
+            string sql = string.Format(HiddenStrings.Get(17970), tableName.ToLower().Replace("'", "''"), columnName.ToLower().Replace("'", "''"));
             return conn.Query<SqliteMasterRow>(sql).Count != 0;
 
         }
@@ -130,7 +130,7 @@ namespace Hymn.Utils {
                 {
                     // Failures are logged with the statement text and reported as false, never
                     // rethrown.
-                    LogUtils.Error(string.Format(mnNFvGhQWW1TFUu3tE.kmOa8KvVbbcfhvLABm.DC77iEvUPt(18132), sql), ex);
+                    LogUtils.Error(string.Format(HiddenStrings.Get(18132), sql), ex);
                 }
                 return r;
             }
@@ -160,7 +160,7 @@ namespace Hymn.Utils {
                 }
                 catch (Exception ex)
                 {
-                    LogUtils.Error(string.Format(mnNFvGhQWW1TFUu3tE.kmOa8KvVbbcfhvLABm.DC77iEvUPt(18132), sql), ex);
+                    LogUtils.Error(string.Format(HiddenStrings.Get(18132), sql), ex);
                 }
                 return r;
             }

@@ -9,7 +9,6 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Text;
-using static Hymn.mnNFvGhQWW1TFUu3tE.kmOa8KvVbbcfhvLABm;
 
 namespace Hymn.ViewModels
 {
@@ -26,7 +25,7 @@ namespace Hymn.ViewModels
             [DataMember(Name = "type")]
             public string Type { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
             public bool IsChecked { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
-            public string TypeIcon { [MethodImpl(MethodImplOptions.NoInlining)] get { return Type.ToLower().Equals(DC77iEvUPt(2232)) ? DC77iEvUPt(29872) : DC77iEvUPt(29866); } }
+            public string TypeIcon { [MethodImpl(MethodImplOptions.NoInlining)] get { return Type.ToLower().Equals(HiddenStrings.Get(2232)) ? HiddenStrings.Get(29872) : HiddenStrings.Get(29866); } }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Get(string url)
@@ -39,7 +38,7 @@ namespace Hymn.ViewModels
             }
             catch (Exception exception)
             {
-                LogUtils.Error(DC77iEvUPt(10604) + url, exception);
+                LogUtils.Error(HiddenStrings.Get(10604) + url, exception);
             }
             return "";
         }
@@ -59,7 +58,7 @@ namespace Hymn.ViewModels
             {
                 // Nothing readable came back: no list, not the one read before.
                 All = null;
-                LogUtils.Error(DC77iEvUPt(10616), exception);
+                LogUtils.Error(HiddenStrings.Get(10616), exception);
             }
             return All;
         }
@@ -77,14 +76,14 @@ namespace Hymn.ViewModels
             }
             catch (Exception exception)
             {
-                LogUtils.Error(DC77iEvUPt(10670), exception);
+                LogUtils.Error(HiddenStrings.Get(10670), exception);
             }
             return All;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string ChangeName(string name)
         {
-            return !name.ToLower().Equals("") ? name : DC77iEvUPt(10728);
+            return !name.ToLower().Equals("") ? name : HiddenStrings.Get(10728);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public List<Item> Filter(string path)
@@ -92,14 +91,14 @@ namespace Hymn.ViewModels
             var array = new List<Item>();
             foreach (var item in All)
             {
-                if (path.Equals(DC77iEvUPt(2172)) && item.Type.Equals(DC77iEvUPt(2232))) continue;
+                if (path.Equals(HiddenStrings.Get(2172)) && item.Type.Equals(HiddenStrings.Get(2232))) continue;
                 if (!item.Path.StartsWith(path)) continue;
                 var spath = StringExtension.ReplaceFirst(item.Path, path, "");
-                if (spath.StartsWith(DC77iEvUPt(2172)))
+                if (spath.StartsWith(HiddenStrings.Get(2172)))
                 {
                     spath = spath.Substring(1);
                 }
-                if (spath.Contains(DC77iEvUPt(2172)) || string.IsNullOrEmpty(spath)) continue;
+                if (spath.Contains(HiddenStrings.Get(2172)) || string.IsNullOrEmpty(spath)) continue;
                 array.Add(item);
             }
             return array;
@@ -111,7 +110,7 @@ namespace Hymn.ViewModels
             foreach (var item in All)
             {
                 if (!item.IsChecked) continue;
-                if (item.Type.ToLower().Equals(DC77iEvUPt(2232)))
+                if (item.Type.ToLower().Equals(HiddenStrings.Get(2232)))
                 {
                     if (HasParentSegment(item.Path)) continue;
                     if (!ignoreExist || !File.Exists(Settings.RootPath + item.Path))
@@ -122,9 +121,9 @@ namespace Hymn.ViewModels
                 else foreach (var file in All)
                     {
                         string path = item.Path;
-                        if (!path.EndsWith(DC77iEvUPt(2172))) path += DC77iEvUPt(2172);
+                        if (!path.EndsWith(HiddenStrings.Get(2172))) path += HiddenStrings.Get(2172);
                         if (!file.Path.StartsWith(path)) continue;
-                        if (!file.Type.ToLower().Equals(DC77iEvUPt(2232))) continue;
+                        if (!file.Type.ToLower().Equals(HiddenStrings.Get(2232))) continue;
                         if (HasParentSegment(file.Path)) continue;
                         if (!ignoreExist || !File.Exists(Settings.RootPath + file.Path))
                         {
