@@ -5,25 +5,25 @@ namespace Hymn.Commons
 {
 	class Global
 	{
-		public static void SetTimeout(double s, Action x)
+		public static void SetTimeout(double seconds, Action action)
 		{
 			// Seconds to milliseconds, e.g. 0.25 gives 250; zero or negative becomes 1 because
 			// Timer rejects intervals <= 0.
-			int z = (int)(s * 1000);
-			if (z <= 0)
+			int milliseconds = (int)(seconds * 1000);
+			if (milliseconds <= 0)
 			{
-				z = 1;
+				milliseconds = 1;
 			}
 
-			var t = new System.Timers.Timer(z);
-			t.Elapsed += (ss, xx) => x();
+			var t = new System.Timers.Timer(milliseconds);
+			t.Elapsed += (sender, e) => action();
 			t.AutoReset = false;
 			t.Enabled = true;
 		}
 
-		public static void RunThread(Action s)
+		public static void RunThread(Action action)
 		{
-			var t = new Thread(new ThreadStart(s));
+			var t = new Thread(new ThreadStart(action));
 			t.Start();
 		}
 	}
