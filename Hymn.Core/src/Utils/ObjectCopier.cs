@@ -24,15 +24,15 @@ namespace Hymn.Utils
             FieldInfo[] fis = sourceType.GetFields();
             for (int j = 0; j < fis.Length; j++)
             {
-                FieldInfo fi = fis[j];
+                FieldInfo sourceField = fis[j];
                 try
                 {
-                    FieldInfo pi = t.GetField(fi.Name);
-                    if (pi != null)
+                    FieldInfo targetField = t.GetField(sourceField.Name);
+                    if (targetField != null)
                     {
-                        if (pi.FieldType == fi.FieldType)
+                        if (targetField.FieldType == sourceField.FieldType)
                         {
-                            pi.SetValue(target, fi.GetValue(source));
+                            targetField.SetValue(target, sourceField.GetValue(source));
                         }
                     }
                 }
@@ -45,17 +45,17 @@ namespace Hymn.Utils
             PropertyInfo[] pis = sourceType.GetProperties();
             for (int j = 0; j < pis.Length; j++)
             {
-                PropertyInfo pi = pis[j];
+                PropertyInfo sourceProperty = pis[j];
                 try
                 {
-                    PropertyInfo p1 = t.GetProperty(pi.Name);
-                    if (p1 != null)
+                    PropertyInfo targetProperty = t.GetProperty(sourceProperty.Name);
+                    if (targetProperty != null)
                     {
-                        if (p1.PropertyType == pi.PropertyType)
+                        if (targetProperty.PropertyType == sourceProperty.PropertyType)
                         {
-                            if (p1.CanWrite)
-                                if (pi.CanRead)
-                                    p1.SetValue(target, pi.GetValue(source, null), null);
+                            if (targetProperty.CanWrite)
+                                if (sourceProperty.CanRead)
+                                    targetProperty.SetValue(target, sourceProperty.GetValue(source, null), null);
                         }
                     }
                 }
