@@ -32,17 +32,17 @@ namespace Hymn.Utils
                 {
                     // An entry name with ".." or a rooted path can resolve outside extractPath, so
                     // such entries are skipped rather than written.
-                    string str = Path.GetFullPath(Path.Combine(extractPath, entry.FullName));
-                    if (!str.StartsWith(extractPath, StringComparison.Ordinal))
+                    string entryPath = Path.GetFullPath(Path.Combine(extractPath, entry.FullName));
+                    if (!entryPath.StartsWith(extractPath, StringComparison.Ordinal))
                         continue;
                     // An entry without a file name (ending in '/') is a folder; a file's folder is
                     // made too, as an archive need not list it.
-                    if (entry.Name.Length == 0 && !Directory.Exists(str))
-                        Directory.CreateDirectory(str);
+                    if (entry.Name.Length == 0 && !Directory.Exists(entryPath))
+                        Directory.CreateDirectory(entryPath);
                     if (entry.Name.Length > 0)
                     {
-                        Directory.CreateDirectory(Path.GetDirectoryName(str));
-                        entry.ExtractToFile(str, true);
+                        Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                        entry.ExtractToFile(entryPath, true);
                     }
                 }
             }
@@ -54,7 +54,7 @@ namespace Hymn.Utils
             // FileMode.Create truncates any existing archive at destZipFileName.
             using (FileStream fileStream = new FileStream(destZipFileName, FileMode.Create))
             {
-                using (ZipArchive zipArchive = new ZipArchive((Stream)fileStream, ZipArchiveMode.Create))
+                using (ZipArchive zipArchive = new ZipArchive(fileStream, ZipArchiveMode.Create))
                 {
                     // Only the file name is kept, so the archive holds one entry at its root.
                     string fileName = Path.GetFileName(sourceFileName);
