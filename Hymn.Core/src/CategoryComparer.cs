@@ -12,7 +12,6 @@ namespace Hymn
 
         public CategoryComparer(List<string> list)
         {
-            Categories = new List<string>();
             Categories = list;
         }
 

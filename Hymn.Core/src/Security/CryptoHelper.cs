@@ -24,7 +24,7 @@ namespace Hymn.Security
 
         private byte[] BuildKey()
         {
-            var b = new byte[]
+            return new byte[]
             {
                 this.keySeed[0],
                 this.keySeed[2],
@@ -35,7 +35,6 @@ namespace Hymn.Security
                 (byte)(this.keySeed[3] - 10),
                 (byte)(this.keySeed[0] - 0x5)
             };
-            return b;
         }
 
         public String Encrypt(String s)
