@@ -40,7 +40,7 @@ namespace Hymn
                         return;
                     }
 
-                    string p = Path.Combine(path, fileName);
+                    string filePath = Path.Combine(path, fileName);
 
                     if (e.Result.Length == 0)
                     {
@@ -50,11 +50,11 @@ namespace Hymn
                     }
 
                     // The old file is deleted only after the empty check, so an empty response keeps it.
-                    if (File.Exists(p))
-                        File.Delete(p);
+                    if (File.Exists(filePath))
+                        File.Delete(filePath);
 
                     // Save reports failure as a non-empty message rather than by throwing.
-                    string message = FileUtils.Save(e.Result, p);
+                    string message = FileUtils.Save(e.Result, filePath);
 
                     if (!string.IsNullOrEmpty(message))
                         onError?.Invoke(new Exception("继续失败，原因：" + message));
