@@ -50,24 +50,24 @@ namespace Hymn
 				int group = Settings.HostGroup == 0 ? DefaultGroup : Settings.HostGroup;
 				if (group != 0)
 				{
-					foreach (DownloadHost downloadHost2 in DownloadHosts)
+					foreach (DownloadHost candidate in DownloadHosts)
 					{
 						// The first host that passes the filter is taken as is; later candidates
 						// replace it only with a higher AVGSpeed, or an equal AVGSpeed and lower
 						// ResponseTime.
-						if (downloadHost == null && downloadHost2.Group == group && (downloadHost2.Type == 1 || downloadHost2.Type == 3) && downloadHost2.ResponseTime <= 0x270F)
+						if (downloadHost == null && candidate.Group == group && (candidate.Type == 1 || candidate.Type == 3) && candidate.ResponseTime <= 0x270F)
 						{
-							downloadHost = downloadHost2;
+							downloadHost = candidate;
 						}
-						else if (downloadHost2.Group == group && (downloadHost2.Type == 1 || downloadHost2.Type == 3) && downloadHost2.ResponseTime <= 0x270F)
+						else if (candidate.Group == group && (candidate.Type == 1 || candidate.Type == 3) && candidate.ResponseTime <= 0x270F)
 						{
-							if (downloadHost == null || downloadHost2.AVGSpeed > downloadHost.AVGSpeed)
+							if (downloadHost == null || candidate.AVGSpeed > downloadHost.AVGSpeed)
 							{
-								downloadHost = downloadHost2;
+								downloadHost = candidate;
 							}
-							else if (downloadHost2.AVGSpeed == downloadHost.AVGSpeed && downloadHost2.ResponseTime < downloadHost.ResponseTime)
+							else if (candidate.AVGSpeed == downloadHost.AVGSpeed && candidate.ResponseTime < downloadHost.ResponseTime)
 							{
-								downloadHost = downloadHost2;
+								downloadHost = candidate;
 							}
 						}
 					}
@@ -77,21 +77,21 @@ namespace Hymn
 				// rules.
 				if (downloadHost == null)
                 {
-					foreach (DownloadHost downloadHost3 in DownloadHosts)
+					foreach (DownloadHost candidate in DownloadHosts)
                     {
-						if (downloadHost == null && (downloadHost3.Type == 1 || downloadHost3.Type == 3) && downloadHost3.ResponseTime <= 0x270F)
+						if (downloadHost == null && (candidate.Type == 1 || candidate.Type == 3) && candidate.ResponseTime <= 0x270F)
 						{
-							downloadHost = downloadHost3;
+							downloadHost = candidate;
 						}
-						else if ((downloadHost3.Type == 1 || downloadHost3.Type == 3) && downloadHost3.ResponseTime <= 0x270F)
+						else if ((candidate.Type == 1 || candidate.Type == 3) && candidate.ResponseTime <= 0x270F)
                         {
-							if (downloadHost3.AVGSpeed > downloadHost.AVGSpeed)
+							if (candidate.AVGSpeed > downloadHost.AVGSpeed)
 							{
-								downloadHost = downloadHost3;
+								downloadHost = candidate;
 							}
-							else if (downloadHost.AVGSpeed == downloadHost3.AVGSpeed && downloadHost.ResponseTime > downloadHost3.ResponseTime)
+							else if (downloadHost.AVGSpeed == candidate.AVGSpeed && downloadHost.ResponseTime > candidate.ResponseTime)
 							{
-								downloadHost = downloadHost3;
+								downloadHost = candidate;
 							}
 						}
 					}
