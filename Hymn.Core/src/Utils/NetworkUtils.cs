@@ -68,18 +68,18 @@ namespace Hymn.Utils
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IsInternetConnected()
         {
-            int productFlags = 0;
+            int connectionFlags = 0;
 
             // Bit 1 means a modem connection and bit 2 a LAN connection. A connection that reports
             // neither bit counts as offline, even when the call itself succeeds.
-            if (InternetGetConnectedState(ref productFlags, 0))
+            if (InternetGetConnectedState(ref connectionFlags, 0))
             {
-                if ((productFlags & 1) == 1)
+                if ((connectionFlags & 1) == 1)
                 {
                     Console.WriteLine(Hymn.Global.ModemConnectionMessage);
                     return true;
                 }
-                else if ((productFlags & 2) == 2)
+                else if ((connectionFlags & 2) == 2)
                 {
                     Console.WriteLine(Hymn.Global.LanConnectionMessage);
                     return true;
