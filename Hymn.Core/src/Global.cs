@@ -434,7 +434,7 @@ namespace Hymn
                 {
                     try
                     {
-                        EmbeddedResourceUtils.UnzipFromEmbeddedResource2(Personal.dbName, "a", null);
+                        EmbeddedResourceUtils.UnzipFromEmbeddedResourceIfMissing(Personal.dbName, "a", null);
                     }
                     catch (Exception ex)
                     {

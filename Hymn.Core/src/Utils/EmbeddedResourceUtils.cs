@@ -181,7 +181,7 @@ namespace Hymn.Utils
         /// 同上，但目标文件已存在时不覆盖（个人数据只释放一次）
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-		public static bool UnzipFromEmbeddedResource2(string destFullName, string resourceFileName, Assembly assembly = null)
+		public static bool UnzipFromEmbeddedResourceIfMissing(string destFullName, string resourceFileName, Assembly assembly = null)
         {
             return File.Exists(destFullName) || UnzipFromEmbeddedResource(destFullName, resourceFileName, assembly);
         }
