@@ -99,7 +99,7 @@ namespace Hymn
                 try
                 {
                     var context = await _httpListener.GetContextAsync();
-                    Dispose(context);
+                    HandleRequest(context);
                 }
                 catch (Exception ex)
                 {
@@ -109,7 +109,7 @@ namespace Hymn
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private async void Dispose(HttpListenerContext context)
+        private async void HandleRequest(HttpListenerContext context)
         {
             HttpListenerResponse response = null;
             FileInfo file = null;
@@ -391,13 +391,13 @@ namespace Hymn
         {
             JArray json = new JArray();
             var dirs = dir.GetDirectories();
-            foreach (var e in dirs)
+            foreach (var subDir in dirs)
             {
                 JObject info = new JObject();
                 try
                 {
-                    info["name"] = e.Name;
-                    info["path"] = e.FullName.Replace(Root, "").Replace(@"\", "/");
+                    info["name"] = subDir.Name;
+                    info["path"] = subDir.FullName.Replace(Root, "").Replace(@"\", "/");
                     info["type"] = "folder";
                     json.Add(info);
                 }
@@ -406,7 +406,7 @@ namespace Hymn
                     LogUtils.Error("Failed to get info", ex);
                 }
 
-                foreach (var datum in GetInfo(e, asServer))
+                foreach (var datum in GetInfo(subDir, asServer))
                 {
                     json.Add(datum);
                 }
