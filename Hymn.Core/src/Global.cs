@@ -399,19 +399,19 @@ namespace Hymn
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void CopyFiles()
         {
-            int i = 281868298;
-            int j = 282059395;
-            int k = 31;
-            string s = new FileInfo(Book.dbName).Directory.FullName;
-            if (!Directory.Exists(s))
+            int bookVer = 281868298;
+            int ioErr = 282059395;
+            int localVer = 31;
+            string dataFolder = new FileInfo(Book.dbName).Directory.FullName;
+            if (!Directory.Exists(dataFolder))
             {
-                Directory.CreateDirectory(s);
+                Directory.CreateDirectory(dataFolder);
             }
             try
             {
-                int v = OptionHelper.ReadInt("login", "bookVer", 0);
-                int book_io_err = OptionHelper.ReadInt("login", "ioerr", 0);
-                if (!File.Exists(Book.dbName) || v < i || book_io_err < j)
+                int savedBookVer = OptionHelper.ReadInt("login", "bookVer", 0);
+                int savedIoErr = OptionHelper.ReadInt("login", "ioerr", 0);
+                if (!File.Exists(Book.dbName) || savedBookVer < bookVer || savedIoErr < ioErr)
                 {
                     try
                     {
@@ -421,8 +421,8 @@ namespace Hymn
                         }
                         if (EmbeddedResourceUtils.UnzipFromEmbeddedResource(Book.dbName, "n", null))
                         {
-                            OptionHelper.WriteInt("login", "bookVer", i);
-                            OptionHelper.WriteInt("login", "ioerr", j);
+                            OptionHelper.WriteInt("login", "bookVer", bookVer);
+                            OptionHelper.WriteInt("login", "ioerr", ioErr);
                         }
                     }
                     catch (Exception ex)
@@ -441,7 +441,7 @@ namespace Hymn
                         LogUtils.Error("释放personal.db出错，可能会导致登录时返回300错误", ex);
                     }
                 }
-                if (!File.Exists(OfflineDB.dbName) || OptionHelper.ReadInt("login", "localVer", 0) < k)
+                if (!File.Exists(OfflineDB.dbName) || OptionHelper.ReadInt("login", "localVer", 0) < localVer)
                 {
                     try
                     {
@@ -451,7 +451,7 @@ namespace Hymn
                         }
                         if (EmbeddedResourceUtils.UnzipFromEmbeddedResource(OfflineDB.dbName, "l", null))
                         {
-                            OptionHelper.WriteInt("login", "localVer", k);
+                            OptionHelper.WriteInt("login", "localVer", localVer);
                         }
                     }
                     catch (Exception ex)
@@ -467,7 +467,7 @@ namespace Hymn
             }
             if (Platform.WPF)
             {
-                File.SetAttributes(s, FileAttributes.Hidden);
+                File.SetAttributes(dataFolder, FileAttributes.Hidden);
             }
         }
 
