@@ -194,7 +194,7 @@ namespace Hymn
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private async Task<List<FavoriteImage>> GetImagesFormServer(int ts)
+        private async Task<List<FavoriteImage>> GetImagesFromServer(int ts)
         {
             try
             {
@@ -329,7 +329,7 @@ namespace Hymn
                 try
                 {
                     //获取线上数据
-                    var images = await GetImagesFormServer(ts);
+                    var images = await GetImagesFromServer(ts);
                     // A null list means the download failed or the server reported a message; the
                     // callback gets false and nothing is uploaded in this pass.
                     if (images==null)
@@ -521,7 +521,7 @@ namespace Hymn
                     }
 
                     var ts = 0;
-                    var imtts = 0;
+                    var imageTs = 0;
                     try
                     {
                         // Stored metadata names are compared case-insensitively. A value that does
@@ -532,7 +532,7 @@ namespace Hymn
                         {
                             if (m.Name.ToLower().Equals("imagetimestamp"))
                             {
-                                imtts = int.Parse(m.Value);
+                                imageTs = int.Parse(m.Value);
                             }
                             else if (m.Name.ToLower().Equals("timestamp"))
                             {
@@ -553,7 +553,7 @@ namespace Hymn
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
                         CheckBooksOnline(ts);
-                        CheckImagesOnline(imtts, callback);
+                        CheckImagesOnline(imageTs, callback);
                     });
                 }
             }
@@ -653,7 +653,7 @@ namespace Hymn
                     {
                         // The upload's result is not checked; if it fails, the next image sync
                         // uploads the record again, provided its upload timestamp is still 0.
-                        await SaveImageOnline(song.Id, song.ImageCode, collectionId, (int)time);
+                        await SaveImageOnline(song.Id, song.ImageCode, collectionId, time);
                     }
                 }
             }
@@ -692,7 +692,7 @@ namespace Hymn
                     {
                         // Sent only when online and signed in; otherwise the marked row waits for
                         // the next image sync.
-                        await DeleteImageOnline(song.Id, song.ImageCode, (int)time);
+                        await DeleteImageOnline(song.Id, song.ImageCode, time);
                     }
                 }
             }
