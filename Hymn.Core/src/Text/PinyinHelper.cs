@@ -45,24 +45,24 @@ namespace Hymn.Text {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string ConvertText(string s)
         {
-            string x = string.Empty;
-            Encoding g2b2312 = Encoding.GetEncoding(HiddenStrings.Get(10902));
-            int z;
-            for (z = 0; z < s.Length; z++)
+            string result = string.Empty;
+            Encoding gb2312 = Encoding.GetEncoding(HiddenStrings.Get(10902));
+            int i;
+            for (i = 0; i < s.Length; i++)
             {
-                if(!IsChineseWord(s.Substring(z, 1)))
+                if(!IsChineseWord(s.Substring(i, 1)))
                 {
-                    x += s.Substring(z, 1);
+                    result += s.Substring(i, 1);
                     continue;
                 }
-                byte[] zz = g2b2312.GetBytes(s.Substring(z, 1));
-                var t1 = Convert.ToString(zz[0] - 160, 16);
-                var t2 = Convert.ToString(zz[1] - 160, 16);
+                byte[] bytes = gb2312.GetBytes(s.Substring(i, 1));
+                var t1 = Convert.ToString(bytes[0] - 160, 16);
+                var t2 = Convert.ToString(bytes[1] - 160, 16);
 
-                int t = Convert.ToUInt16(t1, 16) * 100 + Convert.ToUInt16(t2, 16);
-                x += ConvertCode(t);
+                int code = Convert.ToUInt16(t1, 16) * 100 + Convert.ToUInt16(t2, 16);
+                result += ConvertCode(code);
             }
-            return x;
+            return result;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ConvertCode(int s)
