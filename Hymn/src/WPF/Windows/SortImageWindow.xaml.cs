@@ -166,9 +166,9 @@ namespace Hymn.WPF.Windows
             int[] selectRect = new int[] { ToRectangleX, (int)(ToRectangleY * scaleHeight), ToRectangleWidth, (int)(ToRectangleHeight * scaleHeight) };
 
             int startX = (int)(selectRect[0] * scaleWidth);
-            int startY = (int)(selectRect[1]);
+            int startY = selectRect[1];
             int cutWidth = (int)(selectRect[2] * scaleWidth);
-            int cutHeight = (int)(selectRect[3]);
+            int cutHeight = selectRect[3];
             
             tbInfo1.Text = $"【选取框信息】    w:{selectRect[2]} h:{selectRect[3]}";
             tbInfo2.Text = $"【图片出处信息】  designWidth:{ToRectangleWidth} designHeight:{ToRectangleHeight}    scaleWidth:{scaleWidth} scaleHeight:{scaleHeight} startX:{startX} startY:{startY} cutWidth:{cutWidth} cutHeight:{cutHeight}    RefImageWidth:{RefImageWidth} RefImageHeight:{RefImageHeight}";
