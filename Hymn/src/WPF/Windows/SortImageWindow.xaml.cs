@@ -17,8 +17,8 @@ namespace Hymn.WPF.Windows
     public partial class SortImageWindow : Window
     {
         public string ImagePath { get; set; }
-        private string _orgualImageName;
-        private string _orgualImagePath;
+        private string _originalImageName;
+        private string _originalImagePath;
         private string _sortedImagePath;
         private double RefImageWidth = 0.0;   //原始图片压缩后的宽度
         private double RefImageHeight = 0.0;  //原始图片压缩后的高度
@@ -38,7 +38,7 @@ namespace Hymn.WPF.Windows
         private int checkDirectory()
         {
             // A folder without a photo leaves none to crop, not an earlier folder's.
-            _orgualImagePath = null;
+            _originalImagePath = null;
             if (!Directory.Exists(ImagePath))
                 return 0;
 
@@ -64,11 +64,11 @@ namespace Hymn.WPF.Windows
 
             if (candidate != null)
             {
-                _orgualImageName = candidate.Name;
-                _orgualImagePath = Common.Combine(ImagePath, candidate.Name);
+                _originalImageName = candidate.Name;
+                _originalImagePath = Common.Combine(ImagePath, candidate.Name);
                 BitmapImage bi = new BitmapImage();
                 bi.BeginInit();
-                bi.UriSource = new Uri(_orgualImagePath, UriKind.Absolute);
+                bi.UriSource = new Uri(_originalImagePath, UriKind.Absolute);
                 // With no caching the picture is read from the file rather than held in memory.
                 bi.CacheOption = BitmapCacheOption.None;
                 bi.EndInit();
@@ -107,20 +107,20 @@ namespace Hymn.WPF.Windows
             catch (Exception ex)
             {
                 Log.Write($"Funciton btnOpen_Click Exception:{ex}");
-                _orgualImagePath = null;
+                _originalImagePath = null;
                 Msg.Show($"图片无法打开: {ex.Message}");
             }
         }
 
         private void btnImgSort_Click(object sender, RoutedEventArgs e)
         {
-            if (_orgualImagePath == null)
+            if (_originalImagePath == null)
             {
                 Msg.Show("未找到需要整理的图片!");
                 return;
             }
             _sortedImagePath = Common.Combine(ImagePath, "已整理.jpg");
-            if (!sortImage(_orgualImagePath, _sortedImagePath))
+            if (!sortImage(_originalImagePath, _sortedImagePath))
                 return;
 
             this.DialogResult = true;
@@ -131,14 +131,14 @@ namespace Hymn.WPF.Windows
         /// Crops a fixed area from the photo, scaled from its on-screen preview size, and saves it
         /// as JPEG; false only when the aspect ratio is too close to square.
         /// </summary>
-        private bool sortImage(string orgualImageName, string saveFileName)
+        private bool sortImage(string originalImagePath, string saveFileName)
         {
-            Bitmap iBmp = new Bitmap(orgualImageName);
+            Bitmap iBmp = new Bitmap(originalImagePath);
             //原始图片的相关参数
             //图像文件
             imgInf IInf = new imgInf(iBmp);
 
-            var isFs = IInf.Width > IInf.Height;
+            var isLandscape = IInf.Width > IInf.Height;
             RefImageWidth = origImage.Width * 1.0;                      //参考图片会根据宽度进行缩放
             RefImageHeight = origImage.Height * 1.0;
             // Scales map preview pixels to photo pixels, e.g. a 4000 pixel wide photo shown 1000
@@ -156,10 +156,10 @@ namespace Hymn.WPF.Windows
             }
 
             // Landscape and portrait use the same box with X and Y, width and height swapped.
-            int ToRectangleX = isFs ? 107 : 45;
-            int ToRectangleY = isFs ? 45 : 107;
-            int ToRectangleWidth = isFs ? 1181 : 900;
-            int ToRectangleHeight = isFs ? 900 : 1181;
+            int ToRectangleX = isLandscape ? 107 : 45;
+            int ToRectangleY = isLandscape ? 45 : 107;
+            int ToRectangleWidth = isLandscape ? 1181 : 900;
+            int ToRectangleHeight = isLandscape ? 900 : 1181;
 
             // Y and height are scaled here already while X and width are scaled below, so each
             // ends up scaled exactly once.
