@@ -216,16 +216,16 @@ namespace Hymn.WPF.Windows
 
             // Start offset in the source bytes: three bytes per pixel across, plus whole padded
             // rows down.
-            int switchW = rect.X * 3 + rect.Y * srcStride;  //计算 逻辑X轴 指针偏移量: 原图块X轴起始值*每个像素占用字节数 +原图块Y轴起始值*每行图像占用的字节数
-            int switchTmpW = 0;
+            int srcOffset = rect.X * 3 + rect.Y * srcStride;  //计算 逻辑X轴 指针偏移量: 原图块X轴起始值*每个像素占用字节数 +原图块Y轴起始值*每行图像占用的字节数
+            int tmpOffset = 0;
             // Only the pixel bytes of each row are copied; padding at the end of the target row
             // stays zero.
-            int rectW1 = rect.Width * 3;                    //矩形逻辑X轴单行扫描字节数: 裁剪后图像宽*每个像素占用字节数，得到逻辑X轴单行扫描字节数（不包含行偏移字节数）
+            int rowBytes = rect.Width * 3;                    //矩形逻辑X轴单行扫描字节数: 裁剪后图像宽*每个像素占用字节数，得到逻辑X轴单行扫描字节数（不包含行偏移字节数）
             for (int y = 0; y < rect.Height; y++)
             {
-                for (int x = 0; x < rectW1; x++)
-                    tmpbytes[switchTmpW + x] = bytes[switchW + y * srcStride + x];
-                switchTmpW += nwStride;
+                for (int x = 0; x < rowBytes; x++)
+                    tmpbytes[tmpOffset + x] = bytes[srcOffset + y * srcStride + x];
+                tmpOffset += nwStride;
             }
 
             IntPtr iptr = tmpData.Scan0;
