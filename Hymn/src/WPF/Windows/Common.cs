@@ -18,7 +18,7 @@ namespace Hymn.WPF.Windows
         /// Bytes in one row of a bitmap <paramref name="width"/> pixels wide at <paramref name="bits"/>
         /// bits a pixel, padded to whole 32-bit words as GDI+ lays rows out (LockBits' Stride).
         /// </summary>
-        public static int byBitsWidth(int width, int bits)
+        public static int Stride(int width, int bits)
         {
             return (width * bits + 31) / 32 * 4;
         }

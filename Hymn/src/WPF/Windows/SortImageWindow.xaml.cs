@@ -180,7 +180,7 @@ namespace Hymn.WPF.Windows
             //原始长宽比
             double whr = IInf.Width * 1.0 / IInf.Height;
             //原始图像 行 与 宽占用字节数（3字节像素）     因为是24bpp
-            int srcStride = Common.byBitsWidth(IInf.Width, 24);
+            int srcStride = Common.Stride(IInf.Width, 24);
 
             //         裁剪调整后图像 长宽比
             double whrNew = rect.Width * 1.0 / rect.Height;
@@ -188,7 +188,7 @@ namespace Hymn.WPF.Windows
             System.Drawing.Size newSize = new System.Drawing.Size(rect.Width, (int)(rect.Width / whrNew));//调整图片大小
             // Row strides are padded to whole words, so rows are copied one at a time rather than
             // as one block.
-            int nwStride = Common.byBitsWidth(newSize.Width, 24);
+            int nwStride = Common.Stride(newSize.Width, 24);
 
             //原始图像扫描
             BitmapData srcData = iBmp.LockBits(
