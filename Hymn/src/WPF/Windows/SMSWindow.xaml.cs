@@ -48,12 +48,12 @@ namespace Hymn.WPF.Windows
 
         public CIAType Type { get; private set; }
 
-        public SMSWindow(CIAType type, Func<CIAType, string, bool> func1, Func<CIAType, string, string, bool> func2)
+        public SMSWindow(CIAType type, Func<CIAType, string, bool> mobileCodeFunc, Func<CIAType, string, string, bool> execute)
         {
             InitializeComponent();
             _ciaType = Type = type;
-            _mobileCodeFunc = func1;
-            _execute = func2;
+            _mobileCodeFunc = mobileCodeFunc;
+            _execute = execute;
         }
 
         private void btnGetCode_Click(object sender, RoutedEventArgs e)
