@@ -27,21 +27,21 @@ namespace Hymn.WPF.Windows
         /// <summary>
         /// Shows the progress ring while the song lists load.
         /// </summary>
-        private async void OnLoaded(object e, RoutedEventArgs o)
+        private async void OnLoaded(object sender, RoutedEventArgs e)
         {
             progressRing.Visibility = Visibility.Visible;
             await viewModel.GetSongListAsync();
             progressRing.Visibility = Visibility.Hidden;
         }
 
-        private void OnTextChanged(object e, TextChangedEventArgs o)
+        private void OnTextChanged(object sender, TextChangedEventArgs e)
         {
             // Upload needs both a key in the text box and a selected token; clearing either
             // disables it again.
             btnUpload.IsEnabled = tbKey.Text.Length != 0 && listView.SelectedItem != null;
         }
 
-        private async void OnUploadButtonClick(object e, RoutedEventArgs o)
+        private async void OnUploadButtonClick(object sender, RoutedEventArgs e)
         {
             SongList item = (SongList)listView.SelectedItem;
             ProgressDialog dialog = new ProgressDialog("上傳中..")
@@ -65,11 +65,11 @@ namespace Hymn.WPF.Windows
             }
         }
 
-        private void OnSelectionChanged(object e, SelectionChangedEventArgs o)
+        private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Ignores selection changes that clear the selection or hold something other than a
             // song list, leaving the text box as it was.
-            if (e is not ListView source || source.SelectedItem is not SongList model)
+            if (sender is not ListView source || source.SelectedItem is not SongList model)
             {
                 return;
             }

@@ -30,7 +30,7 @@ namespace Hymn.WPF.Windows
         /// Closes only after the user confirms abandoning the edit; choosing Cancel keeps the
         /// window open.
         /// </summary>
-        private void OnCancel(object e, RoutedEventArgs o)
+        private void OnCancel(object sender, RoutedEventArgs e)
         {
             MessageBoxResult result = MessageBox.Show(Properties.Resources.AbortEdit,
                 Properties.Resources.Prompt, MessageBoxButton.OKCancel, MessageBoxImage.Question);
@@ -45,7 +45,7 @@ namespace Hymn.WPF.Windows
         /// Only create mode stores data through the token and shows progress; edit mode updates the
         /// view model directly.
         /// </summary>
-        private async void OnSave(object e, RoutedEventArgs o)
+        private async void OnSave(object sender, RoutedEventArgs e)
         {
             if (model == null)
             {

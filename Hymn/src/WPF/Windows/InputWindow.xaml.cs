@@ -27,7 +27,7 @@ namespace Hymn.WPF.Windows
             this.func = func;
         }
 
-        private void OnOKButtonClick(object e, RoutedEventArgs o)
+        private void OnOKButtonClick(object sender, RoutedEventArgs e)
         {
             // A rejected value keeps the window open and shows an error, so the caller only sees
             // accepted input.

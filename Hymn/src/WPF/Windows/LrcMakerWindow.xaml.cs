@@ -40,7 +40,7 @@ namespace Hymn.WPF.Windows
             DataContext = lrcModel;
             // Each line change in the view refreshes the counter, slider and time label through
             // UpdateTime.
-            lrcView.LrcChanged += (e, o) => UpdateTime();
+            lrcView.LrcChanged += (sender, e) => UpdateTime();
             speakers = new List<int>();
         }
 
