@@ -89,7 +89,7 @@ namespace Hymn
         /// <summary>
         /// The number of lines.
         /// </summary>
-        public static int Part
+        public static int LineCount
         {
             get { return LrcMaker.Lines.Count; }
         }

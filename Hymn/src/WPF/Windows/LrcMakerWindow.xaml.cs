@@ -293,7 +293,7 @@ namespace Hymn.WPF.Windows
             // The slider range is set only once the duration is known, which is not the case
             // before MediaOpened fires.
             slider.Maximum = mediaElement.NaturalDuration.TimeSpan.TotalSeconds;
-            tbTotal.Text = LrcModel.Part.ToString();
+            tbTotal.Text = LrcModel.LineCount.ToString();
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
