@@ -40,7 +40,7 @@ namespace Hymn.WPF.Windows
             DataContext = lrcModel;
             // Each line change in the view refreshes the counter, slider and time label through
             // UpdateTime.
-            lrcView.LrcChanged += (e, o) => UpdateTime();
+            lrcView.LrcChanged += (sender, e) => UpdateTime();
             speakers = new List<int>();
         }
 
@@ -293,7 +293,7 @@ namespace Hymn.WPF.Windows
             // The slider range is set only once the duration is known, which is not the case
             // before MediaOpened fires.
             slider.Maximum = mediaElement.NaturalDuration.TimeSpan.TotalSeconds;
-            tbTotal.Text = LrcModel.Part.ToString();
+            tbTotal.Text = LrcModel.LineCount.ToString();
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
