@@ -32,7 +32,7 @@ namespace Hymn.ViewModels
         //最热門Source
         public ObservableCollection<ImageCore> HottestSource { get; private set; }
 
-        private string NoDataTip;
+        private string mFilterKey;
 
         public FavoriteViewModel()
         {
@@ -52,7 +52,7 @@ namespace Hymn.ViewModels
             string s = OptionHelper.ReadString(OptionHelper.SEC_USER_SETTING, "FavoriteImageCollection", "");
             if (!string.IsNullOrEmpty(s))
             {
-                LoadFavorites(s);
+                LoadImageCollections(s);
             }
             s = OptionHelper.ReadString(OptionHelper.SEC_USER_SETTING, "FavoriteImages", "");
             if (!string.IsNullOrEmpty(s))
@@ -61,7 +61,7 @@ namespace Hymn.ViewModels
             }
         }
 
-        private void LoadFavorites(string s)
+        private void LoadImageCollections(string s)
         {
             try
             {
@@ -158,15 +158,15 @@ namespace Hymn.ViewModels
             {
                 mFavoriteImages.Add(fi);
             }
-            // Reuses the last filter text stored in NoDataTip, so reloading keeps the user's
+            // Reuses the last filter text stored in mFilterKey, so reloading keeps the user's
             // current filter.
-            ShowFavorite(imageCollection, NoDataTip);
+            ShowFavorite(imageCollection, mFilterKey);
         }
 
         public void ShowFavorite(ImageCollection ic, string filterKey)
         {
             // The filter is remembered even when ic is null and nothing is shown.
-            NoDataTip = filterKey;
+            mFilterKey = filterKey;
 
             if (ic == null)
             {
@@ -242,10 +242,10 @@ namespace Hymn.ViewModels
             if (string.IsNullOrEmpty(r.Msg))
             {
                 List<ImageCore> list = JsonConvert.DeserializeObject<List<ImageCore>>(r.Result.ToString());
-                foreach (ImageCore imageCode in list)
+                foreach (ImageCore image in list)
                 {
-                    if (Book.FindByName(imageCode.BookName) == null) continue;
-                    HottestSource.Add(imageCode);
+                    if (Book.FindByName(image.BookName) == null) continue;
+                    HottestSource.Add(image);
                 }
             }
             return r.Msg;
