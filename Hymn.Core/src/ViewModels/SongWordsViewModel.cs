@@ -13,7 +13,7 @@ namespace Hymn.ViewModels
 {
     public class SongWordsViewModel : BaseViewModel
     {
-        bool? isModeUser;
+        bool? isAdmin;
         SongWord songWord;
         public Book CurrentBook { get; private set; }
         public HymnSong CurrentSong { get; private set; }
@@ -148,13 +148,13 @@ namespace Hymn.ViewModels
                 return "";
             }
             CurrentSong = song;
-            // isModeUser acts as a three-state cache: null means the admin flag has not been
+            // isAdmin acts as a three-state cache: null means the admin flag has not been
             // fetched yet, so GetAdmin is called only once per view model.
-            IsModeVisible = isModeUser == true;
-            if (isModeUser == null)
+            IsModeVisible = isAdmin == true;
+            if (isAdmin == null)
             {
-                isModeUser = await GetAdmin();
-                IsModeVisible = isModeUser == true;
+                isAdmin = await GetAdmin();
+                IsModeVisible = isAdmin == true;
                 OnPropertyChanged("IsModeVisible");
             }
             Book book = Book.FindByName(song.BookName);
@@ -268,8 +268,7 @@ namespace Hymn.ViewModels
                     {
                         index = 0;
                     }
-                    HymnSong data = TocheckList[index];
-                    return data;
+                    return TocheckList[index];
                 }
             }
 
