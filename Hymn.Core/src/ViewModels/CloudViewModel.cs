@@ -200,8 +200,7 @@ namespace Hymn.ViewModels
             request.AddHeader(Strings.HEAD_TYPE, type.ToString());
             // Uploads go through their own client built on the upload host instead of the default
             // host used by the other calls.
-            var result = await ExecuteAsync(request, new RestSharp.RestClient(Hosts.Default.UploadHost));
-            return result;
+            return await ExecuteAsync(request, new RestSharp.RestClient(Hosts.Default.UploadHost));
         }
 
         public string ModifySinger(int musicId, string singer)

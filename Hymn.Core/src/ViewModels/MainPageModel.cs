@@ -149,16 +149,13 @@ namespace Hymn.ViewModels
 
         public string GetLrc(int musicId)
         {
-            var text = "";
-
             //优先使用歌词缓存
             var lrcPath = Global.GetLrcPath(musicId);
             // A cached lyric file takes priority over the database copy, even when the file is
             // empty.
             if (File.Exists(lrcPath))
             {
-                text = FileUtils.ReadString(lrcPath);
-                return text;
+                return FileUtils.ReadString(lrcPath);
             }
             //匹配本地数据库中歌词内容
             return OfflineDB.GetLrc(musicId);
@@ -193,8 +190,7 @@ namespace Hymn.ViewModels
             if (string.IsNullOrEmpty(anResult.Msg))
             {
                 var jsonResult = anResult.Result.ToString();
-                var db = JsonConvert.DeserializeObject<List<HymnSong>>(jsonResult);
-                return db;
+                return JsonConvert.DeserializeObject<List<HymnSong>>(jsonResult);
             }
             // A null result means the request reported a message; callers must tell this apart
             // from an empty list.

@@ -130,9 +130,7 @@ namespace Hymn.ViewModels
         public async Task<ActionResult> GetText(int imageId)
         {
             var request = NewRestRequest($"api/Image/{imageId}", Method.GET);
-            var result = await ExecuteAsync(request);
-
-            return result;
+            return await ExecuteAsync(request);
         }
     }
 }
