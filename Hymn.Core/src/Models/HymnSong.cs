@@ -75,19 +75,19 @@ namespace Hymn.Models
         }
         public string SearchMusicPath(bool isG)
         {
-            string midPath = isG ? MP3Path : MidPath;
-            int mid = isG ? GId : BId;
+            string musicPath = isG ? MP3Path : MidPath;
+            int musicId = isG ? GId : BId;
             // A stored path wins; the id-based lookup is used only when none is stored and the
             // returned path exists on disk, otherwise the empty or null stored value comes back.
-            if (string.IsNullOrEmpty(midPath) && mid > 0)
+            if (string.IsNullOrEmpty(musicPath) && musicId > 0)
             {
-                var p = Global.GetMusicPath(mid);
+                var p = Global.GetMusicPath(musicId);
                 if (System.IO.File.Exists(p))
                 {
-                    midPath = p;
+                    musicPath = p;
                 }
             }
-            return midPath;
+            return musicPath;
         }
         /// <summary>
         /// DisplayNo uses the 增_ prefix, which matches the image file name, while DisplayNo2 and
@@ -100,16 +100,16 @@ namespace Hymn.Models
         {
             get
             {
-                string mid = "";
+                string desc = "";
                 if (!string.IsNullOrEmpty(MP3Path))
                 {
-                    mid = LanguageSettings.Default.SongMusicFound;
+                    desc = LanguageSettings.Default.SongMusicFound;
                 }
                 else if (HasMP3)
                 {
-                    mid = LanguageSettings.Default.SongMusicToDownload;
+                    desc = LanguageSettings.Default.SongMusicToDownload;
                 }
-                return mid;
+                return desc;
             }
         }
         public bool HasMP3 { get { return GId > 0; } }
@@ -118,16 +118,16 @@ namespace Hymn.Models
         {
             get
             {
-                string mid = "";
+                string desc = "";
                 if (!string.IsNullOrEmpty(MidPath))
                 {
-                    mid = LanguageSettings.Default.SongMidjFound;
+                    desc = LanguageSettings.Default.SongMidjFound;
                 }
                 else if (HasMid)
                 {
-                    mid = LanguageSettings.Default.SongMidjToDownload;
+                    desc = LanguageSettings.Default.SongMidjToDownload;
                 }
-                return mid;
+                return desc;
             }
         }
         public bool HasMid { get { return BId > 0; } }
