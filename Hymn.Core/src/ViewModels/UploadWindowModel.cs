@@ -39,9 +39,9 @@ namespace Hymn.ViewModels
 			if (string.IsNullOrEmpty(result.Msg))
 			{
 				var list = JsonConvert.DeserializeObject<List<Book>>(result.Result.ToString());
-				foreach (var song in list)
+				foreach (var book in list)
 				{
-					Books.Add(song);
+					Books.Add(book);
 				}
 			}
 			return result.Msg;
@@ -82,12 +82,12 @@ namespace Hymn.ViewModels
 				}
 			}
 		}
-		bool IsMatch(HymnSong s, string x)
+		bool IsMatch(HymnSong song, string searchKey)
 		{
 			// Empty or null search key matches every song; otherwise a song shows when its name or
 			// its number as text contains the key, compared case-sensitively.
-			if (string.IsNullOrEmpty(x) || s.Name.Contains(x)
-				|| s.No.ToString().Contains(x))
+			if (string.IsNullOrEmpty(searchKey) || song.Name.Contains(searchKey)
+				|| song.No.ToString().Contains(searchKey))
 			{
 				return true;
 			}
