@@ -68,7 +68,7 @@ namespace Hymn.ViewModels
         {
             try
             {
-                string re = ((object)HttpServer.GetInfo(new DirectoryInfo(path), false)).ToString();
+                string re = HttpServer.GetInfo(new DirectoryInfo(path), false).ToString();
                 All = JsonConvert.DeserializeObject<List<Item>>(re);
                 foreach (var item in All)
                 {
