@@ -30,11 +30,11 @@ namespace Hymn.ViewModels
                 return;
             }
             _sortedName = sortedName;
-            var books = Book.GetSameNames(song);
+            var sameSongs = Book.GetSameNames(song);
             Songs.Clear();
-            foreach (var b in books)
+            foreach (var sameSong in sameSongs)
             {
-                Songs.Add(b);
+                Songs.Add(sameSong);
             }
             if (!isEditingWords)
             {
@@ -42,7 +42,7 @@ namespace Hymn.ViewModels
             }
             // Only when editing words are missing page images fetched for the other songs with the
             // same title.
-            foreach (var sameSong in books)
+            foreach (var sameSong in sameSongs)
             {
                 if (sameSong == CurrentSong)
                 {
