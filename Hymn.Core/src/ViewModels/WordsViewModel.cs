@@ -17,15 +17,15 @@ namespace Hymn.ViewModels
             string songText;
             if (string.IsNullOrEmpty(resultModel.Msg))
             {
-                var searchByZhType = Newtonsoft.Json.JsonConvert.DeserializeObject<SongWord>(resultModel.Result.ToString());
-                if (!string.IsNullOrEmpty(searchByZhType.Content))
+                var songWord = Newtonsoft.Json.JsonConvert.DeserializeObject<SongWord>(resultModel.Result.ToString());
+                if (!string.IsNullOrEmpty(songWord.Content))
                 {
-                    songText = searchByZhType.Content;
-                    OfflineDB.SaveText(song.Id, searchByZhType.Content);
+                    songText = songWord.Content;
+                    OfflineDB.SaveText(song.Id, songWord.Content);
                 }
                 else
                 {
-                    songText = searchByZhType.Content;
+                    songText = songWord.Content;
                 }
             }
             else
