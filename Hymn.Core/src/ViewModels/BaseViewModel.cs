@@ -41,14 +41,14 @@ namespace Hymn.ViewModels
         /// Never returns null. Empty content and content that does not parse both become a result
         /// with the unknown code, so callers can check Code alone.
         /// </summary>
-        private ActionResult CreateResult(IRestResponse s)
+        private ActionResult CreateResult(IRestResponse response)
         {
              ActionResult r = null;
             try
             {
                 // Empty or whitespace content deserializes to null rather than throwing, and the
                 // null check below handles that case.
-                r = JsonConvert.DeserializeObject<ActionResult>(s.Content);
+                r = JsonConvert.DeserializeObject<ActionResult>(response.Content);
                 if (r == null)
                 {
                     r = new ActionResult();

@@ -153,7 +153,7 @@ namespace Hymn.ViewModels
 		{
 			String result = string.Empty;
 			DownloadHost host = Hosts.Default.PDownloadHost;
-			DateTime s = DateTime.Now;
+			DateTime start = DateTime.Now;
 			try {
 				var request = NewRestRequest (song.Url);
 				var client = new RestClient (host.Url);
@@ -164,7 +164,7 @@ namespace Hymn.ViewModels
 				var bytes = response.RawBytes;
 				// Speed is in KB/s, measured over the fetch alone. It drops to 0 on failure and is
 				// shown in the next title.
-				host.Speed = (bytes.Length / 1024d) / (DateTime.Now - s).TotalSeconds;
+				host.Speed = (bytes.Length / 1024d) / (DateTime.Now - start).TotalSeconds;
 				result = FileUtils.Save (bytes, song.FilePath);
 				switch (song.Tag) {
 				case "p":
