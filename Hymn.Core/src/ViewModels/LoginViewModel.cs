@@ -30,19 +30,19 @@ namespace Hymn.ViewModels
             rr.AddHeader(Global.NAME_LOGIN_NAME, loginName);
             rr.AddHeader(Global.NAME_PHONE_NUMBER, phoneNumber);
             rr.AddHeader(Global.NAME_PASSWORD, password);
-            var x = await ExecuteAsync(rr);
+            var result = await ExecuteAsync(rr);
             // An empty or null Msg means success; only then is Result read, deserialized and
             // cached. On failure the message is returned and the cached result and saved login
             // stay as they were.
-            if (string.IsNullOrEmpty(x.Msg))
+            if (string.IsNullOrEmpty(result.Msg))
             {
-                loginResult = JsonConvert.DeserializeObject<LoginResult>(x.Result.ToString());
+                loginResult = JsonConvert.DeserializeObject<LoginResult>(result.Result.ToString());
                 // The name saved is the one the server returns, not the argument, so signing in by
                 // phone number still stores the account's login name.
                 Global.SaveLogin(loginResult.LoginName, password);
                 Personal.Default.Sync(null);
             }
-            return x.Msg;
+            return result.Msg;
         }
 
         /// <summary>
@@ -56,13 +56,13 @@ namespace Hymn.ViewModels
                 LoginName = loginName,
                 Password = password,
             });
-            var x = await ExecuteAsync(rr);
-            if (string.IsNullOrEmpty(x.Msg))
+            var result = await ExecuteAsync(rr);
+            if (string.IsNullOrEmpty(result.Msg))
             {
-                loginResult = JsonConvert.DeserializeObject<LoginResult>(x.Result.ToString());
+                loginResult = JsonConvert.DeserializeObject<LoginResult>(result.Result.ToString());
                 Global.SaveLogin(loginName, password);
             }
-            return x.Msg;
+            return result.Msg;
         }
 
         /// <summary>
@@ -72,8 +72,8 @@ namespace Hymn.ViewModels
         {
             var rr = NewRestRequest(Global.URL_USER_INFO, Method.POST);
             rr.AddJsonBody(data);
-            var x = Execute(rr);
-            if (string.IsNullOrEmpty(x.Msg))
+            var result = Execute(rr);
+            if (string.IsNullOrEmpty(result.Msg))
             {
                 // Only Name, QQ and Email are copied into the cached result; other fields in data
                 // are sent to the server but not reflected locally. This needs an earlier
@@ -82,7 +82,7 @@ namespace Hymn.ViewModels
                 loginResult.QQ = data.QQ;
                 loginResult.Email = data.Email;
             }
-            return x.Msg;
+            return result.Msg;
         }
 
         /// <summary>
@@ -94,14 +94,14 @@ namespace Hymn.ViewModels
             rr.AddHeader(Global.NAME_LOGIN_NAME, Global.LoginName);
             rr.AddHeader(Global.NAME_PASSWORD, password);
             rr.AddHeader(Global.NAME_NEW_PASSWORD, newPassword);
-            var x = Execute(rr);
-            if (string.IsNullOrEmpty(x.Msg))
+            var result = Execute(rr);
+            if (string.IsNullOrEmpty(result.Msg))
             {
                 // The saved credentials are replaced only after the server accepts the change, so
                 // a failed request keeps the old password on record.
                 Global.SaveLogin(Global.LoginName, newPassword);
             }
-            return x.Msg;
+            return result.Msg;
         }
 
         /// <summary>
@@ -121,12 +121,12 @@ namespace Hymn.ViewModels
         {
             var rr = NewRestRequest(Global.URL_USER_PHONE, Method.GET);
             rr.AddHeader(Global.NAME_PHONE_NUMBER, phoneNumber);
-            var x = Execute(rr);
-            if (string.IsNullOrEmpty(x.Msg))
+            var result = Execute(rr);
+            if (string.IsNullOrEmpty(result.Msg))
             {
                 // The server result must be a text that bool.Parse accepts, "true" or "false" in
                 // any case; any other text throws instead of returning false.
-                return bool.Parse(x.Result.ToString());
+                return bool.Parse(result.Result.ToString());
             }
             // A request error is reported as "not exists", so callers can't tell a failure from a
             // free number.
@@ -141,11 +141,11 @@ namespace Hymn.ViewModels
             var rr = NewRestRequest(Global.URL_USER_PHONE_BINDING, Method.POST);
             rr.AddHeader(Global.NAME_LOGIN_NAME, Global.LoginName);
             rr.AddHeader(Global.NAME_PHONE_NUMBER, phoneNumber);
-            var x = Execute(rr);
+            var result = Execute(rr);
             // The cached phone number changes only on success, and this relies on loginResult
             // having been set earlier.
-            if (string.IsNullOrEmpty(x.Msg)) loginResult.PhoneNumber = phoneNumber;
-            return x;
+            if (string.IsNullOrEmpty(result.Msg)) loginResult.PhoneNumber = phoneNumber;
+            return result;
         }
 
         /// <summary>
@@ -156,10 +156,10 @@ namespace Hymn.ViewModels
             var rr = NewRestRequest(Global.URL_USER_UNBINDING, Method.POST);
             rr.AddHeader(Global.NAME_LOGIN_NAME, Global.LoginName);
             rr.AddHeader(Global.NAME_PHONE_NUMBER, phoneNumber);
-            var x = Execute(rr);
+            var result = Execute(rr);
             // On success the cached number is cleared to an empty string, not null.
-            if (string.IsNullOrEmpty(x.Msg)) loginResult.PhoneNumber = "";
-            return x;
+            if (string.IsNullOrEmpty(result.Msg)) loginResult.PhoneNumber = "";
+            return result;
         }
 
         /// <summary>
