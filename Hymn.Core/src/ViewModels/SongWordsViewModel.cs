@@ -55,16 +55,16 @@ namespace Hymn.ViewModels
         {
             SWBs.Clear();
             RestRequest request = NewRestRequest("Organization/GetToTodoWords");
-            ActionResult Action = await ExecuteAsync(request);
-            if (string.IsNullOrEmpty(Action.Msg))
+            ActionResult result = await ExecuteAsync(request);
+            if (string.IsNullOrEmpty(result.Msg))
             {
-                List<SWB> swbs = JsonConvert.DeserializeObject<List<SWB>>(Action.Result.ToString());
+                List<SWB> swbs = JsonConvert.DeserializeObject<List<SWB>>(result.Result.ToString());
                 foreach (var swb in swbs)
                 {
                     SWBs.Add(swb);
                 }
             }
-            return Action.Msg;
+            return result.Msg;
 
         }
 
@@ -72,10 +72,10 @@ namespace Hymn.ViewModels
         {
             TodoList.Clear();
             RestRequest request = NewRestRequest("Organization/GetTodoIdsWithOrg?Book=" + book.Id);
-            ActionResult Action = await ExecuteAsync(request);
-            if (string.IsNullOrEmpty(Action.Msg))
+            ActionResult result = await ExecuteAsync(request);
+            if (string.IsNullOrEmpty(result.Msg))
             {
-                List<int> datas = JsonConvert.DeserializeObject<List<int>>(Action.Result.ToString());
+                List<int> datas = JsonConvert.DeserializeObject<List<int>>(result.Result.ToString());
                 foreach (int data in datas)
                 {
                     if (Book.GetSongById(data) != null)
@@ -84,7 +84,7 @@ namespace Hymn.ViewModels
                     }
                 }
             }
-            return Action.Msg;
+            return result.Msg;
 
         }
 
@@ -92,10 +92,10 @@ namespace Hymn.ViewModels
         {
             TocheckList.Clear();
             RestRequest request = NewRestRequest("Organization/GetToCheckWordsWithOrg?Book=" + book.Id);
-            ActionResult Action = await ExecuteAsync(request);
-            if (string.IsNullOrEmpty(Action.Msg))
+            ActionResult result = await ExecuteAsync(request);
+            if (string.IsNullOrEmpty(result.Msg))
             {
-                List<int> datas = JsonConvert.DeserializeObject<List<int>>(Action.Result.ToString());
+                List<int> datas = JsonConvert.DeserializeObject<List<int>>(result.Result.ToString());
                 foreach (int data in datas)
                 {
                     HymnSong song = Book.GetSongById(data);
@@ -113,12 +113,12 @@ namespace Hymn.ViewModels
         {
             RestRequest request = NewRestRequest("User/GetAdmin");
             request.AddHeader("Authorization", Global.LoginName);
-            ActionResult Action = await ExecuteAsync(request);
+            ActionResult result = await ExecuteAsync(request);
             // Any server message counts as not admin. A result that is not "True" or "False" makes
             // bool.Parse throw.
-            if (string.IsNullOrEmpty(Action.Msg))
+            if (string.IsNullOrEmpty(result.Msg))
             {
-                return bool.Parse(Action.Result.ToString());
+                return bool.Parse(result.Result.ToString());
             }
             else
             {
@@ -170,13 +170,13 @@ namespace Hymn.ViewModels
                 // still be filling after Show returns.
                 GetToCheck(book);
             }
-            ActionResult Action = await GetSongWord(song.Id);
-            if (!string.IsNullOrEmpty(Action.Msg)){
-                return Action.Msg;
+            ActionResult result = await GetSongWord(song.Id);
+            if (!string.IsNullOrEmpty(result.Msg)){
+                return result.Msg;
             }
             // WordsText, InfoText and the visibility flag are left unchanged when the fetch fails,
             // because of the early return above.
-            songWord = JsonConvert.DeserializeObject<SongWord>(Action.Result.ToString());
+            songWord = JsonConvert.DeserializeObject<SongWord>(result.Result.ToString());
             WordsText = songWord.Content;
             InfoText = "";
             // InfoText lists the editor and the auditor only when each is present. It stays empty
@@ -194,7 +194,7 @@ namespace Hymn.ViewModels
             OnPropertyChanged("WordsText");
             OnPropertyChanged("InfoText");
             OnPropertyChanged("IsInfoVisible");
-            return Action.Msg;
+            return result.Msg;
         }
 
         public async Task<string> Check()
@@ -209,15 +209,15 @@ namespace Hymn.ViewModels
             request = NewRestRequest($"User/AddCheck/{CurrentSong.Id}", Method.GET);
             request.AddHeader("Authorization", Global.LoginName);
 
-            ActionResult Action = await ExecuteAsync(request);
-            if (string.IsNullOrEmpty(Action.Msg))
+            ActionResult result = await ExecuteAsync(request);
+            if (string.IsNullOrEmpty(result.Msg))
             {
                 InfoText = "检查成功。";
                 IsInfoVisible = true;
                 OnPropertyChanged("InfoText");
                 OnPropertyChanged("IsInfoVisible");
             }
-            return Action.Msg;
+            return result.Msg;
 
         }
 
@@ -232,15 +232,15 @@ namespace Hymn.ViewModels
             request.AddJsonBody(text);
             request.AddHeader("Authorization", Global.LoginName);
 
-            ActionResult Action = await ExecuteAsync(request);
-            if (string.IsNullOrEmpty(Action.Msg))
+            ActionResult result = await ExecuteAsync(request);
+            if (string.IsNullOrEmpty(result.Msg))
             {
                 InfoText = "保存成功。";
                 IsInfoVisible = true;
                 OnPropertyChanged("InfoText");
                 OnPropertyChanged("IsInfoVisible");
             }
-            return Action.Msg;
+            return result.Msg;
 
         }
 
