@@ -13,7 +13,7 @@ namespace Hymn.Models
         /// Copies the handler first so an unsubscribe between the null check and the call cannot
         /// cause a null call; the loop runs at most once.
         /// </summary>
-        void Post(string s)
+        void RaisePropertyChanged(string s)
         {
             var h = PropertyChanged;
             while (h != null)
@@ -39,7 +39,7 @@ namespace Hymn.Models
         {
             // Raises change notice under the name "r", which listeners treat as a refresh signal,
             // not a real property.
-            Post("r");
+            RaisePropertyChanged("r");
         }
     }
 }
