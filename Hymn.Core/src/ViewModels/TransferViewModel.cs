@@ -33,8 +33,8 @@ namespace Hymn.ViewModels
         {
             try
             {
-                using (var _client = new WebClient())
-                using (var reader = new StreamReader(_client.OpenRead(new System.Uri(url, UriKind.Absolute)), Encoding.UTF8))
+                using (var client = new WebClient())
+                using (var reader = new StreamReader(client.OpenRead(new System.Uri(url, UriKind.Absolute)), Encoding.UTF8))
                     return reader.ReadToEnd();
             }
             catch (Exception exception)
@@ -46,10 +46,10 @@ namespace Hymn.ViewModels
         [MethodImpl(MethodImplOptions.NoInlining)]
         public List<Item> Connect(string url)
         {
-            string re = Get(url);
+            string json = Get(url);
             try
             {
-                All = JsonConvert.DeserializeObject<List<Item>>(re);
+                All = JsonConvert.DeserializeObject<List<Item>>(json);
                 foreach (var item in All)
                 {
                     item.Name = ChangeName(item.Name);
@@ -68,8 +68,8 @@ namespace Hymn.ViewModels
         {
             try
             {
-                string re = HttpServer.GetInfo(new DirectoryInfo(path), false).ToString();
-                All = JsonConvert.DeserializeObject<List<Item>>(re);
+                string json = HttpServer.GetInfo(new DirectoryInfo(path), false).ToString();
+                All = JsonConvert.DeserializeObject<List<Item>>(json);
                 foreach (var item in All)
                 {
                     item.Name = ChangeName(item.Name);
