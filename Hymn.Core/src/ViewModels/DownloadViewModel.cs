@@ -87,14 +87,14 @@ namespace Hymn.ViewModels
 					if (book.PChecked) {
 						foreach (HymnSong song in b.Songs) {
 							if (!string.IsNullOrEmpty (song.SongPath)) {
-								FileInfo fs = new FileInfo (song.SongPath);
-								if (fs.Exists) {
+								FileInfo file = new FileInfo (song.SongPath);
+								if (file.Exists) {
 									// A score image whose size matches FileSize is kept. A size
 									// mismatch deletes the file and queues the song again.
-									if (fs.Length == song.FileSize)
+									if (file.Length == song.FileSize)
 										continue;
 									else
-										fs.Delete ();
+										file.Delete ();
 								}
 							}
 							DownloadSong ds = new DownloadSong ();
@@ -208,8 +208,8 @@ namespace Hymn.ViewModels
 						// Prefixing "AA" and splitting on "AA" while dropping empty entries turns
 						// "XAAY" into ["X","Y"]. Group 1 then selects "Y". An out-of-range Group
 						// throws into the outer catch, which ends the run and reports the error.
-						String[] l = ("AA" + Hosts.Default.GroupNames).Split (new string[] { "AA" }, StringSplitOptions.RemoveEmptyEntries);
-						host.GroupName = l [host.Group];
+						String[] groupNames = ("AA" + Hosts.Default.GroupNames).Split (new string[] { "AA" }, StringSplitOptions.RemoveEmptyEntries);
+						host.GroupName = groupNames [host.Group];
 					}
 					String title = String.Format ("下载{1}：{0} {2}-{3} [{4} Kb/s ({5})] ", ds.Song.BookName, ds.Song.IsAddendum ? "(增补本)" : "", ds.Song.No, ds.Tag, (int)host.Speed, host.GroupName);
 					if (callback != null)
