@@ -32,8 +32,8 @@ namespace Hymn.ViewModels
         {
             try
             {
-                using (var _client = new WebClient())
-                using (var reader = new StreamReader(_client.OpenRead(new System.Uri(url, UriKind.Absolute)), Encoding.UTF8))
+                using (var client = new WebClient())
+                using (var reader = new StreamReader(client.OpenRead(new System.Uri(url, UriKind.Absolute)), Encoding.UTF8))
                     return reader.ReadToEnd();
             }
             catch (Exception exception)
@@ -45,10 +45,10 @@ namespace Hymn.ViewModels
         [MethodImpl(MethodImplOptions.NoInlining)]
         public List<Item> Connect(string url)
         {
-            string re = Get(url);
+            string json = Get(url);
             try
             {
-                All = JsonConvert.DeserializeObject<List<Item>>(re);
+                All = JsonConvert.DeserializeObject<List<Item>>(json);
                 foreach (var item in All)
                 {
                     item.Name = ChangeName(item.Name);
@@ -67,8 +67,8 @@ namespace Hymn.ViewModels
         {
             try
             {
-                string re = ((object)HttpServer.GetInfo(new DirectoryInfo(path), false)).ToString();
-                All = JsonConvert.DeserializeObject<List<Item>>(re);
+                string json = HttpServer.GetInfo(new DirectoryInfo(path), false).ToString();
+                All = JsonConvert.DeserializeObject<List<Item>>(json);
                 foreach (var item in All)
                 {
                     item.Name = ChangeName(item.Name);
