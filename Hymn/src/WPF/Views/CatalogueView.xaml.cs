@@ -71,7 +71,7 @@ namespace Hymn.WPF.Views
             this.Loaded += new RoutedEventHandler(OnLoaded);
         }
 
-        private void OnLoaded(object e, RoutedEventArgs o)
+        private void OnLoaded(object sender, RoutedEventArgs e)
         {
             // Starts on the book list and puts focus in the search box.
             ShowCatalogue(catItem = 0);
@@ -129,7 +129,7 @@ namespace Hymn.WPF.Views
         #endregion
 
         #region Lokale events
-        private void OnBookSelectionChanged(object e, SelectionChangedEventArgs o)
+        private void OnBookSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // SelectionChanged also fires when the selection is cleared, and casting a null item
             // would throw.
@@ -141,7 +141,7 @@ namespace Hymn.WPF.Views
             ShowCatalogue(catItem);
         }
 
-        private void OnCategorySelectionChanged(object e, SelectionChangedEventArgs o)
+        private void OnCategorySelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (listView2.SelectedItem == null) return;
 
@@ -151,7 +151,7 @@ namespace Hymn.WPF.Views
             ShowCatalogue(catItem);
         }
 
-        private void OnSongOpenClick(object e, RoutedEventArgs o)
+        private void OnSongOpenClick(object sender, RoutedEventArgs e)
         {
             // Songs are searched by a one-based "(n)" marker built from the list position. With no
             // selection SelectedIndex is -1, giving "(0)".
@@ -182,7 +182,7 @@ namespace Hymn.WPF.Views
             btnShowCatalogue.CallOnClick();
         }
 
-        private void OnIndexItemClick(object e, RoutedEventArgs o)
+        private void OnIndexItemClick(object sender, RoutedEventArgs e)
         {
             var song = context.SearchSong((listView3.SelectedItem as HymnSong).Name);
 
@@ -210,7 +210,7 @@ namespace Hymn.WPF.Views
             context.IsHiddenGoto = chkOnlyFavorite.IsChecked == true;
         }
 
-        private void OnGotoCategoryClick(object e, RoutedEventArgs o)
+        private void OnGotoCategoryClick(object sender, RoutedEventArgs e)
         {
             context.SearchCategory((listView3.SelectedItem as HymnSong).Category);
             catItem = 3;
@@ -242,12 +242,12 @@ namespace Hymn.WPF.Views
             MainWindow.Instance.loadSongView.SetSource(ChooserType.Song);
         }
 
-        private void OnLoadSongClick(object e, RoutedEventArgs o)
+        private void OnLoadSongClick(object sender, RoutedEventArgs e)
         {
             SetSource();
         }
 
-        private void OnCatalogueLoaded(object e, RoutedEventArgs o)
+        private void OnCatalogueLoaded(object sender, RoutedEventArgs e)
         {
             switch (catItem)
             {
@@ -396,33 +396,33 @@ namespace Hymn.WPF.Views
                 PropertyHelper.DecreaseOpacity(gBookType);
         }
 
-        private void OnSearchTextChanged(object e, TextChangedEventArgs o)
+        private void OnSearchTextChanged(object sender, TextChangedEventArgs e)
         {
             // Runs on every keystroke, and the result is not used here. The view model updates its
             // own lists.
-            context.SearchSong(((TextBox)e).Text);
+            context.SearchSong(((TextBox)sender).Text);
             // The key also filters the book list beside the box (lvBooks).
-            context.Refresh(-1, context.IsHiddenGoto, ((TextBox)e).Text);
+            context.Refresh(-1, context.IsHiddenGoto, ((TextBox)sender).Text);
         }
 
-        private void OnToggleFullscreen(object e, RoutedEventArgs o)
+        private void OnToggleFullscreen(object sender, RoutedEventArgs e)
         {
             // A missing setting reads as false, so the first toggle stores true.
             var fullScreen = ConfigurationManager.GetValue("Catalogue Fullscreen", false);
             ConfigurationManager.SetValue("Catalogue Fullscreen", !fullScreen);
         }
 
-        private void OnCloseClick(object e, RoutedEventArgs o)
+        private void OnCloseClick(object sender, RoutedEventArgs e)
         {
             if (OnClose != null)
                 OnClose();
         }
 
-        private void OnGotoBookClick(object e, RoutedEventArgs o)
+        private void OnGotoBookClick(object sender, RoutedEventArgs e)
         {
             // The menu item inherits the Book bound to its row template as its DataContext. It is
             // null if the menu is opened outside a book row.
-            var book = (e as MenuItem).DataContext as Book;
+            var book = (sender as MenuItem).DataContext as Book;
             context.goto_BookItem = book;
             context.goto_TheBook = book.BookID;
         }

@@ -17,7 +17,7 @@ namespace Hymn.WPF.Views
             this.btnBack.Click += OnBackClick;
         }
 
-        private void OnBackClick(object e, RoutedEventArgs o)
+        private void OnBackClick(object sender, RoutedEventArgs e)
         {
             OnClose?.Invoke();
         }

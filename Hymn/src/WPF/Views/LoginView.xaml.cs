@@ -30,7 +30,7 @@ namespace Hymn.WPF.Views
             this.OnBackClick(null, null);
         }
 
-        private void OnBackClick(object e, RoutedEventArgs o)
+        private void OnBackClick(object sender, RoutedEventArgs e)
         {
             // A verification counts as unfinished when the last SMS window was BindingPhone or
             // LoadInfo and its code is still "0". Leaving then needs confirmation, and answering
@@ -50,7 +50,7 @@ namespace Hymn.WPF.Views
                 this.OnClose?.Invoke();
             }
         }
-        private void OnAccountClick(object e, RoutedEventArgs o)
+        private void OnAccountClick(object sender, RoutedEventArgs e)
         {
             this.txtAccount.Visibility = Visibility.Visible;
             this.txtPhoneNumber.Visibility = Visibility.Collapsed;
@@ -129,7 +129,7 @@ namespace Hymn.WPF.Views
             }
         }
 
-        private void OnPhoneNumberClick(object e, RoutedEventArgs o)
+        private void OnPhoneNumberClick(object sender, RoutedEventArgs e)
         {
             this.txtAccount.Visibility = Visibility.Collapsed;
             this.txtPhoneNumber.Visibility = Visibility.Visible;
@@ -270,7 +270,7 @@ namespace Hymn.WPF.Views
         }
 
 
-        private async void OnCIALoginButtonClick(object e, RoutedEventArgs o)
+        private async void OnCIALoginButtonClick(object sender, RoutedEventArgs e)
         {
             var username = this.txtPhoneNumber.Text;
             var password = this.passwordBox.Password;
