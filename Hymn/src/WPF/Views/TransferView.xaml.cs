@@ -99,9 +99,9 @@ namespace Hymn.WPF.Views
             Stopwatch stopwatch = new Stopwatch();
 
             RestClient client = null;
-            if (((Directory)ViewModel.RemoteRoot).LocalPath != "")
+            if (ViewModel.RemoteRoot.LocalPath != "")
             {
-                client = new RestClient(string.Format("http://{0}:{1}/{2}", ViewModel.ServerHost, ViewModel.ServerPort, ((Directory)ViewModel.RemoteRoot).HttpName));
+                client = new RestClient(string.Format("http://{0}:{1}/{2}", ViewModel.ServerHost, ViewModel.ServerPort, ViewModel.RemoteRoot.HttpName));
             }
             else
             {
@@ -330,9 +330,9 @@ namespace Hymn.WPF.Views
             Stopwatch stopwatch = new Stopwatch();
 
             RestClient client = null;
-            if (((Directory)ViewModel.RemoteRoot).LocalPath != "")
+            if (ViewModel.RemoteRoot.LocalPath != "")
             {
-                client = new RestClient(string.Format("http://{0}:{1}/{2}", ViewModel.ServerHost, ViewModel.ServerPort, ((Directory)ViewModel.RemoteRoot).HttpName));
+                client = new RestClient(string.Format("http://{0}:{1}/{2}", ViewModel.ServerHost, ViewModel.ServerPort, ViewModel.RemoteRoot.HttpName));
             }
             else
             {
@@ -424,9 +424,9 @@ namespace Hymn.WPF.Views
                                         if (readBytes == total)
                                         {
                                             RestClient url = null;
-                                            if (((Directory)ViewModel.RemoteRoot).LocalPath != "")
+                                            if (ViewModel.RemoteRoot.LocalPath != "")
                                             {
-                                                url = new RestClient(string.Format("http://{0}:{1}/{2}", ViewModel.ServerHost, ViewModel.ServerPort, ((Directory)ViewModel.RemoteRoot).HttpName));
+                                                url = new RestClient(string.Format("http://{0}:{1}/{2}", ViewModel.ServerHost, ViewModel.ServerPort, ViewModel.RemoteRoot.HttpName));
                                             }
                                             else
                                             {
@@ -501,9 +501,9 @@ namespace Hymn.WPF.Views
             }
             bool currentUpload = Settings.Default.Transfer_Upload;
             RestClient client = null;
-            if ((ViewModel.CurrentTree as Directory).LocalPath != "")
+            if (ViewModel.CurrentTree.LocalPath != "")
             {
-                client = new RestClient(string.Format("http://{0}:{1}/{2}", ViewModel.ServerHost, ViewModel.ServerPort, (ViewModel.CurrentTree as Directory).HttpName));
+                client = new RestClient(string.Format("http://{0}:{1}/{2}", ViewModel.ServerHost, ViewModel.ServerPort, ViewModel.CurrentTree.HttpName));
             }
             else
             {
@@ -598,7 +598,7 @@ namespace Hymn.WPF.Views
                 DialogCoordinator.Instance.ShowMessageAsync(global::Hymn.WPF.MainWindow.Instance.ViewModel, this.LanguageFind("warning"), this.LanguageFind("please_enter_effective_port"), MessageDialogStyle.Affirmative);
                 return;
             }
-            if (((Directory)ViewModel.ClientTree).LocalPath != "")
+            if (ViewModel.ClientTree.LocalPath != "")
             {
                 DialogCoordinator.Instance.ShowMessageAsync(global::Hymn.WPF.MainWindow.Instance.ViewModel, this.LanguageFind("warning"), this.LanguageFind("serve_from_root_only"), MessageDialogStyle.Affirmative);
                 return;
@@ -615,7 +615,7 @@ namespace Hymn.WPF.Views
                 }
             }
 
-            httpServer = new HttpServer(ViewModel.CurrentPort, ((Directory)ViewModel.ClientTree).LocalPath);
+            httpServer = new HttpServer(ViewModel.CurrentPort, ViewModel.ClientTree.LocalPath);
             httpServer.bytes();
             httpServer.Start();
             ViewModel.StartStopContent = this.LanguageFind("restart");
@@ -748,7 +748,7 @@ namespace Hymn.WPF.Views
                 AppData.Settings.TransferHost.Header = AppData.Settings.TransferHost.Header.Append(txtHost.Text).ToArray();
             }
 
-            var current = ViewModel.CurrentTree as Directory;
+            var current = ViewModel.CurrentTree;
             RestClient client = null;
             if (current.LocalPath != "")
             {
@@ -800,7 +800,7 @@ namespace Hymn.WPF.Views
                 return;
             }
             ViewModel.ServerHost = txtHost.Text;
-            ((Directory)ViewModel.ClientTree).LocalPath = "";
+            ViewModel.ClientTree.LocalPath = "";
             ViewModel.CurrentHost = null;
             ViewModel.CurrentTree = null;
             ViewModel.RemoteRoot = null;
