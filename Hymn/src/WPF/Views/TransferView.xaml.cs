@@ -136,12 +136,12 @@ namespace Hymn.WPF.Views
                                 gProgress.Opacity = 0;
                                 return;
                             }
-                            HttpRequestMessage wStream = new HttpRequestMessage(HttpMethod.Post, string.Format("http://{0}:{1}/file/{2}", ViewModel.ServerHost, ViewModel.ServerPort, System.Uri.EscapeDataString((ViewModel.SelectedItem as TransferViewModel.Item).RHttpPath.Replace("\\", "/"))));
-                            wStream.Headers.Add("skip", writer.Length.ToString());
-                            wStream.Headers.Add("as-slice", "1");
+                            HttpRequestMessage httpRequest = new HttpRequestMessage(HttpMethod.Post, string.Format("http://{0}:{1}/file/{2}", ViewModel.ServerHost, ViewModel.ServerPort, System.Uri.EscapeDataString((ViewModel.SelectedItem as TransferViewModel.Item).RHttpPath.Replace("\\", "/"))));
+                            httpRequest.Headers.Add("skip", writer.Length.ToString());
+                            httpRequest.Headers.Add("as-slice", "1");
                             writer.Seek(0, SeekOrigin.End);
                             stopwatch.Start();
-                            using (var resp = await new HttpClient().SendAsync(wStream, HttpCompletionOption.ResponseHeadersRead))
+                            using (var resp = await new HttpClient().SendAsync(httpRequest, HttpCompletionOption.ResponseHeadersRead))
                             using (var stream = await resp.Content.ReadAsStreamAsync())
                             {
                                 var buffer = new byte[65535];
@@ -222,9 +222,9 @@ namespace Hymn.WPF.Views
                         {
                             writer.Close();
                             System.IO.File.Delete(path);
-                            HttpRequestMessage wStream = new HttpRequestMessage(HttpMethod.Post, string.Format("http://{0}:{1}/file/{2}", ViewModel.ServerHost, ViewModel.ServerPort, System.Uri.EscapeDataString((ViewModel.SelectedItem as TransferViewModel.Item).RHttpPath.Replace("\\", "/"))));
+                            HttpRequestMessage httpRequest = new HttpRequestMessage(HttpMethod.Post, string.Format("http://{0}:{1}/file/{2}", ViewModel.ServerHost, ViewModel.ServerPort, System.Uri.EscapeDataString((ViewModel.SelectedItem as TransferViewModel.Item).RHttpPath.Replace("\\", "/"))));
                             stopwatch.Start();
-                            using (var resp = await new HttpClient().SendAsync(wStream, HttpCompletionOption.ResponseHeadersRead))
+                            using (var resp = await new HttpClient().SendAsync(httpRequest, HttpCompletionOption.ResponseHeadersRead))
                             using (var stream = await resp.Content.ReadAsStreamAsync())
                             using (var gstream = new GZipStream(new MemoryStream(Tools.AESDecrypt(await Task.Run(() => StreamHelper.ReadFully(stream)), Tools.GetAESKey(Settings.Default.Safety_TransferKey, 16), new sbyte[16]).ToArray()), CompressionMode.Decompress, true))
                             using (FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
@@ -362,8 +362,8 @@ namespace Hymn.WPF.Views
                 {
                 fileStream = new FileStream(path, FileMode.Open);
                 var start = long.Parse(Tools.Get(client, request).ToString());
-                HttpRequestMessage wStream = new HttpRequestMessage(HttpMethod.Put, string.Format("http://{0}:{1}/file/{2}", ViewModel.ServerHost, ViewModel.ServerPort, System.Uri.EscapeDataString((ViewModel.SelectedItem as TransferViewModel.Item).RHttpPath.Replace("\\", "/"))));
-                wStream.Headers.Add("skip", start.ToString());
+                HttpRequestMessage httpRequest = new HttpRequestMessage(HttpMethod.Put, string.Format("http://{0}:{1}/file/{2}", ViewModel.ServerHost, ViewModel.ServerPort, System.Uri.EscapeDataString((ViewModel.SelectedItem as TransferViewModel.Item).RHttpPath.Replace("\\", "/"))));
+                httpRequest.Headers.Add("skip", start.ToString());
                 fileStream.Seek(start, SeekOrigin.Begin);
                 stopwatch.Start();
                 using (var outStream = new MemoryStream())
@@ -375,15 +375,15 @@ namespace Hymn.WPF.Views
                         gzip.Close();
                         setCancel = true;
                         var buffer = outStream.ToArray();
-                        wStream.Content = new ByteArrayContent(Tools.AESEncrypt(buffer, Tools.GetAESKey(Settings.Default.Safety_TransferKey, 16), new sbyte[16]));
-                        wStream.Headers.ConnectionClose = false;
-                        wStream.Headers.Add("size", buffer.LongLength.ToString());
-                        wStream.Headers.Add("full-size", fileStream.Length.ToString());
+                        httpRequest.Content = new ByteArrayContent(Tools.AESEncrypt(buffer, Tools.GetAESKey(Settings.Default.Safety_TransferKey, 16), new sbyte[16]));
+                        httpRequest.Headers.ConnectionClose = false;
+                        httpRequest.Headers.Add("size", buffer.LongLength.ToString());
+                        httpRequest.Headers.Add("full-size", fileStream.Length.ToString());
                         fileStream.Seek(0, SeekOrigin.Begin);
-                        wStream.Headers.Add("full-file-md5", Convert.ToBase64String(md5.ComputeHash(fileStream)));
+                        httpRequest.Headers.Add("full-file-md5", Convert.ToBase64String(md5.ComputeHash(fileStream)));
                         stopwatch.Stop();
-                        wStream.Headers.ExpectContinue = false;
-                        using (var response = await new HttpClient().SendAsync(wStream))
+                        httpRequest.Headers.ExpectContinue = false;
+                        using (var response = await new HttpClient().SendAsync(httpRequest))
                         {
                             response.EnsureSuccessStatusCode();
                             long total = fileStream.Length - start;
