@@ -423,17 +423,17 @@ namespace Hymn.WPF.Views
                                         stopwatch.Stop();
                                         if (readBytes == total)
                                         {
-                                            RestClient url = null;
+                                            RestClient hashClient = null;
                                             if (ViewModel.RemoteRoot.LocalPath != "")
                                             {
-                                                url = new RestClient(string.Format("http://{0}:{1}/{2}", ViewModel.ServerHost, ViewModel.ServerPort, ViewModel.RemoteRoot.HttpName));
+                                                hashClient = new RestClient(string.Format("http://{0}:{1}/{2}", ViewModel.ServerHost, ViewModel.ServerPort, ViewModel.RemoteRoot.HttpName));
                                             }
                                             else
                                             {
-                                                url = new RestClient(string.Format("http://{0}:{1}", ViewModel.ServerHost, ViewModel.ServerPort));
+                                                hashClient = new RestClient(string.Format("http://{0}:{1}", ViewModel.ServerHost, ViewModel.ServerPort));
                                             }
                                             var req = new RestRequest(string.Format("stream/{0}", System.Uri.EscapeDataString((ViewModel.SelectedItem as TransferViewModel.Item).RHttpPath.Replace("\\", "/"))), Method.GET);
-                                            var fileMD5 = Tools.Get(url, req).ToString();
+                                            var fileMD5 = Tools.Get(hashClient, req).ToString();
                                             fileStream.Close();
                                             MD5 mD = MD5.Create();
                                             fileStream = new FileStream(path, FileMode.Open);
