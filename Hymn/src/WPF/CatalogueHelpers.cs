@@ -40,13 +40,13 @@ namespace Hymn
         private static readonly TimeSpan Duration = TimeSpan.FromMilliseconds(300);
 
         /// <summary>
-        /// casingDone delays the fade by that many 100 ms steps, so it starts when the others are out.
+        /// delaySteps delays the fade by that many 100 ms steps, so it starts when the others are out.
         /// </summary>
-        public static void IncreaseOpacity(UIElement e, int casingDone = 0, bool visible = true, TimeSpan explicitDuration = default)
+        public static void IncreaseOpacity(UIElement e, int delaySteps = 0, bool visible = true, TimeSpan explicitDuration = default)
         {
             if (visible)
                 e.Visibility = Visibility.Visible;
-            Fade(e, 1, TimeSpan.FromMilliseconds(100 * casingDone), explicitDuration, false);
+            Fade(e, 1, TimeSpan.FromMilliseconds(100 * delaySteps), explicitDuration, false);
         }
 
         public static void DecreaseOpacity(UIElement e, bool visible = false, TimeSpan explicitDuration = default)

@@ -267,7 +267,7 @@ namespace Hymn.WPF.Views
 
                     // Exactly one list fades in for the current step, and the other three fade out
                     // because they share the same grid cell.
-                    PropertyHelper.IncreaseOpacity(this.listView1, casingDone: 3);
+                    PropertyHelper.IncreaseOpacity(this.listView1, delaySteps: 3);
                     PropertyHelper.DecreaseOpacity(listView2);
                     PropertyHelper.DecreaseOpacity(listView3);
                     PropertyHelper.DecreaseOpacity(listView4);
@@ -275,7 +275,7 @@ namespace Hymn.WPF.Views
 
                 case 1:
                     PropertyHelper.DecreaseOpacity(listView1);
-                    PropertyHelper.IncreaseOpacity(listView2, casingDone: 3);
+                    PropertyHelper.IncreaseOpacity(listView2, delaySteps: 3);
                     PropertyHelper.DecreaseOpacity(listView3);
                     PropertyHelper.DecreaseOpacity(listView4);
                     break;
@@ -283,7 +283,7 @@ namespace Hymn.WPF.Views
                 case 2:
                     PropertyHelper.DecreaseOpacity(listView1);
                     PropertyHelper.DecreaseOpacity(listView2);
-                    PropertyHelper.IncreaseOpacity(listView3, casingDone: 3);
+                    PropertyHelper.IncreaseOpacity(listView3, delaySteps: 3);
                     PropertyHelper.DecreaseOpacity(listView4);
                     break;
 
@@ -291,7 +291,7 @@ namespace Hymn.WPF.Views
                     PropertyHelper.DecreaseOpacity(listView1);
                     PropertyHelper.DecreaseOpacity(listView2);
                     PropertyHelper.DecreaseOpacity(listView3);
-                    PropertyHelper.IncreaseOpacity(listView4, casingDone: 3);
+                    PropertyHelper.IncreaseOpacity(listView4, delaySteps: 3);
                     break;
             }
         }
