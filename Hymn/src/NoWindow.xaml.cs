@@ -16,7 +16,7 @@ namespace Hymn
     public partial class NoWindow : Window
     {
 
-        private string songName;
+        private string bookName;
         private bool addendumClicked;
         public HymnSong SelectedSong;
         private ObservableCollection<HymnSong> hymnSongs;
@@ -26,11 +26,11 @@ namespace Hymn
         {
             get
             {
-                return this.songName;
+                return this.bookName;
             }
             set
             {
-                this.songName = value;
+                this.bookName = value;
             }
         }
 
@@ -69,7 +69,7 @@ namespace Hymn
         {
             // In the main book the title is the book name; in the addendum it is built from the
             // selected song number, with an empty number when nothing is selected.
-            this.PageTitle.Text = !this.addendumClicked ? this.songName : "추가 찬송가 " + (this.SelectedSong == null ? string.Empty : this.SelectedSong.No.ToString()) + "장";
+            this.PageTitle.Text = !this.addendumClicked ? this.bookName : "추가 찬송가 " + (this.SelectedSong == null ? string.Empty : this.SelectedSong.No.ToString()) + "장";
         }
 
         private void setNo()
