@@ -81,7 +81,7 @@ namespace Hymn
         {
             // The highlighted background and white text mark the addendum mode; both brushes come
             // from theme resources that must exist or FindResource throws.
-            this.btnAddendum.Background = this.AddendumClicked ? (Brush)this.FindResource((object)"MaterialDesignBody") : (Brush)this.FindResource((object)"MaterialDesignToolBarBackground");
+            this.btnAddendum.Background = this.AddendumClicked ? (Brush)this.FindResource("MaterialDesignBody") : (Brush)this.FindResource("MaterialDesignToolBarBackground");
             this.btnAddendum.Foreground = this.AddendumClicked ? new SolidColorBrush(System.Windows.Media.Colors.White) : new SolidColorBrush(System.Windows.Media.Color.FromRgb(0x87, 0x89, 0x8C));
         }
 
@@ -98,7 +98,7 @@ namespace Hymn
             // Clamp the current number to the last page of the newly chosen book, so switching
             // from a high number in the main book lands on the addendum's last hymn instead of a
             // missing page; with no selection it starts at 1.
-            int pageNo = Math.Min(this.SelectedSong == null ? 1 : Convert.ToInt32(this.SelectedSong.No), maxPage);
+            int pageNo = Math.Min(this.SelectedSong == null ? 1 : this.SelectedSong.No, maxPage);
             HymnSong hymnSong = HymnDatabase.Instance.GetHymnSongByPage(pageNo, this.AddendumClicked);
             this.SelectedSong = hymnSong;
             this.setTitle();
@@ -106,10 +106,10 @@ namespace Hymn
             // Set directly from the fetched song because SelectedSong was just replaced and setNo
             // would read the same value.
             this.tbNo.Text = hymnSong.No.ToString();
-            ((SongView)this.FindResource((object)"SongViewModel")).Reset();
+            ((SongView)this.FindResource("SongViewModel")).Reset();
             // Selecting in the list raises SelectionChanged, which repeats the title, number and
             // reset work for the matching item; if no item matches, nothing is selected.
-            this.selectSongNo(Convert.ToInt32(hymnSong.No));
+            this.selectSongNo(hymnSong.No);
             this.listBox.Focus();
         }
 
@@ -122,7 +122,7 @@ namespace Hymn
             this.SelectedSong = hymnSong;
             this.setTitle();
             this.setNo();
-            SongView songView = (SongView)this.FindResource((object)"SongViewModel");
+            SongView songView = (SongView)this.FindResource("SongViewModel");
             songView.Reset();
         }
 
@@ -131,7 +131,7 @@ namespace Hymn
             foreach (object item in this.listBox.Items)
             {
                 HymnSong hymnSong = item as HymnSong;
-                if (hymnSong != null && Convert.ToInt32(hymnSong.No) == songNo)
+                if (hymnSong != null && hymnSong.No == songNo)
                 {
                     this.listBox.SelectedItem = item;
                     break;
