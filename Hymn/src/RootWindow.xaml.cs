@@ -21,11 +21,11 @@ namespace Hymn
             this.InitializeComponent();
         }
 
-        private double BytesToMegaBytes(double bytes, int x)
+        private double BytesToMegaBytes(double bytes, int decimals)
         {
-            // Rounds megabytes to x decimals by formatting and reparsing: 1572864 bytes with x = 2
-            // gives 1.5.
-            return Convert.ToDouble(string.Format("{0:0." + string.Format("{0}", (object)"".PadLeft(x, '0')) + "}", (object)(bytes / 1048576.0)));
+            // Rounds megabytes to the given number of decimals by formatting and reparsing: 1572864
+            // bytes with decimals = 2 gives 1.5.
+            return Convert.ToDouble(string.Format("{0:0." + string.Format("{0}", (object)"".PadLeft(decimals, '0')) + "}", (object)(bytes / 1048576.0)));
         }
 
         private List<PartitionInfo> GetPartitions()
