@@ -25,7 +25,7 @@ namespace Hymn
         {
             // Rounds megabytes to the given number of decimals by formatting and reparsing: 1572864
             // bytes with decimals = 2 gives 1.5.
-            return Convert.ToDouble(string.Format("{0:0." + string.Format("{0}", (object)"".PadLeft(decimals, '0')) + "}", (object)(bytes / 1048576.0)));
+            return Convert.ToDouble(string.Format("{0:0." + string.Format("{0}", "".PadLeft(decimals, '0')) + "}", bytes / 1048576.0));
         }
 
         private List<PartitionInfo> GetPartitions()
@@ -51,7 +51,7 @@ namespace Hymn
                 string mdbPath = !this.rb2.IsChecked.Value ? (partition == null ? string.Empty : Path.Combine(partition.Key, "Hymnal.mdb")) : Path.Combine(this.txtPath.Text, "Hymnal.mdb");
                 if (!File.Exists(mdbPath))
                 {
-                    int num = (int)System.Windows.MessageBox.Show("MDB 파일을 찾을 수 없습니다\n", "에러", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    System.Windows.MessageBox.Show("MDB 파일을 찾을 수 없습니다\n", "에러", MessageBoxButton.OK, MessageBoxImage.Hand);
                     return;
                 }
                 else
@@ -67,7 +67,7 @@ namespace Hymn
             }
             catch (System.Exception ex)
             {
-                int num = (int)System.Windows.MessageBox.Show(ex.Message, "에러", MessageBoxButton.OK, MessageBoxImage.Hand);
+                System.Windows.MessageBox.Show(ex.Message, "에러", MessageBoxButton.OK, MessageBoxImage.Hand);
             }
         }
 
@@ -79,7 +79,7 @@ namespace Hymn
             foreach (PartitionInfo partition in this.GetPartitions())
                 this.SearhedList.Add(partition);
             this.cbDrive.ItemsSource = this.SearhedList;
-            this.cbDrive.SelectedItem = (object)this.SearhedList.FirstOrDefault<PartitionInfo>();
+            this.cbDrive.SelectedItem = this.SearhedList.FirstOrDefault<PartitionInfo>();
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -97,7 +97,7 @@ namespace Hymn
             PartitionInfo partition = this.cbDrive.SelectedItem as PartitionInfo;
             if (partition == null)
                 return;
-            this.tbInfo.DataContext = (object)partition;
+            this.tbInfo.DataContext = partition;
         }
 
         private void checkClicked(object sender, RoutedEventArgs e)
@@ -118,7 +118,7 @@ namespace Hymn
                 return;
             // The main window is closed and shrunk to invisible before shutdown so nothing flashes
             // on screen while the application exits.
-            System.Windows.Window app = (Application.Current as Application).MainWindow as System.Windows.Window;
+            System.Windows.Window app = Application.Current.MainWindow;
             app.Close();
             app.Height = 0;
             app.Width = 0;
