@@ -118,11 +118,11 @@ namespace Hymn
                 return;
             // The main window is closed and shrunk to invisible before shutdown so nothing flashes
             // on screen while the application exits.
-            System.Windows.Window app = Application.Current.MainWindow;
-            app.Close();
-            app.Height = 0;
-            app.Width = 0;
-            app.Opacity = 0;
+            System.Windows.Window mainWindow = Application.Current.MainWindow;
+            mainWindow.Close();
+            mainWindow.Height = 0;
+            mainWindow.Width = 0;
+            mainWindow.Opacity = 0;
             Application.Current.Shutdown();
         }
     }
