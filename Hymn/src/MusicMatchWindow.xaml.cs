@@ -163,7 +163,7 @@ namespace Hymn
             Task.Run(() =>
             {
                 using (WaveOutEvent waveOut = new WaveOutEvent())
-                using (var player = new AudioFileReader(srcTrack.LocalPath))
+                using (var reader = new AudioFileReader(srcTrack.LocalPath))
                 {
                     // UI controls may only be touched on the dispatcher thread, hence Invoke from
                     // the worker.
@@ -174,7 +174,7 @@ namespace Hymn
                         this.Dispatcher.Invoke(() => ChangeControlsWhileMidiPlaying(MediaState.Stop));
                     };
 
-                    waveOut.Init(player);
+                    waveOut.Init(reader);
                     waveOut.Play();
 
                     // Polls once per second, so disposal can lag the end of playback by up to a
