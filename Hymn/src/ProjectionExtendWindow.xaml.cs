@@ -26,8 +26,8 @@ namespace Hymn
         public void Maximize(Screen screen, double wh, double scaleX)
         {
             System.Drawing.Rectangle bounds = screen.Bounds;
-            this.Left = (double)bounds.X * scaleX;
-            this.Top = (double)bounds.Y * scaleX;
+            this.Left = bounds.X * scaleX;
+            this.Top = bounds.Y * scaleX;
             this.Width = screen.Bounds.Width;
             this.Height = screen.Bounds.Height;
             // Borderless and manual placement are set before maximizing so the window maximizes on
