@@ -14,7 +14,7 @@ namespace Hymn.Dialogs
 
         private void btnIgnore_Click(object sender, RoutedEventArgs e)
         {
-            var msg = string.Format("この更新を無視しますか？");
+            var msg = "この更新を無視しますか？";
             var res = MessageBoxHelper.ShowMessageBox(msg, MessageBoxType.YesNo, Owner);
             if (res != MessageBoxResult.Yes) {
                 return;
@@ -30,7 +30,7 @@ namespace Hymn.Dialogs
 
         private void btnUpdate_Click(object sender, RoutedEventArgs e)
         {
-            var msg = string.Format("今すぐ更新しますか？");
+            var msg = "今すぐ更新しますか？";
             var res = MessageBoxHelper.ShowMessageBox(msg, MessageBoxType.YesNo, Owner);
             if (res != MessageBoxResult.Yes) {
                 return;
