@@ -376,9 +376,9 @@ namespace Hymn
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteJsonResponse(HttpListenerResponse resp, string text)
         {
-            JObject response = new JObject();
-            response["method"] = text;
-            byte[] data = System.Text.Encoding.UTF8.GetBytes(response.ToString());
+            JObject json = new JObject();
+            json["method"] = text;
+            byte[] data = System.Text.Encoding.UTF8.GetBytes(json.ToString());
             resp.ContentLength64 = data.Length;
             Stream stream = resp.OutputStream;
             stream.Write(data, 0, data.Length);
