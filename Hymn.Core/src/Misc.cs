@@ -14,48 +14,48 @@ namespace Hymn
 		/// Finds the first position of a byte sequence within a byte array
 		/// </summary>
 		/// <param name="searchWithin">The array to search in</param>
-		/// <param name="serachFor">The sequence to look for</param>
+		/// <param name="searchFor">The sequence to look for</param>
 		/// <param name="startIndex">The index to start searching at</param>
 		/// <returns>The index of the sequence, or -1 if it was not found</returns>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static int IndexOf(byte[] searchWithin, byte[] serachFor, int startIndex)
+		public static int IndexOf(byte[] searchWithin, byte[] searchFor, int startIndex)
 		{
-			// serachFor must hold at least one byte, since its first byte is read before anything
+			// searchFor must hold at least one byte, since its first byte is read before anything
 			// else. Only positions holding that first byte are tried as match starts.
-			int x = Array.IndexOf(searchWithin, serachFor[0], startIndex);
+			int matchStart = Array.IndexOf(searchWithin, searchFor[0], startIndex);
 
-			if (x == -1)
+			if (matchStart == -1)
 			{
 				return -1;
 			}
 
-			int s = 0;
+			int matched = 0;
 
 			// A match that would run past the end of searchWithin is never returned; the loop ends
 			// and -1 follows.
-			while (x + s < searchWithin.Length)
+			while (matchStart + matched < searchWithin.Length)
 			{
-				if (searchWithin[x + s] != serachFor[s])
+				if (searchWithin[matchStart + matched] != searchFor[matched])
 				{
 					// On a mismatch the next try starts one past the current start. Searching
 					// {1,2} in {1,1,2}: the try at 0 fails on its second byte, the try at 1
 					// succeeds and returns 1.
-					x = Array.IndexOf(searchWithin, serachFor[0], x + 1);
+					matchStart = Array.IndexOf(searchWithin, searchFor[0], matchStart + 1);
 
-					if (x == -1)
+					if (matchStart == -1)
 					{
 						return -1;
 					}
 
-					s = 0;
+					matched = 0;
 				}
 				else
 				{
-					s++;
+					matched++;
 
-					if (s == serachFor.Length)
+					if (matched == searchFor.Length)
 					{
-						return x;
+						return matchStart;
 					}
 				}
 			}
