@@ -27,13 +27,13 @@ namespace Hymn.Text {
                 return HiddenStrings.Get(11666);
             try
             {
-                byte[] t = Encoding.GetEncoding(HiddenStrings.Get(10902)).GetBytes(x);
+                byte[] bytes = Encoding.GetEncoding(HiddenStrings.Get(10902)).GetBytes(x);
                 // Subtracting 160 (0xA0) from each GB2312 byte gives the area and position
                 // numbers. The hex round trip leaves the value unchanged, e.g. bytes 0xB0 0xA1
                 // give 16 and 1, so the code is 16*100+1 = 1601.
-                var x1 = Convert.ToString(t[0] - 160, 16);
-                var x2 = Convert.ToString(t[1] - 160, 16); //计算GB2312编码
-                x = ConvertCode((Convert.ToUInt16(x1, 16) * 100 + Convert.ToUInt16(x2, 16)));
+                var area = Convert.ToString(bytes[0] - 160, 16);
+                var position = Convert.ToString(bytes[1] - 160, 16); //计算GB2312编码
+                x = ConvertCode((Convert.ToUInt16(area, 16) * 100 + Convert.ToUInt16(position, 16)));
             }
             catch
             {
@@ -56,10 +56,10 @@ namespace Hymn.Text {
                     continue;
                 }
                 byte[] bytes = gb2312.GetBytes(s.Substring(i, 1));
-                var t1 = Convert.ToString(bytes[0] - 160, 16);
-                var t2 = Convert.ToString(bytes[1] - 160, 16);
+                var area = Convert.ToString(bytes[0] - 160, 16);
+                var position = Convert.ToString(bytes[1] - 160, 16);
 
-                int code = Convert.ToUInt16(t1, 16) * 100 + Convert.ToUInt16(t2, 16);
+                int code = Convert.ToUInt16(area, 16) * 100 + Convert.ToUInt16(position, 16);
                 result += ConvertCode(code);
             }
             return result;
@@ -123,14 +123,14 @@ namespace Hymn.Text {
             if (s < 5601 || s > 8794)
                 return HiddenStrings.Get(11672);
 
-            string x = HiddenStrings.Get(11810);
-            string y = s.ToString();
+            string letters = HiddenStrings.Get(11810);
+            string digits = s.ToString();
             // Areas from 56 onward index a string holding one entry per character, 94 per area.
             // For example, 5601 gives (56-56)*94+1 = 1, which is the first character, and 5701
             // gives 95.
-            int z = (Convert.ToInt16(y.Substring(0, 2)) - 56) * 94 + Convert.ToInt16(y.Substring(y.Length - 2, 2));
+            int index = (Convert.ToInt16(digits.Substring(0, 2)) - 56) * 94 + Convert.ToInt16(digits.Substring(digits.Length - 2, 2));
             // The lookup string must cover every position up to area 87, or Substring throws.
-            return x.Substring(z - 1, 1).ToUpper();
+            return letters.Substring(index - 1, 1).ToUpper();
         }
     }
 }
