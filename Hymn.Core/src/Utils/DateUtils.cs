@@ -8,7 +8,7 @@ namespace Hymn.Utils
         /// Server minus local seconds, set by CheckTimestamp; stays 0 until then, so GetTimestamp
         /// returns plain local time.
         /// </summary>
-        private static int off;
+        private static int serverOffset;
         /// <summary>
         /// 获取本地时间 秒
         /// </summary>
@@ -37,7 +37,7 @@ namespace Hymn.Utils
         /// </summary>
         public static int GetTimestamp()
         {
-            return GetLocalTimestamp() + off;
+            return GetLocalTimestamp() + serverOffset;
         }
         /// <summary>
         /// 时差校验 秒
@@ -46,9 +46,9 @@ namespace Hymn.Utils
         /// <param name="remote"></param>
         public static void CheckTimestamp(int local, int remote)
         {
-            // Example: local 1000, remote 1030 gives off 30, so later GetTimestamp calls run 30
-            // seconds ahead of the local clock.
-            off = remote - local;
+            // Example: local 1000, remote 1030 gives an offset of 30, so later GetTimestamp
+            // calls run 30 seconds ahead of the local clock.
+            serverOffset = remote - local;
         }
 
         /// <summary>
