@@ -19,7 +19,7 @@ namespace Hymn.Utils
             if (source == null)
                 return false;
 
-            Type t = target.GetType();
+            Type targetType = target.GetType();
 
             FieldInfo[] fis = sourceType.GetFields();
             for (int j = 0; j < fis.Length; j++)
@@ -27,7 +27,7 @@ namespace Hymn.Utils
                 FieldInfo sourceField = fis[j];
                 try
                 {
-                    FieldInfo targetField = t.GetField(sourceField.Name);
+                    FieldInfo targetField = targetType.GetField(sourceField.Name);
                     if (targetField != null)
                     {
                         if (targetField.FieldType == sourceField.FieldType)
@@ -48,7 +48,7 @@ namespace Hymn.Utils
                 PropertyInfo sourceProperty = pis[j];
                 try
                 {
-                    PropertyInfo targetProperty = t.GetProperty(sourceProperty.Name);
+                    PropertyInfo targetProperty = targetType.GetProperty(sourceProperty.Name);
                     if (targetProperty != null)
                     {
                         if (targetProperty.PropertyType == sourceProperty.PropertyType)
