@@ -154,7 +154,7 @@ namespace Hymn.Utils
                     // Only IPv4 addresses are considered.
                     if (host.AddressList[i].AddressFamily == AddressFamily.InterNetwork)
                     {
-                        string temp = host.AddressList[i].ToString(); //IP地址
+                        string address = host.AddressList[i].ToString(); //IP地址
                         // Once an address is held, a later one replaces it only if the held one
                         // ends with LocalIPSuffix. If the first IPv4 address does not end with it,
                         // that first address is kept.
@@ -164,11 +164,11 @@ namespace Hymn.Utils
                             {
                                 continue;
                             }
-                            result = temp;
+                            result = address;
                         }
                         else
                         {
-                            result = temp;
+                            result = address;
                         }
                     }
                 }
