@@ -15,16 +15,16 @@ namespace Hymn.Commons
 				milliseconds = 1;
 			}
 
-			var t = new System.Timers.Timer(milliseconds);
-			t.Elapsed += (sender, e) => action();
-			t.AutoReset = false;
-			t.Enabled = true;
+			var timer = new System.Timers.Timer(milliseconds);
+			timer.Elapsed += (sender, e) => action();
+			timer.AutoReset = false;
+			timer.Enabled = true;
 		}
 
 		public static void RunThread(Action action)
 		{
-			var t = new Thread(new ThreadStart(action));
-			t.Start();
+			var thread = new Thread(new ThreadStart(action));
+			thread.Start();
 		}
 	}
 }
