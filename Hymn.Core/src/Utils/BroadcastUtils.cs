@@ -25,9 +25,9 @@ namespace Hymn.Utils
             {
                 string[] filters = item.Value.Split(new string[] { "," },StringSplitOptions.RemoveEmptyEntries);
 
-                foreach (var one in filters)
+                foreach (var filter in filters)
                 {
-                    if (one.Equals(action))
+                    if (filter.Equals(action))
                         item.Key(action,param);
                 }
             }
