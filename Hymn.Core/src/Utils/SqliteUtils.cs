@@ -119,12 +119,12 @@ namespace Hymn.Utils {
         {
             if (conn != null)
             {
-                bool r = false;
+                bool changed = false;
                 try
                 {
                     // True only when rows were changed. Statements that change no rows, such as
                     // schema changes, return false even on success.
-                    r = conn.Execute(sql) > 0;
+                    changed = conn.Execute(sql) > 0;
                 }
                 catch (Exception ex)
                 {
@@ -132,7 +132,7 @@ namespace Hymn.Utils {
                     // rethrown.
                     LogUtils.Error(string.Format(HiddenStrings.Get(18132), sql), ex);
                 }
-                return r;
+                return changed;
             }
             return false;
         }
@@ -153,16 +153,16 @@ namespace Hymn.Utils {
         {
             if (conn != null)
             {
-                bool r = false;
+                bool changed = false;
                 try
                 {
-                    r = conn.Execute(sql, args) > 0;
+                    changed = conn.Execute(sql, args) > 0;
                 }
                 catch (Exception ex)
                 {
                     LogUtils.Error(string.Format(HiddenStrings.Get(18132), sql), ex);
                 }
-                return r;
+                return changed;
             }
             return false;
         }
