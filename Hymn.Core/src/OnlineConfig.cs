@@ -164,28 +164,28 @@ namespace Hymn
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Get(string key, string defaultValue = "")
         {
-            string rs = "";
-            if (OnlineConfig.CacheValues.TryGetValue(key, out rs))
+            string value = "";
+            if (OnlineConfig.CacheValues.TryGetValue(key, out value))
             {
-                return rs;
+                return value;
             }
 
             // 先从本地读取
-            rs = OptionHelper.ReadString("SYSTEM", key, "");
-            if (!string.IsNullOrEmpty(rs))
+            value = OptionHelper.ReadString("SYSTEM", key, "");
+            if (!string.IsNullOrEmpty(value))
             {
-                rs = EncryptUtils.DecompressFromUtf16(rs);
+                value = EncryptUtils.DecompressFromUtf16(value);
             }
             else
             {
-                rs = defaultValue;
+                value = defaultValue;
             }
 
             // Add throws if the key is already present, so this relies on the TryGetValue miss
             // above. A default value is cached too, so later calls with a different default get
             // the first one.
-            OnlineConfig.CacheValues.Add(key, rs);
-            return rs;
+            OnlineConfig.CacheValues.Add(key, value);
+            return value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
