@@ -49,23 +49,23 @@ namespace Hymn
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                string x;
+                string host;
                 //如果设置了域名则使用
                 if (!string.IsNullOrEmpty(Settings.TestApiHost))
                 {
-                    x = Settings.TestApiHost;
+                    host = Settings.TestApiHost;
                 }
                 else
                 {
-                    x = ApiHost;
+                    host = ApiHost;
                 }
-                var s = OptionHelper.ReadString("mode", "url", "");
-                if (x.Equals(s))
+                var failedHost = OptionHelper.ReadString("mode", "url", "");
+                if (host.Equals(failedHost))
                 {
-                    x = SecondaryApiHost;
+                    host = SecondaryApiHost;
                 }
 
-                return x;
+                return host;
             }
         }
 
