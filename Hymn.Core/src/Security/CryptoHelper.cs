@@ -96,14 +96,14 @@ namespace Hymn.Security
             }
             ToBase64Transform toBase64Transform = new ToBase64Transform();
             MemoryStream memoryStream = new MemoryStream();
-            int num;
-            for (num = 0; num + 3 < inArray.Length; num += 3)
+            int offset;
+            for (offset = 0; offset + 3 < inArray.Length; offset += 3)
             {
-                byte[] array = toBase64Transform.TransformFinalBlock(inArray, num, 3);
-                memoryStream.Write(array, 0, array.Length);
+                byte[] block = toBase64Transform.TransformFinalBlock(inArray, offset, 3);
+                memoryStream.Write(block, 0, block.Length);
             }
-            byte[] array2 = toBase64Transform.TransformFinalBlock(inArray, num, inArray.Length - num);
-            memoryStream.Write(array2, 0, array2.Length);
+            byte[] lastBlock = toBase64Transform.TransformFinalBlock(inArray, offset, inArray.Length - offset);
+            memoryStream.Write(lastBlock, 0, lastBlock.Length);
             return memoryStream.ToArray();
         }
 
@@ -122,14 +122,14 @@ namespace Hymn.Security
             }
             FromBase64Transform fromBase64Transform = new FromBase64Transform();
             MemoryStream memoryStream = new MemoryStream();
-            int num;
-            for (num = 0; num + 4 < inArray.Length; num += 4)
+            int offset;
+            for (offset = 0; offset + 4 < inArray.Length; offset += 4)
             {
-                byte[] array = fromBase64Transform.TransformFinalBlock(inArray, num, 4);
-                memoryStream.Write(array, 0, array.Length);
+                byte[] block = fromBase64Transform.TransformFinalBlock(inArray, offset, 4);
+                memoryStream.Write(block, 0, block.Length);
             }
-            byte[] array2 = fromBase64Transform.TransformFinalBlock(inArray, num, inArray.Length - num);
-            memoryStream.Write(array2, 0, array2.Length);
+            byte[] lastBlock = fromBase64Transform.TransformFinalBlock(inArray, offset, inArray.Length - offset);
+            memoryStream.Write(lastBlock, 0, lastBlock.Length);
             return memoryStream.ToArray();
         }
 
