@@ -13,16 +13,16 @@ namespace Hymn.Utils
         /// </summary>
         public static string Encode(string s, string encoding = "utf-8")
         {
-            string b = "";
+            string result = "";
             byte[] bytes = Encoding.GetEncoding(encoding).GetBytes(s);
             try
             {
-                b = Convert.ToBase64String(bytes);
+                result = Convert.ToBase64String(bytes);
             }
             catch (Exception e)
             {
             }
-            return b;
+            return result;
         }
 
 
@@ -31,17 +31,17 @@ namespace Hymn.Utils
         /// </summary>
         public static string Decode(string s, string encoding = "utf-8")
         {
-            string b = "";
-            byte[] outputb = Convert.FromBase64String(s);
+            string result = "";
+            byte[] bytes = Convert.FromBase64String(s);
             try
             {
-                b = Encoding.GetEncoding(encoding).GetString(outputb);                
+                result = Encoding.GetEncoding(encoding).GetString(bytes);                
             }
             catch (Exception e)
             {
 
             }
-            return b;
+            return result;
         }
     }
 
