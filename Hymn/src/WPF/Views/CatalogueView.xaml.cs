@@ -108,15 +108,15 @@ namespace Hymn.WPF.Views
 
             // Song keys in Songs are found through the "Nr. {Index}" text. Each match's Key is
             // used as an index into context.Songs, so it must be in range of that list.
-            var song = context.SearchSong($"Nr. {book.Index}");
+            var matches = context.SearchSong($"Nr. {book.Index}");
 
             listView4.ItemsSource = context.Songs;
 
-            if (song.Count >= 1)
+            if (matches.Count >= 1)
             {
                 // Only the first match is selected, even when several songs share the number.
-                listView4.SelectedItem = context.Songs[song.FirstOrDefault().Key];
-                listView4.ScrollIntoView(context.Songs[song.FirstOrDefault().Key]);
+                listView4.SelectedItem = context.Songs[matches.FirstOrDefault().Key];
+                listView4.ScrollIntoView(context.Songs[matches.FirstOrDefault().Key]);
             }
             else
             {
@@ -155,14 +155,14 @@ namespace Hymn.WPF.Views
         {
             // Songs are searched by a one-based "(n)" marker built from the list position. With no
             // selection SelectedIndex is -1, giving "(0)".
-            var song = context.SearchSong($"({listView4.SelectedIndex + 1})");
+            var matches = context.SearchSong($"({listView4.SelectedIndex + 1})");
 
             // When several songs match, opening waits for the choice in the popup. The callback
             // runs only after that choice, and the return keeps the direct path below from also
             // running.
-            if (song.Count > 1)
+            if (matches.Count > 1)
             {
-                orderView.ShowPopup(song);
+                orderView.ShowPopup(matches);
                 orderView.SelectionChanged = () =>
                 {
                     if (MainWindow.LeftWindow == LeftWindow.LoadSong)
@@ -184,13 +184,13 @@ namespace Hymn.WPF.Views
 
         private void OnIndexItemClick(object sender, RoutedEventArgs e)
         {
-            var song = context.SearchSong((listView3.SelectedItem as HymnSong).Name);
+            var matches = context.SearchSong((listView3.SelectedItem as HymnSong).Name);
 
             // Navigates only on a single match. Zero or several matches leave the index step
             // unchanged.
-            if (song.Count == 1)
+            if (matches.Count == 1)
             {
-                listView4.SelectedItem = context.Songs[song.FirstOrDefault().Key];
+                listView4.SelectedItem = context.Songs[matches.FirstOrDefault().Key];
                 catItem = 3;
                 ShowCatalogue(catItem);
             }
@@ -224,11 +224,11 @@ namespace Hymn.WPF.Views
         /// </summary>
         public void SetSource()
         {
-            var song = context.SearchSong($"({listView4.SelectedIndex + 1})");
+            var matches = context.SearchSong($"({listView4.SelectedIndex + 1})");
 
-            if (song.Count > 1)
+            if (matches.Count > 1)
             {
-                orderView.ShowPopup(song);
+                orderView.ShowPopup(matches);
                 orderView.SelectionChanged = () =>
                 {
                     MainWindow.Instance.loadSongView.SetSource(ChooserType.Song);
@@ -258,11 +258,11 @@ namespace Hymn.WPF.Views
                     {
                         // First throws if an item template has no TextBlock named "btnBook". Items
                         // not yet generated are not found, so only realised rows get moved.
-                        var bt = VisualHelper.FindVisualChildren<TextBlock>(child)
+                        var label = VisualHelper.FindVisualChildren<TextBlock>(child)
                             .First(c => c.Name == "btnBook");
 
                         // Moves each book label 30 units left inside its Canvas.
-                        Canvas.SetLeft(bt, -30);
+                        Canvas.SetLeft(label, -30);
                     }
 
                     // Exactly one list fades in for the current step, and the other three fade out
