@@ -52,13 +52,13 @@ namespace Hymn.WPF.Views
         {
             if (listView.SelectedItems.Count == 0)
             {
-                var selectedItems = ViewModel.Items.Where(it => !it.Downloaded);
-                if (selectedItems.Count() == 0)
+                var pendingItems = ViewModel.Items.Where(it => !it.Downloaded);
+                if (pendingItems.Count() == 0)
                 {
                     await DialogCoordinator.Instance.ShowMessageAsync(global::Hymn.WPF.MainWindow.Instance.ViewModel, this.LanguageFind("info"), this.LanguageFind("no_wait_transfer"));
                     return;
                 }
-                foreach (TransferViewModel.Item item in selectedItems)
+                foreach (TransferViewModel.Item item in pendingItems)
                 {
                     ViewModel.SelectedItem = item;
                     listView.SelectedItem = item;
@@ -148,7 +148,7 @@ namespace Hymn.WPF.Views
                                 long total = long.Parse(resp.Headers.GetValues("compress-size").ToArray()[0]);
                                 long readBytes = writer.Length;
                                 int len = 0;
-                                bool ds = Settings.Default.Transfer_DirectlyShow;
+                                bool directlyShow = Settings.Default.Transfer_DirectlyShow;
                                 while ((len = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
                                 {
                                     readBytes += len;
@@ -163,13 +163,13 @@ namespace Hymn.WPF.Views
                                     tbInfo.Text = string.Format(this.LanguageFind("transfer_prog"), (ViewModel.SelectedItem as TransferViewModel.Item).Name, Tools.BytesToAuto(readBytes), Tools.BytesToAuto(total), Tools.BytesToAuto((long) (readBytes / stopwatch.Elapsed.TotalSeconds)) + "/s");
                                     tbPercent.Text = Math.Round(readBytes / (double) total * 100, 2) + "%";
                                     writer.Write(buffer, 0, len);
-                                    ds = Settings.Default.Transfer_DirectlyShow;
+                                    directlyShow = Settings.Default.Transfer_DirectlyShow;
                                 }
                                 stopwatch.Stop();
                                 if (readBytes == total)
                                 {
                                     writer.Close();
-                                    if (!ds)
+                                    if (!directlyShow)
                                     {
                                         (ViewModel.SelectedItem as TransferViewModel.Item).Downloaded = true;
                                         (ViewModel.SelectedItem as TransferViewModel.Item).CouldDel = true;
@@ -181,17 +181,17 @@ namespace Hymn.WPF.Views
                                         return it.LocalDirectory + '\\' + it.Name == parent + System.IO.Path.DirectorySeparatorChar + (ViewModel.SelectedItem as TransferViewModel.Item).Name;
                                     })).First();
                                     ViewModel.ClientTree = new Directory(new DirectoryInfo(ViewModel.ClientRoot), true);
-                                    if (parent == "") ds = false;
-                                    if (Settings.Default.Transfer_DirectlyShow && ds)
+                                    if (parent == "") directlyShow = false;
+                                    if (Settings.Default.Transfer_DirectlyShow && directlyShow)
                                     {
                                         try
                                         {
-                                            byte[] dbytes = Convert.FromBase64String(resp.Headers.GetValues("Full-File-MD5").First());
-                                            MD5 mD = MD5.Create();
+                                            byte[] sentHash = Convert.FromBase64String(resp.Headers.GetValues("Full-File-MD5").First());
+                                            MD5 md5 = MD5.Create();
                                             FileStream fileStream = new FileStream(path, FileMode.Open);
-                                            byte[] newbytes = mD.ComputeHash(fileStream);
+                                            byte[] savedHash = md5.ComputeHash(fileStream);
                                             fileStream.Close();
-                                            if (Convert.ToBase64String(newbytes) == Convert.ToBase64String(dbytes))
+                                            if (Convert.ToBase64String(savedHash) == Convert.ToBase64String(sentHash))
                                             {
                                                 try
                                                 {
@@ -233,7 +233,7 @@ namespace Hymn.WPF.Views
                                 long total = long.Parse(resp.Headers.GetValues("compress-size").ToArray()[0]);
                                 long readBytes = 0;
                                 int len = 0;
-                                bool ds = Settings.Default.Transfer_DirectlyShow;
+                                bool directlyShow = Settings.Default.Transfer_DirectlyShow;
                                 while ((len = await gstream.ReadAsync(buffer, 0, buffer.Length)) > 0)
                                 {
                                     readBytes += len;
@@ -248,13 +248,13 @@ namespace Hymn.WPF.Views
                                     tbInfo.Text = string.Format(this.LanguageFind("transfer_prog"), (ViewModel.SelectedItem as TransferViewModel.Item).Name, Tools.BytesToAuto(readBytes), Tools.BytesToAuto(total), Tools.BytesToAuto((long)(readBytes / stopwatch.Elapsed.TotalSeconds)) + "/s");
                                     tbPercent.Text = Math.Round(readBytes / (double)total * 100, 2) + "%";
                                     fileStream.Write(buffer, 0, len);
-                                    ds = Settings.Default.Transfer_DirectlyShow;
+                                    directlyShow = Settings.Default.Transfer_DirectlyShow;
                                 }
                                 stopwatch.Stop();
                                 fileStream.Close();
                                 if (readBytes == total)
                                 {
-                                    if (!ds)
+                                    if (!directlyShow)
                                     {
                                         (ViewModel.SelectedItem as TransferViewModel.Item).Downloaded = true;
                                         (ViewModel.SelectedItem as TransferViewModel.Item).CouldDel = true;
@@ -266,17 +266,17 @@ namespace Hymn.WPF.Views
                                         return it.LocalDirectory + '\\' + it.Name == parent + System.IO.Path.DirectorySeparatorChar + (ViewModel.SelectedItem as TransferViewModel.Item).Name;
                                     })).First();
                                     ViewModel.ClientTree = new Directory(new DirectoryInfo(ViewModel.ClientRoot), true);
-                                    if (parent == "") ds = false;
-                                    if (Settings.Default.Transfer_DirectlyShow && ds)
+                                    if (parent == "") directlyShow = false;
+                                    if (Settings.Default.Transfer_DirectlyShow && directlyShow)
                                     {
                                         try
                                         {
-                                            byte[] dbytes = Convert.FromBase64String(resp.Headers.GetValues("Full-File-MD5").First());
-                                            MD5 mD = MD5.Create();
-                                            FileStream fileStreamx = new FileStream(path, FileMode.Open);
-                                            byte[] newbytes = mD.ComputeHash(fileStreamx);
-                                            fileStreamx.Close();
-                                            if (Convert.ToBase64String(newbytes) == Convert.ToBase64String(dbytes))
+                                            byte[] sentHash = Convert.FromBase64String(resp.Headers.GetValues("Full-File-MD5").First());
+                                            MD5 md5 = MD5.Create();
+                                            FileStream savedFile = new FileStream(path, FileMode.Open);
+                                            byte[] savedHash = md5.ComputeHash(savedFile);
+                                            savedFile.Close();
+                                            if (Convert.ToBase64String(savedHash) == Convert.ToBase64String(sentHash))
                                             {
                                                 try
                                                 {
