@@ -53,11 +53,11 @@ namespace Hymn.WPF.Views
         /// </summary>
         public static void UpdateSelection(this DownloadViewModel viewModel, ListView listView)
         {
-            foreach (DownloadBook b in listView.SelectedItems)
+            foreach (DownloadBook book in listView.SelectedItems)
             {
-                b.PChecked = true;
-                b.GChecked = b.IsGVisible;
-                b.BChecked = b.IsBVisible;
+                book.PChecked = true;
+                book.GChecked = book.IsGVisible;
+                book.BChecked = book.IsBVisible;
             }
         }
     }
