@@ -42,24 +42,24 @@ namespace Hymn
         /// <summary>
         /// delaySteps delays the fade by that many 100 ms steps, so it starts when the others are out.
         /// </summary>
-        public static void IncreaseOpacity(UIElement e, int delaySteps = 0, bool visible = true, TimeSpan explicitDuration = default)
+        public static void IncreaseOpacity(UIElement element, int delaySteps = 0, bool visible = true, TimeSpan explicitDuration = default)
         {
             if (visible)
-                e.Visibility = Visibility.Visible;
-            Fade(e, 1, TimeSpan.FromMilliseconds(100 * delaySteps), explicitDuration, false);
+                element.Visibility = Visibility.Visible;
+            Fade(element, 1, TimeSpan.FromMilliseconds(100 * delaySteps), explicitDuration, false);
         }
 
-        public static void DecreaseOpacity(UIElement e, bool visible = false, TimeSpan explicitDuration = default)
+        public static void DecreaseOpacity(UIElement element, bool visible = false, TimeSpan explicitDuration = default)
         {
-            Fade(e, 0, TimeSpan.Zero, explicitDuration, !visible);
+            Fade(element, 0, TimeSpan.Zero, explicitDuration, !visible);
         }
 
-        private static void Fade(UIElement e, double to, TimeSpan delay, TimeSpan duration, bool collapse)
+        private static void Fade(UIElement element, double to, TimeSpan delay, TimeSpan duration, bool collapse)
         {
             var animation = new DoubleAnimation(to, duration == default ? Duration : duration) { BeginTime = delay };
             if (collapse)
-                animation.Completed += (s, a) => { if (e.Opacity == 0) e.Visibility = Visibility.Collapsed; };
-            e.BeginAnimation(UIElement.OpacityProperty, animation);
+                animation.Completed += (s, a) => { if (element.Opacity == 0) element.Visibility = Visibility.Collapsed; };
+            element.BeginAnimation(UIElement.OpacityProperty, animation);
         }
     }
 }
