@@ -186,7 +186,7 @@ namespace Hymn.WPF
         private void OnDescriptionClick(object sender, RoutedEventArgs e)
         {
             if (vm.Song != null)
-                Toast.Show(OfflineDB.GetDescription(vm.Song.Id) is string d && d != "" ? d : "没有说明");
+                Toast.Show(OfflineDB.GetDescription(vm.Song.Id) is string description && description != "" ? description : "没有说明");
         }
 
         private void OnNextBookClick(object sender, RoutedEventArgs e)
