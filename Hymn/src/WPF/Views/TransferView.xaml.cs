@@ -174,8 +174,8 @@ namespace Hymn.WPF.Views
                                         (ViewModel.SelectedItem as TransferViewModel.Item).Downloaded = true;
                                         (ViewModel.SelectedItem as TransferViewModel.Item).CouldDel = true;
                                     }
-                                    string di = (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory == "" ? "" : (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory + "\\";
-                                    string parent = di == "" ? "" : di.Substring(0, di.Length - 1);
+                                    string dirPrefix = (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory == "" ? "" : (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory + "\\";
+                                    string parent = dirPrefix == "" ? "" : dirPrefix.Substring(0, dirPrefix.Length - 1);
                                     ViewModel.SelectedItem = (ViewModel.Items.Where((it) =>
                                     {
                                         return it.LocalDirectory + '\\' + it.Name == parent + System.IO.Path.DirectorySeparatorChar + (ViewModel.SelectedItem as TransferViewModel.Item).Name;
@@ -259,8 +259,8 @@ namespace Hymn.WPF.Views
                                         (ViewModel.SelectedItem as TransferViewModel.Item).Downloaded = true;
                                         (ViewModel.SelectedItem as TransferViewModel.Item).CouldDel = true;
                                     }
-                                    string di = (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory == "" ? "" : (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory + "\\";
-                                    string parent = di == "" ? "" : di.Substring(0, di.Length - 1);
+                                    string dirPrefix = (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory == "" ? "" : (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory + "\\";
+                                    string parent = dirPrefix == "" ? "" : dirPrefix.Substring(0, dirPrefix.Length - 1);
                                     ViewModel.SelectedItem = (ViewModel.Items.Where((it) =>
                                     {
                                         return it.LocalDirectory + '\\' + it.Name == parent + System.IO.Path.DirectorySeparatorChar + (ViewModel.SelectedItem as TransferViewModel.Item).Name;
@@ -387,8 +387,8 @@ namespace Hymn.WPF.Views
                         {
                             response.EnsureSuccessStatusCode();
                             long total = fileStream.Length - start;
-                            string di = (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory == "" ? "" : (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory + "\\";
-                            string parent = di == "" ? "" : di.Substring(0, di.Length - 1);
+                            string dirPrefix = (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory == "" ? "" : (ViewModel.SelectedItem as TransferViewModel.Item).LocalDirectory + "\\";
+                            string parent = dirPrefix == "" ? "" : dirPrefix.Substring(0, dirPrefix.Length - 1);
                             ViewModel.SelectedItem = (ViewModel.Items.Where((it) =>
                             {
                                 return it.LocalDirectory + '\\' + it.Name == parent + System.IO.Path.DirectorySeparatorChar + (ViewModel.SelectedItem as TransferViewModel.Item).Name;
@@ -805,8 +805,7 @@ namespace Hymn.WPF.Views
             ViewModel.CurrentTree = null;
             ViewModel.RemoteRoot = null;
             ViewModel.LineItems.Clear();
-            var cTree = new Directory(new DirectoryInfo(ViewModel.ClientRoot));
-            ViewModel.ClientTree = cTree;
+            ViewModel.ClientTree = new Directory(new DirectoryInfo(ViewModel.ClientRoot));
             ViewModel.LoadData();
         }
         #endregion
