@@ -287,9 +287,9 @@ namespace Hymn.WPF.Views
             Account account = null;
             try
             {
-                account = await CIARegionLogin.QuickLogin(username, password, Code =>
+                account = await CIARegionLogin.QuickLogin(username, password, code =>
                 {
-                    switch (Code)
+                    switch (code)
                     {
                         case 0: return CIALoginWorker.ProgressCode.REQUEST_MEV2_SEND;
                         case 2: return CIALoginWorker.ProgressCode.REQUEST_MEV2_VERIFY;
