@@ -34,24 +34,24 @@ namespace Hymn.WPF.Windows
 
         private bool Verify(CIAType type, string phone, string code)
         {
-            var x = model.CommitVerificationCode(phone, code);
-            if (string.IsNullOrEmpty(x.Msg))
+            var result = model.CommitVerificationCode(phone, code);
+            if (string.IsNullOrEmpty(result.Msg))
             {
                 switch (type)
                 {
                     case CIAType.Binding:
                     case CIAType.BindingPhone:
-                        x = model.BindingPhone(phone);
+                        result = model.BindingPhone(phone);
                         break;
                     case CIAType.Unbinding:
-                        x = model.UnbindingPhone(phone);
+                        result = model.UnbindingPhone(phone);
                         break;
                     case CIAType.ResetPassword:
-                        x = model.ResetPassword(phone);
+                        result = model.ResetPassword(phone);
                         break;
                 }
             }
-            if (!Done(x))
+            if (!Done(result))
                 return false;
             lastCode = code;
             return true;
@@ -60,10 +60,10 @@ namespace Hymn.WPF.Windows
         /// <summary>
         /// Shows the service's message when it refused.
         /// </summary>
-        private bool Done(ActionResult x)
+        private bool Done(ActionResult result)
         {
-            tbErrorMsg.Text = x.Msg;
-            return string.IsNullOrEmpty(x.Msg);
+            tbErrorMsg.Text = result.Msg;
+            return string.IsNullOrEmpty(result.Msg);
         }
     }
 }
