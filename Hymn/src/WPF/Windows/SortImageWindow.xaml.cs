@@ -45,19 +45,19 @@ namespace Hymn.WPF.Windows
             DirectoryInfo folder = new DirectoryInfo(ImagePath);//路径
 
             FileInfo candidate = null;
-            var tmp = folder.GetFiles();
+            var files = folder.GetFiles();
             // The last file in listing order that is not one of the three known output names
             // becomes the photo, so any other files in the folder also count.
-            for (int i = 0; i < tmp.Length; i++)
+            for (int i = 0; i < files.Length; i++)
             {
-                switch (tmp[i].Name)
+                switch (files[i].Name)
                 {
                     case "赛后检身退场图.jpg":
                     case "赛前检身验场图.jpg":
                     case "已整理.jpg":
                         break;
                     default:
-                        candidate = tmp[i];
+                        candidate = files[i];
                         break;
                 }
             }
