@@ -60,7 +60,7 @@ namespace Hymn
                     // failure is reported by the catch below and the dialog stays open.
                     using (RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\TORROVEX\\HSPro"))
                         key.SetValue("MDBPath", mdbPath, RegistryValueKind.String);
-                    this.DialogResult = new bool?(true);
+                    this.DialogResult = true;
                 }
                 // A missing file returned above, so the dialog stays open for another path.
                 this.Close();
@@ -75,7 +75,7 @@ namespace Hymn
         {
             // This runs before the list is filled, so the list is always empty here and rb1 is
             // always checked.
-            this.rb1.IsChecked = new bool?(!this.SearhedList.Any<PartitionInfo>() || !File.Exists(@"C:\Program Files (x86)\HYTEK\HSWorship2013\Hymnal.mdb"));
+            this.rb1.IsChecked = !this.SearhedList.Any<PartitionInfo>() || !File.Exists(@"C:\Program Files (x86)\HYTEK\HSWorship2013\Hymnal.mdb");
             foreach (PartitionInfo partition in this.GetPartitions())
                 this.SearhedList.Add(partition);
             this.cbDrive.ItemsSource = this.SearhedList;
@@ -111,9 +111,9 @@ namespace Hymn
         private void CancelBtn_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.MessageBoxResult messageBoxResult = System.Windows.MessageBox.Show("MDB 파일을 선택하지 않을 경우 프로그램이 종료됩니다. 종료하시겠습니까?", "선택 취소", MessageBoxButton.YesNo, MessageBoxImage.Question);
-            bool? isWindowClosed = new bool?(true);
+            bool? isWindowClosed = true;
             if (messageBoxResult == System.Windows.MessageBoxResult.No)
-                isWindowClosed = new bool?(false);
+                isWindowClosed = false;
             if (!isWindowClosed.HasValue || !isWindowClosed.Value)
                 return;
             // The main window is closed and shrunk to invisible before shutdown so nothing flashes
