@@ -14,7 +14,7 @@ namespace Hymn
     /// </summary>
     public partial class RootWindow : System.Windows.Window
     {
-        private List<PartitionInfo> SearhedList = new List<PartitionInfo>();
+        private List<PartitionInfo> SearchedList = new List<PartitionInfo>();
 
         public RootWindow()
         {
@@ -75,11 +75,11 @@ namespace Hymn
         {
             // This runs before the list is filled, so the list is always empty here and rb1 is
             // always checked.
-            this.rb1.IsChecked = !this.SearhedList.Any<PartitionInfo>() || !File.Exists(@"C:\Program Files (x86)\HYTEK\HSWorship2013\Hymnal.mdb");
+            this.rb1.IsChecked = !this.SearchedList.Any<PartitionInfo>() || !File.Exists(@"C:\Program Files (x86)\HYTEK\HSWorship2013\Hymnal.mdb");
             foreach (PartitionInfo partition in this.GetPartitions())
-                this.SearhedList.Add(partition);
-            this.cbDrive.ItemsSource = this.SearhedList;
-            this.cbDrive.SelectedItem = this.SearhedList.FirstOrDefault<PartitionInfo>();
+                this.SearchedList.Add(partition);
+            this.cbDrive.ItemsSource = this.SearchedList;
+            this.cbDrive.SelectedItem = this.SearchedList.FirstOrDefault<PartitionInfo>();
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
