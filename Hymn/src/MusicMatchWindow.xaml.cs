@@ -223,7 +223,7 @@ namespace Hymn
 			Mouse.OverrideCursor = null;
 		}
 
-		private void window_closed(object sender, EventArgs o)
+		private void window_closed(object sender, EventArgs e)
 		{
             // Releases the file lock held by tempMidFileStream, if one was opened.
             tempMidFileStream?.Close();

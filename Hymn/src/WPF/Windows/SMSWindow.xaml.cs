@@ -70,7 +70,7 @@ namespace Hymn.WPF.Windows
             // The countdown shows 59 down to 0 over about 60 one-second ticks, then re-enables the
             // button.
             int time = 60;
-            timerEnable.Tick += (o, f) =>
+            timerEnable.Tick += (s, args) =>
             {
                 // Tick runs on the UI thread, so the lock only guards against other code locking
                 // on this window.
