@@ -70,15 +70,15 @@ namespace Hymn
         public static void SetLrc(string lrc)
         {
             Lines.Clear();
-            foreach (var s in (lrc ?? "").Split('\n').Select(x => x.Trim()))
+            foreach (var line in (lrc ?? "").Split('\n').Select(x => x.Trim()))
             {
-                if (s.Length == 0 || Regex.IsMatch(s, @"^\[[A-Za-z]+:"))
+                if (line.Length == 0 || Regex.IsMatch(line, @"^\[[A-Za-z]+:"))
                     continue;
-                var m = Regex.Match(s, @"^\[(\d+):(\d+(?:\.\d+)?)\]");
+                var m = Regex.Match(line, @"^\[(\d+):(\d+(?:\.\d+)?)\]");
                 Lines.Add(new LrcLine
                 {
                     Time = m.Success ? int.Parse(m.Groups[1].Value) * 60 + double.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture) : -1,
-                    Text = Regex.Replace(s, @"\[\d+:\d+(?:\.\d+)?\]", "")
+                    Text = Regex.Replace(line, @"\[\d+:\d+(?:\.\d+)?\]", "")
                 });
             }
         }
