@@ -136,15 +136,15 @@ namespace Hymn.WPF.Windows
             Bitmap iBmp = new Bitmap(originalImagePath);
             //原始图片的相关参数
             //图像文件
-            imgInf IInf = new imgInf(iBmp);
+            imgInf imageInfo = new imgInf(iBmp);
 
-            var isLandscape = IInf.Width > IInf.Height;
+            var isLandscape = imageInfo.Width > imageInfo.Height;
             RefImageWidth = origImage.Width * 1.0;                      //参考图片会根据宽度进行缩放
             RefImageHeight = origImage.Height * 1.0;
             // Scales map preview pixels to photo pixels, e.g. a 4000 pixel wide photo shown 1000
             // wide gives scaleWidth 4.
-            double scaleWidth = IInf.Width * 1.0 / RefImageWidth;       //宽放大比例
-            double scaleHeight = IInf.Height * 1.0 / RefImageHeight;    //高放大比例
+            double scaleWidth = imageInfo.Width * 1.0 / RefImageWidth;       //宽放大比例
+            double scaleHeight = imageInfo.Height * 1.0 / RefImageHeight;    //高放大比例
             double similarityDegree = scaleWidth / scaleHeight;
             // A ratio of the two scales between 0.9 and 1.1 means the photo keeps the preview's
             // proportions, which is taken as not needing this crop.
@@ -178,9 +178,9 @@ namespace Hymn.WPF.Windows
             //压缩调整尺寸相关参数
 
             //原始长宽比
-            double whr = IInf.Width * 1.0 / IInf.Height;
+            double whr = imageInfo.Width * 1.0 / imageInfo.Height;
             //原始图像 行 与 宽占用字节数（3字节像素）     因为是24bpp
-            int srcStride = Common.Stride(IInf.Width, 24);
+            int srcStride = Common.Stride(imageInfo.Width, 24);
 
             //         裁剪调整后图像 长宽比
             double whrNew = rect.Width * 1.0 / rect.Height;
@@ -192,7 +192,7 @@ namespace Hymn.WPF.Windows
 
             //原始图像扫描
             BitmapData srcData = iBmp.LockBits(
-                new Rectangle(0, 0, IInf.Width, IInf.Height),
+                new Rectangle(0, 0, imageInfo.Width, imageInfo.Height),
                 ImageLockMode.ReadOnly,
                 PixelFormat.Format24bppRgb);
 
@@ -206,7 +206,7 @@ namespace Hymn.WPF.Windows
             //根据原始图片，通过像素指针迭代方式按矩形区域拷贝裁剪后图像为bitmap类型
             IntPtr ptr = srcData.Scan0;
             //统计像素 数量（与原始图像的3字节像素差别）
-            int srcBytes = srcStride * IInf.Height;
+            int srcBytes = srcStride * imageInfo.Height;
             byte[] bytes = new byte[srcBytes];
             Marshal.Copy(ptr, bytes, 0, srcBytes);
 
