@@ -100,14 +100,14 @@ namespace AutoUpdate
             {
                 var appPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exeName).ToLower();
                 var processName = exeName.ToLower().Replace(".exe", "");
-                foreach (var item in Process.GetProcesses())
+                foreach (var process in Process.GetProcesses())
                 {
-                    if (item.ProcessName.Equals(processName, StringComparison.CurrentCultureIgnoreCase))
+                    if (process.ProcessName.Equals(processName, StringComparison.CurrentCultureIgnoreCase))
                     {
                         string fileName;
                         try
                         {
-                            fileName = item.MainModule.FileName;
+                            fileName = process.MainModule.FileName;
                         }
                         catch (Exception ex) when (ex is System.ComponentModel.Win32Exception || ex is InvalidOperationException)
                         {
@@ -116,8 +116,8 @@ namespace AutoUpdate
                         }
                         if (appPath.Equals(fileName.ToLower()))
                         {
-                            item.Kill();
-                            item.Close();
+                            process.Kill();
+                            process.Close();
                         }
                     }
                 }
