@@ -169,7 +169,7 @@ namespace Hymn
                     // the worker.
                     this.Dispatcher.Invoke(() => ChangeControlsWhileMidiPlaying(MediaState.Play));
 
-                    waveOut.PlaybackStopped += (s, o) =>
+                    waveOut.PlaybackStopped += (s, args) =>
                     {
                         this.Dispatcher.Invoke(() => ChangeControlsWhileMidiPlaying(MediaState.Stop));
                     };

@@ -46,7 +46,7 @@ namespace Hymn.Utils
             var firstStoryboard = new Storyboard();
             // Starts the second one-second animation only once the first has finished; its
             // Completed handler then takes the label out of the panel.
-            firstStoryboard.Completed += (o, em) => {
+            firstStoryboard.Completed += (sender, args) => {
                 var secondAnimation = new DoubleAnimation();
                 secondAnimation.From = 0.0;
                 secondAnimation.To = 1.0;
