@@ -158,7 +158,7 @@ namespace Hymn.WPF.Views
         }
 
         /// <summary>
-        /// Returns true when the player declines, meaning the caller must stop. A Yes answer
+        /// Returns true when the user declines, meaning the caller must stop. A Yes answer
         /// returns false and login proceeds.
         /// </summary>
         private bool LoginNotice(SMSWindow.CIAType type, string username)
@@ -249,7 +249,7 @@ namespace Hymn.WPF.Views
                 }
                 var waiter = new AccountVIPWindow(list, account);
                 waiter.Owner = Window.GetWindow(this);
-                // A false result means the player cancelled the plan choice. The session is
+                // A false result means the user cancelled the plan choice. The session is
                 // aborted and the account is not saved.
                 if (waiter.ShowDialog() == false)
                 {
