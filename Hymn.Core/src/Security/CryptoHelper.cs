@@ -110,8 +110,7 @@ namespace Hymn.Security
         public String ToBase64(String s)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(s);
-            byte[] array = ToBase64Bytes(bytes);
-            return Encoding.UTF8.GetString(array);
+            return Encoding.UTF8.GetString(ToBase64Bytes(bytes));
         }
 
         private byte[] FromBase64Bytes(byte[] inArray)
@@ -136,8 +135,7 @@ namespace Hymn.Security
         public String FromBase64(String s)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(s);
-            byte[] array = FromBase64Bytes(bytes);
-            return Encoding.UTF8.GetString(array);
+            return Encoding.UTF8.GetString(FromBase64Bytes(bytes));
         }
     }
 }

@@ -76,9 +76,9 @@ namespace Hymn.Utils {
             var conn = GetConnection(dbName);
             if (conn == null)
                 return false;
-            var Result = IsTableExists(conn, tableName);
+            var result = IsTableExists(conn, tableName);
             Close(dbName);
-            return Result;
+            return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -87,9 +87,9 @@ namespace Hymn.Utils {
             var conn = GetConnection(dbName);
             if (conn == null)
                 return false;
-            var Result = IsColumnExists(conn, tableName, columnName);
+            var result = IsColumnExists(conn, tableName, columnName);
             Close(dbName);
-            return Result;
+            return result;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool IsColumnExists(SQLiteConnection conn, string tableName, string columnName)
@@ -109,9 +109,9 @@ namespace Hymn.Utils {
             var conn = GetConnection(dbName);
             if (conn == null)
                 return false;
-            var Result = Execute(conn, sql);
+            var result = Execute(conn, sql);
             Close(dbName);
-            return Result;
+            return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -143,9 +143,9 @@ namespace Hymn.Utils {
             var conn = GetConnection(dbName);
             if (conn == null)
                 return false;
-            var Result = Execute(conn, sql, args);
+            var result = Execute(conn, sql, args);
             Close(dbName);
-            return Result;
+            return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
