@@ -180,15 +180,15 @@ namespace Hymn.ViewModels
                 // and insertion order.
                 mFavoriteImages.Sort((a, b) => b.LocalTime - a.LocalTime);
             }
-            foreach (FavoriteImage x in mFavoriteImages)
+            foreach (FavoriteImage favorite in mFavoriteImages)
             {
                 // A collection Id of -1 means show favourites from every collection.
                 if (ic.Id != -1)
                 {
-                    if (x.CollectionId != ic.Id) continue;
+                    if (favorite.CollectionId != ic.Id) continue;
                 }
                 // Favourites whose book is not found locally are hidden but kept in the list.
-                if (Book.FindByName(x.BookName) == null)
+                if (Book.FindByName(favorite.BookName) == null)
                 {
                     continue;
                 }
@@ -196,18 +196,18 @@ namespace Hymn.ViewModels
                 if (!string.IsNullOrEmpty(filterKey))
                 {
                     // Case-sensitive substring match on the name.
-                    if (!x.Name.Contains(filterKey)) continue;
+                    if (!favorite.Name.Contains(filterKey)) continue;
                 }
-                var y = new HymnSong();
-                y.Id = x.ImageId;
-                y.Name = x.Name;
-                y.GId = x.GId;
-                y.BId = x.BId;
-                y.BookName = x.BookName;
-                y.No = x.NO;
-                y.MultiTag = x.MultiTag;
-                y.IsAddendum = x.IsAddendum == 1;
-                FavoriteSource.Add(y);
+                var song = new HymnSong();
+                song.Id = favorite.ImageId;
+                song.Name = favorite.Name;
+                song.GId = favorite.GId;
+                song.BId = favorite.BId;
+                song.BookName = favorite.BookName;
+                song.No = favorite.NO;
+                song.MultiTag = favorite.MultiTag;
+                song.IsAddendum = favorite.IsAddendum == 1;
+                FavoriteSource.Add(song);
             }
         }
         
@@ -267,22 +267,22 @@ namespace Hymn.ViewModels
 
         public FavoriteImage FindFavorite(HymnSong song)
         {
-            foreach (FavoriteImage x in mFavoriteImages)
+            foreach (FavoriteImage favorite in mFavoriteImages)
             {
                 // Songs without a positive Id are matched by ImageCode, the others by ImageId,
                 // mirroring how SetFavorite stores ImageCode.
                 if (song.Id <= 0)
                 {
-                    if (song.ImageCode.Equals(x.ImageCode))
+                    if (song.ImageCode.Equals(favorite.ImageCode))
                     {
-                        return x;
+                        return favorite;
                     }
                 }
                 else
                 {
-                    if (x.ImageId == song.Id)
+                    if (favorite.ImageId == song.Id)
                     {
-                        return x;
+                        return favorite;
                     }
                 }
             }
@@ -349,14 +349,14 @@ namespace Hymn.ViewModels
                 }
                 else
                 {
-                    foreach (ImageCollection i in ImageCollections)
+                    foreach (ImageCollection existing in ImageCollections)
                     {
                         // Edits the matching item in place and calls Refresh so bound views
                         // update.
-                        if (i.Id != collection.Id) continue;
-                        i.Name = collection.Name;
-                        i.Remark = collection.Remark;
-                        i.Refresh();
+                        if (existing.Id != collection.Id) continue;
+                        existing.Name = collection.Name;
+                        existing.Remark = collection.Remark;
+                        existing.Refresh();
                         break;
                     }
                 }
