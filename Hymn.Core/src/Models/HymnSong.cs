@@ -81,10 +81,10 @@ namespace Hymn.Models
             // returned path exists on disk, otherwise the empty or null stored value comes back.
             if (string.IsNullOrEmpty(musicPath) && musicId > 0)
             {
-                var p = Global.GetMusicPath(musicId);
-                if (System.IO.File.Exists(p))
+                var path = Global.GetMusicPath(musicId);
+                if (System.IO.File.Exists(path))
                 {
-                    musicPath = p;
+                    musicPath = path;
                 }
             }
             return musicPath;
@@ -154,9 +154,9 @@ namespace Hymn.Models
             {
                 // The timestamp and the four characters taken at offset 12 of the MD5 of timestamp
                 // plus id both go into the link, so each read gives a fresh URL.
-                long t = DateUtils.GetMyTimestamp();
-                string s = MD5.GetMd5String(string.Format("{0}{1}", t, Id)).Substring(12, 4);
-                string url = string.Format("{0}/music/{1}/{2}-{3}.png", Hosts.Default.DownloadHost, Id, t, s);
+                long timestamp = DateUtils.GetMyTimestamp();
+                string sign = MD5.GetMd5String(string.Format("{0}{1}", timestamp, Id)).Substring(12, 4);
+                string url = string.Format("{0}/music/{1}/{2}-{3}.png", Hosts.Default.DownloadHost, Id, timestamp, sign);
 
                 LogUtils.Debug("Image Url: " + url);
                 return url;
@@ -167,9 +167,9 @@ namespace Hymn.Models
             get
             {
                 // Signed the same way as ImageUrl; only the host differs.
-                long t = DateUtils.GetMyTimestamp();
-                string s = MD5.GetMd5String(string.Format("{0}{1}", t, Id)).Substring(12, 4);
-                string url = string.Format("{0}/music/{1}/{2}-{3}.png", Hosts.Default.UploadHost, Id, t, s);
+                long timestamp = DateUtils.GetMyTimestamp();
+                string sign = MD5.GetMd5String(string.Format("{0}{1}", timestamp, Id)).Substring(12, 4);
+                string url = string.Format("{0}/music/{1}/{2}-{3}.png", Hosts.Default.UploadHost, Id, timestamp, sign);
 
                 LogUtils.Debug("Upload Image Url: " + url);
                 return url;
@@ -187,8 +187,8 @@ namespace Hymn.Models
 
         public string State { get { return IsDeleted ? LanguageSettings.Default.StateDeleted : ""; } }
         public string FullName { get {
-                string a = IsAddendum ? "补_" : "";
-                return string.Format("{0}{1}_{2}{3}", a, No, MultiTag, Name);
+                string prefix = IsAddendum ? "补_" : "";
+                return string.Format("{0}{1}_{2}{3}", prefix, No, MultiTag, Name);
             } }
     }
 }
