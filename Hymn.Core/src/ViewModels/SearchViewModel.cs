@@ -72,14 +72,14 @@ namespace Hymn.ViewModels
                         // Single quotes are doubled because each key is placed inside a quoted SQL
                         // literal. '$' is the ESCAPE character of the LIKE below, so '$' becomes
                         // "$$" and a literal '%' "$%".
-                        var temp = key.Replace("$", "$$").Replace("'", "''").Replace("%", "$%").Trim();
-                        if (string.IsNullOrEmpty(temp)) continue;
+                        var escapedKey = key.Replace("$", "$$").Replace("'", "''").Replace("%", "$%").Trim();
+                        if (string.IsNullOrEmpty(escapedKey)) continue;
                         // Keys are joined with AND, so a song matches only if its lyric contains
                         // every keyword.
                         if (string.IsNullOrEmpty(lyricSql))
-                            lyricSql = $"([Lyric] LIKE '%{temp}%' ESCAPE '$')";
+                            lyricSql = $"([Lyric] LIKE '%{escapedKey}%' ESCAPE '$')";
                         else
-                            lyricSql += $" AND ([Lyric] LIKE '%{temp}%' ESCAPE '$')";
+                            lyricSql += $" AND ([Lyric] LIKE '%{escapedKey}%' ESCAPE '$')";
                     }
                     var sql = $@"SELECT * FROM HymnSong WHERE {lyricSql}";
 
@@ -89,15 +89,15 @@ namespace Hymn.ViewModels
 
                     try
                     {
-                        foreach (var s in db.Query<HymnSong>(sql))
+                        foreach (var song in db.Query<HymnSong>(sql))
                         {
                             // Songs whose book is not found are skipped. BookName is filled in from
                             // the book, not read from the row.
-                            var book = Book.FindById(s.BookId);
+                            var book = Book.FindById(song.BookId);
                             if (book == null) continue;
 
-                            s.BookName = book.Name;
-                            SearchResult.Add(s);
+                            song.BookName = book.Name;
+                            SearchResult.Add(song);
                         }
                     }
                     finally
@@ -114,9 +114,9 @@ namespace Hymn.ViewModels
             }
             else if (type == 2)
             {
-                foreach (var s in OfflineDB.Search(Keys))
+                foreach (var song in OfflineDB.Search(Keys))
                 {
-                    SearchResult.Add(s);
+                    SearchResult.Add(song);
                 }
             }
             else if (type == 3)
