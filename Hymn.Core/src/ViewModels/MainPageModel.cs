@@ -36,9 +36,9 @@ namespace Hymn.ViewModels
 
                 // DownloadData buffers the whole archive in memory; the stream below reads from
                 // that byte array.
-                var cont = client.DownloadData(request);
+                var bytes = client.DownloadData(request);
 
-                var zipFileStream = new MemoryStream(cont);
+                var zipFileStream = new MemoryStream(bytes);
 
                 // The archive is extracted into the folder that holds the database file, so the
                 // extracted files land beside OfflineDB.dbName.
@@ -164,12 +164,12 @@ namespace Hymn.ViewModels
         public async Task<string> DownloadLrcAsync(int musicId)
         {
             var request = NewRestRequest($"sync/lrc?musicId={musicId}", Method.GET);
-            var content = await ExecuteAsync(request);
+            var result = await ExecuteAsync(request);
           
             // An empty Msg is taken as success; any message makes this return an empty string
             // rather than throwing.
-            if (string.IsNullOrEmpty(content.Msg))
-                return content.Result.ToString();
+            if (string.IsNullOrEmpty(result.Msg))
+                return result.Result.ToString();
             else
                 return "";
         }
