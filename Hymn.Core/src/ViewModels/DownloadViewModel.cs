@@ -215,13 +215,13 @@ namespace Hymn.ViewModels
 					if (callback != null)
 						callback (downloadSongs.IndexOf (ds), n, title);
 					try {
-						var s = Download (ds);
+						var message = Download (ds);
 						// A result containing "Fail" stops the whole run and deletes that item's
 						// file. Other exceptions are only logged, and the loop moves on.
-						if (s.Contains ("Fail")) {
+						if (message.Contains ("Fail")) {
 							IsDownloading = false;
 							if (error != null)
-								error (s);
+								error (message);
 							FileUtils.DeleteFile (ds.FilePath);
 							return;
 						}
