@@ -36,11 +36,11 @@ namespace Hymn.ViewModels
 		public void Refresh(string searchKey)
 		{
 			SongLists.Clear();
-			foreach (var x in AllLists)
+			foreach (var songList in AllLists)
 			{
-				if (string.IsNullOrEmpty(searchKey) || x.Name.Contains(searchKey))
+				if (string.IsNullOrEmpty(searchKey) || songList.Name.Contains(searchKey))
 				{
-					SongLists.Add(x);
+					SongLists.Add(songList);
 				}
 			}
 		}
