@@ -79,13 +79,13 @@ namespace Hymn.Models {
             if (All.Count > 0) {
                 // Walks backwards so RemoveAt does not shift entries that are still to be checked.
                 for (int i = All.Count - 1; i >= 0; i--) {
-                    var temp = All[i];
+                    var entry = All[i];
                     // The same match as the SQL delete, so list and table keep the same entries.
-                    if (temp.BookName.Equals(song.BookName)
-                        && temp.Name == song.Name
-                        && temp.No == song.No
-                        && temp.MultiTag.Equals(song.MultiTag)
-                        && temp.IsAddendum == song.IsAddendum) {
+                    if (entry.BookName.Equals(song.BookName)
+                        && entry.Name == song.Name
+                        && entry.No == song.No
+                        && entry.MultiTag.Equals(song.MultiTag)
+                        && entry.IsAddendum == song.IsAddendum) {
                         All.RemoveAt(i);
                     }
                 }
