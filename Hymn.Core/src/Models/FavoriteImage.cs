@@ -64,7 +64,7 @@ where rbc.fav_pt > 0 and not exists (select 1 from favorite_image fi where rbc.i
             // ImageId and CollectionId are added to the select: the given aliases (image_code, id)
             // name no member, so every row came back as image 0 in no collection. Rows that
             // DeleteFavorite only marks are left out, or a removed favourite came back.
-            string sql1 = @"
+            string collectionSql = @"
 select 
  fi.ts
 , fi.image_id as image_code
@@ -91,7 +91,7 @@ order by fi.lt desc, rbc.book_id, substr(fi.image_id, 1, 3), CAST(substr(fi.imag
 ";
             // Rows come back sorted by lt descending, so duplicates of one image sit next to each
             // other.
-            var result = connection.Query<FavoriteImage>(sql1);
+            var result = connection.Query<FavoriteImage>(collectionSql);
             for (int i = 0; i < result.Count; i++) {
                 // The query gives no song details (number, tag, name): they come from the catalogue.
                 var song = Book.GetSongById(result[i].ImageId);
@@ -124,14 +124,14 @@ order by fi.lt desc, bn.book_id, substr(fi.image_id, 1, 3), CAST(substr(fi.image
             for (int i = 0; i < result.Count; i++) {
                 // Only values that split into exactly two parts on '|' are used; anything else is
                 // dropped.
-                String[] tempArr = result[i].ImageCode.Split('|');
-                if (tempArr.Length == 2) {
-                    string bookName = tempArr[0];
+                String[] parts = result[i].ImageCode.Split('|');
+                if (parts.Length == 2) {
+                    string bookName = parts[0];
                     // Group 1 marks an addendum prefix, group 2 is a number followed by one of c,
                     // g, p, o or w, group 3 is the multi tag, and group 6 is the text after the
                     // dash.
                     Regex reg = new Regex(@"^([a-zA-Z0-9\-]+\.)*(\d+[cgpow])((\d|[a-zA-Z0-9])*)-(\d+\.dropbox\-)?(.+)");
-                    Match match = reg.Match(tempArr[1]);
+                    Match match = reg.Match(parts[1]);
                     if (match.Success) {
                         result[i].Name = match.Groups[6].Value;
                         // Group 2 without its trailing letter.
