@@ -88,7 +88,7 @@ namespace Hymn.ViewModels
         [MethodImpl(MethodImplOptions.NoInlining)]
         public List<Item> Filter(string path)
         {
-            var array = new List<Item>();
+            var children = new List<Item>();
             foreach (var item in All)
             {
                 if (path.Equals(HiddenStrings.Get(2172)) && item.Type.Equals(HiddenStrings.Get(2232))) continue;
@@ -99,14 +99,14 @@ namespace Hymn.ViewModels
                     spath = spath.Substring(1);
                 }
                 if (spath.Contains(HiddenStrings.Get(2172)) || string.IsNullOrEmpty(spath)) continue;
-                array.Add(item);
+                children.Add(item);
             }
-            return array;
+            return children;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public List<Item> GetSelectedFiles(bool ignoreExist)
         {
-            var array = new List<Item>();
+            var selected = new List<Item>();
             foreach (var item in All)
             {
                 if (!item.IsChecked) continue;
@@ -115,7 +115,7 @@ namespace Hymn.ViewModels
                     if (HasParentSegment(item.Path)) continue;
                     if (!ignoreExist || !File.Exists(Settings.RootPath + item.Path))
                     {
-                        array.Add(item);
+                        selected.Add(item);
                     }
                 }
                 else foreach (var file in All)
@@ -127,11 +127,11 @@ namespace Hymn.ViewModels
                         if (HasParentSegment(file.Path)) continue;
                         if (!ignoreExist || !File.Exists(Settings.RootPath + file.Path))
                         {
-                            array.Add(file);
+                            selected.Add(file);
                         }
                     }
             }
-            return array;
+            return selected;
         }
         private static bool HasParentSegment(string path)
         {
