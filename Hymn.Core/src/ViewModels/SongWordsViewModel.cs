@@ -75,12 +75,12 @@ namespace Hymn.ViewModels
             ActionResult result = await ExecuteAsync(request);
             if (string.IsNullOrEmpty(result.Msg))
             {
-                List<int> datas = JsonConvert.DeserializeObject<List<int>>(result.Result.ToString());
-                foreach (int data in datas)
+                List<int> ids = JsonConvert.DeserializeObject<List<int>>(result.Result.ToString());
+                foreach (int id in ids)
                 {
-                    if (Book.GetSongById(data) != null)
+                    if (Book.GetSongById(id) != null)
                     {
-                        TodoList.Add(data);
+                        TodoList.Add(id);
                     }
                 }
             }
@@ -95,10 +95,10 @@ namespace Hymn.ViewModels
             ActionResult result = await ExecuteAsync(request);
             if (string.IsNullOrEmpty(result.Msg))
             {
-                List<int> datas = JsonConvert.DeserializeObject<List<int>>(result.Result.ToString());
-                foreach (int data in datas)
+                List<int> ids = JsonConvert.DeserializeObject<List<int>>(result.Result.ToString());
+                foreach (int id in ids)
                 {
-                    HymnSong song = Book.GetSongById(data);
+                    HymnSong song = Book.GetSongById(id);
                     if (song != null)
                     {
                         TocheckList.Add(song);
