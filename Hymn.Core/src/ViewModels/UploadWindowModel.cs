@@ -100,23 +100,23 @@ namespace Hymn.ViewModels
 		public async Task<ActionResult> AddImage(Book book, string name, int no, string multiTag, bool isAddendum, byte[] bytes)
 		{
 			var request = NewRestRequest("api/CCM/AddImage", Method.POST);
-			var pa = new JObject();
-			pa.Add("loginname", Global.LoginName);
-			pa.Add("bookId", book.Id);
-			pa.Add("name", name);
+			var parameters = new JObject();
+			parameters.Add("loginname", Global.LoginName);
+			parameters.Add("bookId", book.Id);
+			parameters.Add("name", name);
 
 			// Books named "回應" send only login, book and name; number, tag and addendum flag are
 			// left out of the parameters.
 			if (!book.Name.Equals("回應"))
 			{
-				pa.Add("no", no);
-				pa.Add("multiTag", multiTag);
+				parameters.Add("no", no);
+				parameters.Add("multiTag", multiTag);
 				// The addendum flag goes out as 1 or 0, not as a JSON boolean.
-				pa.Add("isAddendum", isAddendum ? 1 : 0);
+				parameters.Add("isAddendum", isAddendum ? 1 : 0);
 			}
 			// Parameters travel as one header string built from the JSON text, not in the body,
 			// since the body carries the file.
-			request.AddHeader("jsonparam", JsonToStrConvertext.JsonToStr(pa.ToString()));
+			request.AddHeader("jsonparam", JsonToStrConvertext.JsonToStr(parameters.ToString()));
 			request.AddFile("file", bytes, $"{name}.jpg", "image/jpeg");
 			// Uploads go to the separate upload host; calls passing null use the default client.
 			return await ExecuteAsync(request, new RestClient(Hosts.Default.UploadHost));
