@@ -111,15 +111,15 @@ namespace Hymn.ViewModels
         
         public static string ToHexString(byte[] bytes)
         {
-            string str = "";
+            string hex = "";
             for (int x = 0; x < bytes.Length; x++)
             {
                 // Each byte gives one or two uppercase hex digits with no zero padding, for
                 // example 0x0A gives "A" and 0xFF gives "FF".
-                str += bytes[x].ToString("X");
+                hex += bytes[x].ToString("X");
             }
 
-            return str;
+            return hex;
         }
     }
 
