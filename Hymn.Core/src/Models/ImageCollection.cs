@@ -15,10 +15,10 @@ namespace Hymn.Models
         /// </summary>
         void RaisePropertyChanged(string s)
         {
-            var h = PropertyChanged;
-            while (h != null)
+            var handler = PropertyChanged;
+            while (handler != null)
             {
-                h(this, new PropertyChangedEventArgs(s));
+                handler(this, new PropertyChangedEventArgs(s));
                 break;
             }
         }
