@@ -93,12 +93,12 @@ namespace Hymn.ViewModels
             {
                 if (path.Equals(HiddenStrings.Get(2172)) && item.Type.Equals(HiddenStrings.Get(2232))) continue;
                 if (!item.Path.StartsWith(path)) continue;
-                var spath = StringExtension.ReplaceFirst(item.Path, path, "");
-                if (spath.StartsWith(HiddenStrings.Get(2172)))
+                var relativePath = StringExtension.ReplaceFirst(item.Path, path, "");
+                if (relativePath.StartsWith(HiddenStrings.Get(2172)))
                 {
-                    spath = spath.Substring(1);
+                    relativePath = relativePath.Substring(1);
                 }
-                if (spath.Contains(HiddenStrings.Get(2172)) || string.IsNullOrEmpty(spath)) continue;
+                if (relativePath.Contains(HiddenStrings.Get(2172)) || string.IsNullOrEmpty(relativePath)) continue;
                 children.Add(item);
             }
             return children;
